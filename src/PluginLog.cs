@@ -1,0 +1,15 @@
+namespace MelveVo.Plugin.Misc.LexwareOffice;
+
+public static class PluginLog
+{
+    public const int ReleaseVersion = 100; //v1.00
+
+    //marketplace
+    public static string SystemName => "MelveVo.LexwareOffice";
+    public static string SystemName2 => "MelveVo.LexwareOffice.All";
+    public static string SystemName2All => "MelveVo.LexwareOffice.All";
+    public static string SystemName3 => "LexwareOffice";
+    public static string Folder => "Misc";
+
+    public static DateTime NopCommerceReleaseDate => new(2025, 10, 20);
+}

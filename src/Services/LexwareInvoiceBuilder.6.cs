@@ -1,0 +1,263 @@
+using MelveVo.Plugin.Misc.LexwareOffice.Domain;
+using Nop.Core;
+using Nop.Core.Domain.Catalog;
+using Nop.Core.Domain.Customers;
+using Nop.Core.Domain.Directory;
+using Nop.Core.Domain.Orders;
+using Nop.Core.Domain.Tax;
+using Nop.Services.Catalog;
+using Nop.Services.Directory;
+using Nop.Services.Localization;
+using Nop.Services.Orders;
+
+namespace MelveVo.Plugin.Misc.LexwareOffice.Services;
+
+/// <summary>
+/// Builds Lexware Office invoice drafts from nopCommerce orders
+/// </summary>
+public partial class LexwareInvoiceBuilder
+{
+    /// <summary>
+    /// Builds the document lines of a Lexware invoice draft from a nopCommerce order
+    /// </summary>
+    /// <param name="decision">Resolved tax decision</param>
+    /// <param name="order">Order to export</param>
+    /// <param name="draft">Invoice draft that receives errors and warnings</param>
+    /// <param name="settings">Plugin settings</param>
+    /// <returns>Document lines</returns>
+    public async Task<List<LexwareInvoiceBuilder.LineDraft>> BuildOrderLinesAsync(LexwareInvoiceBuilder.TaxDecision decision, Order order, LexwareInvoiceDraft draft, LexwareOfficeSettings settings)
+    {
+        string langId = draft.Language;
+        string serviceUnitName = LexwareDocumentTexts.Get(langId, "3");
+        string unitName = string.IsNullOrWhiteSpace(settings.UnitName) ? LexwareDocumentTexts.IsGerman(langId) ? "Stück" : "PIECE" : settings.UnitName.Trim();
+        List<decimal> orderRates = _orderService.ParseTaxRates(order, order.TaxRates)?.Keys.ToList() ?? [];
+        List<LexwareInvoiceBuilder.LineDraft> lines = [];
+
+        if (decision.IsVatFree && LexwareInvoiceBuilder.Round2(order.OrderTax) != 0m)
+        {
+            draft.Error = $"The order contains tax amounts ({order.OrderTax}) although the {decision.TaxType} tax type was resolved.";
+            draft.FailedStep = LexwareLogType.Tax;
+            draft.Retryable = false;
+            return lines;
+        }
+
+        decimal lineTotalExclTax = 0m;
+        decimal lineTotalInclTax = 0m;
+        foreach (OrderItem orderItem in await _orderService.GetOrderItemsAsync(order.Id))
+        {
+            Product product = await _productService.GetProductByIdAsync(orderItem.ProductId);
+            if (product == null)
+            {
+                draft.Error = $"Order item {orderItem.Id} references product {orderItem.ProductId}, which no longer exists.";
+                draft.FailedStep = LexwareLogType.Item;
+                draft.Retryable = false;
+                return lines;
+            }
+            lineTotalExclTax += orderItem.PriceExclTax;
+            lineTotalInclTax += orderItem.PriceInclTax;
+            (decimal rate, string rateError) = GetGermanTaxRate(orderItem.PriceExclTax, orderItem.PriceInclTax);
+            if (!string.IsNullOrEmpty(rateError))
+            {
+                draft.Error = $"{product.Name}: {rateError}";
+                draft.FailedStep = LexwareLogType.Tax;
+                draft.Sku = product.Sku;
+                return lines;
+            }
+            string localizedName = await _localizationService.GetLocalizedAsync(product, pr => pr.Name, order.CustomerLanguageId);
+            string sku = await _productService.FormatSkuAsync(product, orderItem.AttributesXml);
+            string plainText = LexwareInvoiceBuilder.ToPlainText(orderItem.AttributeDescription);
+            string description = string.Join("; ", new List<string?>() {plainText, string.IsNullOrWhiteSpace(sku)
+                    ? null
+                    : $"{LexwareDocumentTexts.Get(langId, "25")}: {sku.Trim()}"}.Where(part => !string.IsNullOrWhiteSpace(part)));
+            LexwareInvoiceBuilder.LineDraft lineDraft = new LexwareInvoiceBuilder.LineDraft();
+            lineDraft.Name = string.IsNullOrWhiteSpace(localizedName) ? product.Name : localizedName;
+            lineDraft.Description = description;
+            lineDraft.Quantity = orderItem.Quantity > 0 ? orderItem.Quantity : 1;
+            lineDraft.UnitName = unitName;
+            lineDraft.AmountExclTax = orderItem.PriceExclTax;
+            lineDraft.AmountInclTax = orderItem.PriceInclTax;
+            lineDraft.Rate = rate;
+            lineDraft.IsGoods = true;
+            lines.Add(lineDraft);
+            if (settings.ItemSyncMode != LexwareItemSyncMode.Never && settings.DocumentType == LexwareDocumentType.Invoice)
+            {
+                string? orderArticleNumber = await GetArticleNumberAsync(settings, product, orderItem.AttributesXml);
+                if (string.IsNullOrWhiteSpace(orderArticleNumber))
+                {
+                    draft.Warnings.Add(
+                        $"Product \"{product.Name}\" has no value for the product key {settings.ProductKey}, so a Lexware catalog item cannot be linked.");
+                }
+                else
+                {
+                    string gtin = await _productService.FormatGtinAsync(product, orderItem.AttributesXml);
+                    lineDraft.Candidate = new LexwareArticleCandidate()
+                    {
+                        ArticleNumber = orderArticleNumber,
+                        Title = CommonHelper.EnsureMaximumLength(lineDraft.Name, 255, null),
+                        Description = LexwareInvoiceBuilder.Cut(LexwareInvoiceBuilder.ToPlainText(product.ShortDescription), 2000),
+                        Gtin = string.IsNullOrWhiteSpace(gtin)
+                            ? null
+                            : !gtin.Trim().All(char.IsDigit) || !new[] { 8, 12, 13, 14 }.Contains(gtin.Trim().Length)
+                                ? null
+                                : gtin.Trim(),
+                        Type = product.IsShipEnabled ? "PHYSICAL" : "NON_PHYSICAL",
+                        NetPrice = LexwareInvoiceBuilder.Round4(orderItem.UnitPriceExclTax),
+                        GrossPrice = LexwareInvoiceBuilder.Round4(orderItem.UnitPriceInclTax),
+                        TaxRate = LexwareOfficeDefaults.GermanTaxRates.OrderBy(taxRate => Math.Abs(taxRate - rate)).First()
+                    };
+                }
+            }
+        }
+        decimal remainderExclTax = order.OrderSubtotalExclTax - lineTotalExclTax;
+        decimal remainderInclTax = order.OrderSubtotalInclTax - lineTotalInclTax;
+        // Rounding differences between the line totals and the subtotal below 0.01 must not add a zero line to the document
+        if (LexwareInvoiceBuilder.Round2(remainderExclTax) != 0m || LexwareInvoiceBuilder.Round2(remainderInclTax) != 0m)
+        {
+            (decimal remainderRate, string remainderError) = GetGermanTaxRate(remainderExclTax, remainderInclTax);
+            if (!string.IsNullOrEmpty(remainderError))
+            {
+                draft.Error = $"{LexwareDocumentTexts.Get(langId, "7")}: {remainderError}";
+                draft.FailedStep = LexwareLogType.Tax;
+                return lines;
+            }
+            string checkoutAttributes = LexwareInvoiceBuilder.ToPlainText(order.CheckoutAttributeDescription);
+            lines.Add(new LexwareInvoiceBuilder.LineDraft()
+            {
+                Name = LexwareDocumentTexts.Get(langId, "7"), Description = checkoutAttributes,
+                UnitName = serviceUnitName,
+                AmountExclTax = remainderExclTax, AmountInclTax = remainderInclTax, Rate = remainderRate, IsGoods = true
+            });
+        }
+        if (LexwareInvoiceBuilder.Round2(order.OrderSubTotalDiscountExclTax) != 0m ||
+            LexwareInvoiceBuilder.Round2(order.OrderSubTotalDiscountInclTax) != 0m)
+        {
+            LexwareInvoiceBuilder.AddSplitDiscount(lines, LexwareDocumentTexts.Get(langId, "22"), langId,
+                order.OrderSubTotalDiscountExclTax, order.OrderSubTotalDiscountInclTax, serviceUnitName);
+        }
+        if (order.OrderShippingExclTax != 0m || order.OrderShippingInclTax != 0m)
+        {
+            (decimal shippingRate, string shippingError) =
+                GetGermanTaxRate(order.OrderShippingExclTax, order.OrderShippingInclTax);
+            if (!string.IsNullOrEmpty(shippingError))
+            {
+                draft.Error = $"{LexwareDocumentTexts.Get(langId, "32")}: {shippingError}";
+                draft.FailedStep = LexwareLogType.Tax;
+                return lines;
+            }
+            string shippingName = LexwareDocumentTexts.Get(langId, "32");
+            lines.Add(new LexwareInvoiceBuilder.LineDraft()
+            {
+                Name = string.IsNullOrWhiteSpace(order.ShippingMethod)
+                    ? shippingName
+                    : $"{shippingName}: {order.ShippingMethod}",
+                UnitName = serviceUnitName,
+                AmountExclTax = order.OrderShippingExclTax,
+                AmountInclTax = order.OrderShippingInclTax, Rate = shippingRate
+            });
+        }
+        if (order.PaymentMethodAdditionalFeeExclTax != 0m || order.PaymentMethodAdditionalFeeInclTax != 0m)
+        {
+            (decimal paymentFeeRate, string paymentFeeError) = GetGermanTaxRate(order.PaymentMethodAdditionalFeeExclTax,
+                order.PaymentMethodAdditionalFeeInclTax);
+            if (!string.IsNullOrEmpty(paymentFeeError))
+            {
+                draft.Error = $"{LexwareDocumentTexts.Get(langId, "27")}: {paymentFeeError}";
+                draft.FailedStep = LexwareLogType.Tax;
+                return lines;
+            }
+            string paymentMethodName = await GetPaymentMethodNameAsync(order);
+            string paymentFeeName = LexwareDocumentTexts.Get(langId, "27");
+            lines.Add(new LexwareInvoiceBuilder.LineDraft()
+            {
+                Name = string.IsNullOrWhiteSpace(paymentMethodName)
+                    ? paymentFeeName
+                    : $"{paymentFeeName}: {paymentMethodName}",
+                UnitName = serviceUnitName,
+                AmountExclTax = order.PaymentMethodAdditionalFeeExclTax,
+                AmountInclTax = order.PaymentMethodAdditionalFeeInclTax, Rate = paymentFeeRate
+            });
+        }
+        if (LexwareInvoiceBuilder.Round2(order.OrderDiscount) != 0m)
+        {
+            List<IGrouping<decimal, LexwareInvoiceBuilder.LineDraft>> list =
+                lines.Where(line => line.IsGoods).GroupBy(line => line.Rate).ToList();
+            // A single goods rate allows the exact reverse calculation; mixed rates are
+            // split proportionally by gross amount.
+            decimal element = order.OrderDiscount;
+            if (list.Count == 1)
+            {
+                element = LexwareInvoiceBuilder.Round2(order.OrderDiscount * 100m / (100m + list[0].Key));
+            }
+            else if (list.Count > 1)
+            {
+                decimal totalBase = list.Sum(group => group.Sum(line => line.AmountInclTax));
+                element = totalBase <= 0m
+                    ? order.OrderDiscount
+                    : LexwareInvoiceBuilder.Round2(
+                        list.Sum(delegate(IGrouping<decimal, LexwareInvoiceBuilder.LineDraft> group)
+                        {
+                            decimal tot;
+                            decimal prop = group.Sum(line => line.AmountInclTax);
+                            decimal mathRounding2 = ((prop <= 0m)
+                                ? 0m
+                                : LexwareInvoiceBuilder.Round2(order.OrderDiscount * prop / totalBase));
+                            decimal? decrement = null;
+                            if (order.OrderSubTotalDiscountInclTax > 0m)
+                            {
+                                prop = group.Sum(line => line.AmountInclTax);
+                                tot =
+                                    LexwareInvoiceBuilder.Round2(order.OrderSubTotalDiscountInclTax *
+                                                          prop / totalBase);
+                                decrement = tot;
+                            }
+
+                            if (decrement.HasValue)
+                            {
+                                tot = mathRounding2;
+                                mathRounding2 = tot - (decrement ?? 0m);
+                            }
+
+                            return mathRounding2;
+                        }));
+            }
+            LexwareInvoiceBuilder.AddSplitDiscount(lines, LexwareDocumentTexts.Get(langId, "15"), langId,
+                decision.IsVatFree ? order.OrderDiscount : element, order.OrderDiscount, serviceUnitName);
+        }
+        foreach (GiftCardUsageHistory usageHistoryEntry in await _giftCardService.GetGiftCardUsageHistoryAsync(order))
+        {
+            if (usageHistoryEntry.UsedValue != 0m)
+            {
+                GiftCard usedGiftCard = await _giftCardService.GetGiftCardByIdAsync(usageHistoryEntry.GiftCardId);
+                string giftCardName = LexwareDocumentTexts.Get(langId, "12");
+                // Gift card vouchers are not a supply, so the credit is posted on a tax-free rate instead of being
+                // netted against the goods lines.
+                lines.Add(new LexwareInvoiceBuilder.LineDraft()
+                {
+                    Name = string.IsNullOrWhiteSpace(usedGiftCard?.GiftCardCouponCode)
+                        ? giftCardName
+                        : $"{giftCardName}: {usedGiftCard.GiftCardCouponCode}",
+                    UnitName = serviceUnitName,
+                    AmountExclTax = -usageHistoryEntry.UsedValue,
+                    AmountInclTax = -usageHistoryEntry.UsedValue, Rate = 0m
+                });
+            }
+        }
+        if (order.RedeemedRewardPointsEntryId.HasValue)
+        {
+            RewardPointsHistory? history =
+                await _rewardPointService.GetRewardPointsHistoryEntryByIdAsync(order.RedeemedRewardPointsEntryId.Value);
+            if (history != null && history.UsedAmount != 0m)
+            {
+                lines.Add(new LexwareInvoiceBuilder.LineDraft()
+                {
+                    Name =
+                        $"{LexwareDocumentTexts.Get(langId, "28")} ({Math.Abs(history.Points)})",
+                    UnitName = serviceUnitName,
+                    AmountExclTax = -history.UsedAmount,
+                    AmountInclTax = -history.UsedAmount, Rate = 0m
+                });
+            }
+        }
+        return lines;
+    }
+}

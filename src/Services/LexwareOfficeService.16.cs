@@ -1,0 +1,113 @@
+#nullable enable
+using MelveVo.Plugin.Misc.LexwareOffice.Api;
+using MelveVo.Plugin.Misc.LexwareOffice.Domain;
+
+namespace MelveVo.Plugin.Misc.LexwareOffice.Services;
+
+public partial class LexwareOfficeService : ILexwareOfficeService
+{
+    public virtual async Task<DocumentLookup> FindExistingDocumentAsync(LexwareInvoiceDraft draft, LexwareOfficeSettings settings, LexwareConnection connection, LexwareOrderSync record, string? contactId)
+    {
+        DocumentLookup result = new DocumentLookup();
+        if (settings.DocumentType == DocumentType.SalesVoucher)
+        {
+            string? voucherNumber = draft.Voucher?.VoucherNumber;
+            if (string.IsNullOrWhiteSpace(voucherNumber))
+            {
+                return result;
+            }
+            LexwareResponse<LexwarePage<LexwareVoucherListItem>> response = await _lexwareHttpClient.GetVoucherListAsync(connection, "salesinvoice", "created", new List<KeyValuePair<string, string>>
+            {
+                new KeyValuePair<string, string>("voucherNumber", voucherNumber.Replace("\r", " ").Replace("\n", " ").Replace("\t", " ")),
+            }, 0);
+            if (!response.IsSuccess)
+            {
+                result.Error = response.Error;
+                result.Details = response.FormatDetails();
+                result.StopRun = response.IsConnectionProblem;
+                result.RetryAtUtc = response.RetryAtUtc;
+            }
+            else
+            {
+                List<LexwareVoucherListItem> items = response.Data?.Content?.Where(delegate (LexwareVoucherListItem item)
+                {
+                    if (string.Equals(item.Id, record.LexwareVoucherId, StringComparison.OrdinalIgnoreCase))
+                    {
+                        return false;
+                    }
+                    return string.Equals(item.VoucherNumber, voucherNumber, StringComparison.OrdinalIgnoreCase);
+                }).ToList() ?? new List<LexwareVoucherListItem>();
+                result.MatchId = (await ExcludeOwnedByOtherOrdersAsync(items.Select((LexwareVoucherListItem item) => item.Id), record.OrderId)).FirstOrDefault();
+            }
+        }
+        else
+        {
+            DateTime? uncertainSinceUtc = record.UncertainSinceUtc;
+            if (uncertainSinceUtc.HasValue)
+            {
+                DateTime windowFromUtc = uncertainSinceUtc.Value.AddMinutes(-10.0);
+                DateTime windowToUtc = uncertainSinceUtc.Value.AddMinutes(60.0);
+                List<LexwareVoucherListItem> items2 = new List<LexwareVoucherListItem>();
+                bool exhausted = false;
+                for (int page = 0; page < MaxLookupPages; page++)
+                {
+                    List<KeyValuePair<string, string>> query = new List<KeyValuePair<string, string>>
+                    {
+                        new KeyValuePair<string, string>("voucherDateFrom", LexwareHttpClient.FormatDate(LexwareHttpClient.ToGermanDate(windowFromUtc))),
+                        new KeyValuePair<string, string>("voucherDateTo", LexwareHttpClient.FormatDate(LexwareHttpClient.ToGermanDate(windowToUtc))),
+                        new KeyValuePair<string, string>("voucherStatus", "draft,open,unchecked,accepted,skipped")
+                    };
+                    if (!string.IsNullOrWhiteSpace(contactId))
+                    {
+                        query.Add(new KeyValuePair<string, string>("contactId", contactId));
+                    }
+                    LexwareResponse<LexwarePage<LexwareVoucherListItem>> response2 = await _lexwareHttpClient.GetVoucherListAsync(connection, "quotation", "created", query, page);
+                    if (!response2.IsSuccess)
+                    {
+                        result.Error = response2.Error;
+                        result.Details = response2.FormatDetails();
+                        result.StopRun = response2.IsConnectionProblem;
+                        result.RetryAtUtc = response2.RetryAtUtc;
+                        return result;
+                    }
+                    List<LexwareVoucherListItem> list = response2.Data?.Content ?? new List<LexwareVoucherListItem>();
+                    items2.AddRange(list.Where((LexwareVoucherListItem item) => !string.Equals(item.Id, record.LexwareVoucherId, StringComparison.OrdinalIgnoreCase)));
+                    LexwarePage<LexwareVoucherListItem>? data = response2.Data;
+                    bool isLast = data == null || data.Last != false;
+                    if (isLast || !list.Any())
+                    {
+                        exhausted = true;
+                        break;
+                    }
+                }
+                IList<string> owned = await ExcludeOwnedByOtherOrdersAsync(items2.Select((LexwareVoucherListItem item) => item.Id), record.OrderId);
+                if (exhausted && owned.Count <= MaxLookupCandidates)
+                {
+                    string expectedIntroduction = NormalizeText(draft.Invoice?.Introduction);
+                    string expectedRemark = NormalizeText(draft.Invoice?.Remark);
+                    foreach (string id in owned)
+                    {
+                        LexwareResponse<LexwareSalesVoucher> detailResponse = await _lexwareHttpClient.GetInvoiceAsync(connection, id);
+                        if (!detailResponse.IsSuccess)
+                        {
+                            result.Error = detailResponse.Error;
+                            result.Details = detailResponse.FormatDetails();
+                            result.StopRun = detailResponse.IsConnectionProblem;
+                            result.RetryAtUtc = detailResponse.RetryAtUtc;
+                            return result;
+                        }
+                        LexwareSalesVoucher? detail = detailResponse.Data;
+                        if (detail != null && ((!string.IsNullOrEmpty(record.UncertainTextHash)) ? string.Equals(GetTextHash(detail.Introduction, detail.Remark), record.UncertainTextHash, StringComparison.OrdinalIgnoreCase) : (string.Equals(NormalizeText(detail.Introduction), expectedIntroduction, StringComparison.InvariantCulture) && string.Equals(NormalizeText(detail.Remark), expectedRemark, StringComparison.InvariantCulture))))
+                        {
+                            result.MatchId = detail.Id;
+                            return result;
+                        }
+                    }
+                    return result;
+                }
+                return result.Incomplete(record.UncertainSinceUtc.Value);
+            }
+        }
+        return result;
+    }
+}

@@ -1,0 +1,156 @@
+using MelveVo.Plugin.Misc.LexwareOffice.Domain;
+using Nop.Core.Domain.Customers;
+using Nop.Core.Domain.Directory;
+using Nop.Core.Domain.Media;
+using Nop.Core.Domain.Orders;
+using Nop.Core.Domain.Tax;
+
+namespace MelveVo.Plugin.Misc.LexwareOffice.Services;
+
+
+public partial class LexwareOfficeService
+{
+  #region Methoden
+  public async Task<(bool Any, bool Deferred, string? Error)>
+    ProcessSyncRecordAsync(
+    LexwareOrderSync record,
+    LexwareOfficeSettings settings,
+    LexwareConnection connection,
+    Order? order = null,
+    bool manual = false)
+  {
+    order = order
+        ?? await _orderService.GetOrderByIdAsync(record.OrderId).ConfigureAwait(false);
+
+    if (order == null || order.Deleted)
+    {
+      record.DocumentStatus = LexwareDocumentStatus.Skipped;
+      await _lexwareOrderSyncService.UpdateAsync(record).ConfigureAwait(false);
+
+      return (false, false, null);
+    }
+
+    bool emailWanted = manual || settings.SendInvoiceEmail;
+    bool noteWanted = settings.AddInvoiceToOrderNotes
+      && record.OrderNoteId == 0;
+    if (!emailWanted && !noteWanted)
+    {
+      record.DocumentStatus = LexwareDocumentStatus.None;
+      await _lexwareOrderSyncService.UpdateAsync(record).ConfigureAwait(false);
+      return (false, false, null);
+    }
+
+    var invoice = await GetInvoicePdfAsync(record, connection)
+      .ConfigureAwait(false);
+    if (invoice.Pdf == null)
+    {
+      if (invoice.Defer)
+      {
+        record.NextAttemptOnUtc =
+          GetPostponeUntilUtc(invoice.PostponeUntil);
+        await _lexwareOrderSyncService.UpdateAsync(record)
+          .ConfigureAwait(false);
+        return (false, true, invoice.Error);
+      }
+
+      if (invoice.Skipped)
+      {
+        record.InvoiceStatus = LexwareInvoiceStatus.Skipped;
+        record.DocumentStatus = LexwareDocumentStatus.Pending;
+        await _lexwareOrderSyncService.UpdateAsync(record)
+          .ConfigureAwait(false);
+        return (false, false, null);
+      }
+
+      await FailDocumentAsync(
+          record,
+          order,
+          settings,
+          $"{MelveVo.Plugin.Misc.LexwareOffice.Domain.LexwareOfficeDefaults.SystemName}: {invoice.Error}",
+          manual: true)
+        .ConfigureAwait(false);
+      return (false, false, invoice.Error);
+    }
+
+    var errors = new List<string>();
+
+    if (noteWanted)
+    {
+      var download = new Download
+      {
+        DownloadGuid = Guid.NewGuid(),
+        UseDownloadUrl = false,
+        DownloadUrl = string.Empty,
+        DownloadBinary = invoice.Pdf,
+        ContentType = "application/pdf",
+        Filename = Path.GetFileNameWithoutExtension(invoice.File),
+        Extension = ".pdf",
+        IsNew = true
+      };
+      await _downloadService.InsertDownloadAsync(download).ConfigureAwait(false);
+      var language = await _languageService.GetLanguageByIdAsync(order.CustomerLanguageId).ConfigureAwait(false);
+      string culture = language?.LanguageCulture?
+        .StartsWith("de", StringComparison.InvariantCultureIgnoreCase) == false
+          ? "en-US"
+          : "de";
+      record.OrderNoteId = await AddOrderNoteAsync(
+          order.Id,
+          LexwareDocumentTexts.Format(
+              culture,
+              LexwareOfficeDefaults.Resources.InvoiceAttached,
+              record.InvoiceNumber),
+          showToCustomer: true,
+          downloadId: download.Id)
+        .ConfigureAwait(false);
+      await _lexwareOrderSyncService.UpdateAsync(record).ConfigureAwait(false);
+      errors.Add("note");
+    }
+
+    string? emailError = null;
+    bool emailAuth = false;
+    if (emailWanted)
+    {
+      (emailError, emailAuth) = await QueueInvoiceEmailAsync(
+          order,
+          record,
+          invoice.Item2!,
+          invoice.File!)
+        .ConfigureAwait(false);
+      if (string.IsNullOrEmpty(emailError))
+      {
+        errors.Add("email");
+      }
+    }
+
+    if (errors.Any())
+    {
+      record.DocumentSentOnUtc = DateTime.UtcNow;
+      await _lexwareLogService.LogAsync(settings, record.StoreId,
+        MelveVo.Plugin.Misc.LexwareOffice.Domain.LexwareLogType.Info, MelveVo.Plugin.Misc.LexwareOffice.Domain.LexwareLogLevel.Info,
+        $"Invoice {record.InvoiceNumber} fertig für Bestellung {order.CustomOrderNumber} ({string.Join(", ", errors)}).", null,
+        orderId: order.Id).ConfigureAwait(false);
+      await AddOrderNoteAsync(order.Id,
+        $"Invoice {record.InvoiceNumber} ({string.Join(", ", errors)}).")
+          .ConfigureAwait(false);
+    }
+
+    if (!string.IsNullOrEmpty(emailError))
+    {
+      await FailDocumentAsync(
+          record,
+          order,
+          settings,
+          $"{MelveVo.Plugin.Misc.LexwareOffice.Domain.LexwareOfficeDefaults.SystemName}: {emailError}",
+          manual: emailAuth)
+          .ConfigureAwait(false);
+      return (errors.Any(), false, emailError);
+    }
+
+    record.DocumentStatus = LexwareDocumentStatus.Sent;
+    record.Attempts = 0;
+    record.NextAttemptOnUtc = null;
+    await _lexwareOrderSyncService.UpdateAsync(record).ConfigureAwait(false);
+    return (errors.Any(), false, null);
+  }
+  #endregion
+}
