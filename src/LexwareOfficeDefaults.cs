@@ -287,4 +287,254 @@ public static class LexwareOfficeDefaults
     /// of a store
     /// </summary>
     public const string StatusCheckSettingPrefix = "LexwareOfficeSettings.LastStatusCheck.";
+
+    /// <summary>
+    /// Gets the system name of the plugin
+    /// </summary>
+    public static string SystemName => PluginLog.SystemName;
+
+    //API
+    /// <summary>
+    /// Gets the base URL of the Lexware API (ends with "/"). The environment variable LEXWARE_API_URL
+    /// overrides the default <see cref="ApiBaseUrl"/>
+    /// </summary>
+    public static string ApiUrl
+    {
+        get
+        {
+            var url = Environment.GetEnvironmentVariable("LEXWARE_API_URL");
+            if (string.IsNullOrWhiteSpace(url))
+                return ApiBaseUrl;
+
+            url = url.Trim();
+            return url.EndsWith('/') ? url : url + "/";
+        }
+    }
+
+    /// <summary>
+    /// Specifies the media type of JSON requests and responses
+    /// </summary>
+    public const string JsonMediaType = "application/json";
+
+    /// <summary>
+    /// Specifies the media type of voucher documents
+    /// </summary>
+    public const string PdfMediaType = "application/pdf";
+
+    /// <summary>
+    /// Specifies the media type of uploaded voucher files
+    /// </summary>
+    public const string OctetStreamMediaType = "application/octet-stream";
+
+    /// <summary>
+    /// Specifies the API path of the organization profile
+    /// </summary>
+    public const string ProfilePath = "profile";
+
+    /// <summary>
+    /// Specifies the API path of the countries
+    /// </summary>
+    public const string CountryPath = "countries";
+
+    /// <summary>
+    /// Specifies the API path of the print layouts
+    /// </summary>
+    public const string PrintLayoutPath = "print-layouts";
+
+    /// <summary>
+    /// Specifies the API path of the posting categories
+    /// </summary>
+    public const string PostingCategoryPath = "posting-categories";
+
+    /// <summary>
+    /// Specifies the API path of the contacts (followed by the contact id)
+    /// </summary>
+    public const string ContactPath = "contacts/";
+
+    /// <summary>
+    /// Specifies the API path of the articles
+    /// </summary>
+    public const string ArticlePath = "articles";
+
+    /// <summary>
+    /// Specifies the API path of the invoices (followed by the invoice id)
+    /// </summary>
+    public const string InvoicePath = "invoices/";
+
+    /// <summary>
+    /// Specifies the API path of the credit notes (followed by the credit note id)
+    /// </summary>
+    public const string CreditNotePath = "credit-notes/";
+
+    /// <summary>
+    /// Specifies the API path of the bookkeeping vouchers (followed by the voucher id)
+    /// </summary>
+    public const string VoucherPath = "vouchers/";
+
+    /// <summary>
+    /// Specifies the API path of the voucher list
+    /// </summary>
+    public const string VoucherListPath = "voucherlist";
+
+    /// <summary>
+    /// Specifies the API path of the payments (followed by the voucher id)
+    /// </summary>
+    public const string PaymentPath = "payments/";
+
+    /// <summary>
+    /// Specifies the path segment of the files of a bookkeeping voucher (after the voucher id)
+    /// </summary>
+    public const string FilePath = "files";
+
+    /// <summary>
+    /// Specifies the path segment of the document file of an invoice (after the invoice id)
+    /// </summary>
+    public const string DocumentPath = "file";
+
+    /// <summary>
+    /// Specifies the path segment that renders the document of an invoice (after the invoice id)
+    /// </summary>
+    public const string DocumentFileIdPath = "document";
+
+    /// <summary>
+    /// Specifies the path segment of the document file of a credit note (after the credit note id)
+    /// </summary>
+    public const string PdfMediaPath = "file";
+
+    //permalinks
+    /// <summary>
+    /// Specifies the permalink kind of an invoice
+    /// </summary>
+    public const string InvoicePermalink = "invoices";
+
+    /// <summary>
+    /// Specifies the permalink kind of a bookkeeping voucher
+    /// </summary>
+    public const string SalesVoucherPermalink = "vouchers";
+
+    /// <summary>
+    /// Specifies the permalink kind of a credit note
+    /// </summary>
+    public const string CreditNotePermalink = "credit-notes";
+
+    /// <summary>
+    /// Specifies the permalink kind of a contact
+    /// </summary>
+    public const string ContactPermalink = "contacts";
+
+    //message templates
+    /// <summary>
+    /// Specifies the system name of the message template of the notification to the customer
+    /// </summary>
+    public const string NotificationTemplateSystemName = InvoiceEmailTemplateName;
+
+    /// <summary>
+    /// Specifies the name of the message template shown on the configuration page
+    /// </summary>
+    public const string TemplateName = InvoiceEmailTemplateName;
+
+    //posting categories
+    /// <summary>
+    /// Specifies the value of the "select" entry of an empty posting category list
+    /// </summary>
+    public const string SelectValueNoCategory = "";
+
+    /// <summary>
+    /// Specifies the value of the "no posting categories" entry of an empty posting category list
+    /// </summary>
+    public const string NoCategoryValue = "";
+
+    /// <summary>
+    /// Specifies the type of the posting categories a tax mapping can book sales documents with
+    /// </summary>
+    public const string ExpensePostingCategoryType = "income";
+
+    /// <summary>
+    /// Specifies the text shown for a tax mapping without a posting category
+    /// </summary>
+    public const string UnknownText = "-";
+
+    //admin pages
+    /// <summary>
+    /// Specifies the generic attribute that shows the debug information on the order page
+    /// </summary>
+    public const string ShowDebugInfoAttribute = "ZENDATRALexwareOfficePage.ShowDebugInfo";
+
+    /// <summary>
+    /// Specifies the view of the order block
+    /// </summary>
+    public const string ViewComponentViewPageName = "~/Plugins/MelveVo.Misc.LexwareOffice/Views/OrderBlock.cshtml";
+
+    /// <summary>
+    /// Specifies the view of the buttons on the order page
+    /// </summary>
+    public const string ButtonsViewComponentViewPageName = "~/Plugins/MelveVo.Misc.LexwareOffice/Views/OrderButtons.cshtml";
+
+    /// <summary>
+    /// Specifies the view of the buttons on the order list
+    /// </summary>
+    public const string OrderListButtonsViewComponentViewPageName = "~/Plugins/MelveVo.Misc.LexwareOffice/Views/OrderListButtons.cshtml";
+
+    #region Nested classes
+
+    /// <summary>
+    /// Represents the keys of the texts written on Lexware documents and order notes
+    /// </summary>
+    public static class Resources
+    {
+        /// <summary>
+        /// Gets the text of the order note the invoice is attached to ({0}: invoice number)
+        /// </summary>
+        public const string InvoiceAttached = "Lexware Office invoice {0}";
+    }
+
+    /// <summary>
+    /// Represents the locale resource keys of the configuration page messages
+    /// </summary>
+    public static class LocalesKeys
+    {
+        /// <summary>
+        /// Gets the key of the message that the settings were saved
+        /// </summary>
+        public const string OBJECT_SAVED = "Plugins.MelveVo.Misc.LexwareOffice.Configuration.Saved";
+
+        /// <summary>
+        /// Gets the key of the message that the API key was removed
+        /// </summary>
+        public const string ACCESS_TOKEN_REMOVED = "Plugins.MelveVo.Misc.LexwareOffice.Configuration.ApiKeyRemoved";
+
+        /// <summary>
+        /// Gets the key of the message that the lists were loaded from Lexware Office again
+        /// </summary>
+        public const string LISTS_RELOADED = "Plugins.MelveVo.Misc.LexwareOffice.Lists.Reloaded";
+
+        /// <summary>
+        /// Gets the key of the message that a run is already in progress
+        /// </summary>
+        public const string MANUAL_RUN_BUSY = "Plugins.MelveVo.Misc.LexwareOffice.Manual.AlreadyRunning";
+
+        /// <summary>
+        /// Gets the key of the result of a manual run ({0}: processed, {1}: succeeded, {2}: failed, {3}: skipped,
+        /// {4}: documents sent, {5}: refunds created, {6}: orders marked as paid)
+        /// </summary>
+        public const string MANUAL_RUN_RESULT = "Plugins.MelveVo.Misc.LexwareOffice.Manual.Result";
+
+        /// <summary>
+        /// Gets the key of the message that the default locale resources were restored
+        /// </summary>
+        public const string DEFAULT_RESOURCES_RESTORED = "Plugins.MelveVo.Misc.LexwareOffice.Resources.Restored";
+    }
+
+    /// <summary>
+    /// Represents the content types of files returned by the plugin
+    /// </summary>
+    public static class ContentTypes
+    {
+        /// <summary>
+        /// Gets the content type of plain text
+        /// </summary>
+        public const string TEXT_PLAIN = "text/plain";
+    }
+
+    #endregion
 }

@@ -1,3 +1,5 @@
+using Nop.Core.Infrastructure;
+
 namespace MelveVo.Plugin.Misc.LexwareOffice;
 
 public static class PluginLog
@@ -12,4 +14,21 @@ public static class PluginLog
     public static string Folder => "Misc";
 
     public static DateTime NopCommerceReleaseDate => new(2025, 10, 20);
+
+    /// <summary>
+    /// Gets the folder (relative to the application root) that holds the plugin's own files; the folder is created when it is missing
+    /// </summary>
+    public static string UserFolder
+    {
+        get
+        {
+            var folder = $"App_Data/{SystemName}";
+            var fileProvider = EngineContext.Current.Resolve<INopFileProvider>();
+            var path = fileProvider.MapPath($"~/{folder}");
+            if (!fileProvider.DirectoryExists(path))
+                fileProvider.CreateDirectory(path);
+
+            return folder;
+        }
+    }
 }

@@ -199,6 +199,8 @@ public class LexwareContactRoles
 public class LexwareContactRole
 {
     public int? Number { get; set; }
+
+    public List<string> Tags { get; set; }
 }
 
 public class LexwareContactCompany

@@ -82,9 +82,9 @@ public partial class LexwareOfficeSettingsController : BaseAdminController
 
     public async Task CheckPendingMigrationsErrorsAsync()
     {
-        var messageAboutLicence = await this.licenseService.GetMessageAboutLicenceAsync();
+        var messageAboutLicence = await this._testDataPlugin.GetMessageAboutLicenceAsync();
 
         if (!string.IsNullOrEmpty(messageAboutLicence))
-            this.notificationService.ErrorNotification(message: messageAboutLicence);
+            this._notificationService.ErrorNotification(message: messageAboutLicence);
     }
 }

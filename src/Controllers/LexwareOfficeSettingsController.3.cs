@@ -19,12 +19,12 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Controllers;
 
 public partial class LexwareOfficeSettingsController : BaseAdminController
 {
-    public async Task<ConfigurationModel> PrepareConfigurationModelAsync(int storeScope)
+    private async Task<ConfigurationModel> PrepareConfigurationModelAsync(int storeScope)
     {
         var settings = await _settingService.LoadSettingAsync<LexwareOfficeSettings>(storeScope);
         var inheritedSettings = storeScope > 0 ? await _settingService.LoadSettingAsync<LexwareOfficeSettings>() : settings;
         var noPrintLayoutWarning = await _localizationService.GetResourceAsync(LocalizationKeys.Lists.NoPrintLayouts);
-        var isConnected = _apiService.IsConnected(settings);
+        var isConnected = _lexwareOfficeService.IsConnected(settings);
 
         var model = new ConfigurationModel
         {
@@ -42,7 +42,7 @@ public partial class LexwareOfficeSettingsController : BaseAdminController
                 : null,
             ApiKeyExpiresSoon = settings.ConnectionCreatedOnUtc.HasValue
                 && settings.ConnectionCreatedOnUtc.Value.AddMonths(23) < DateTime.UtcNow,
-            SetupWarnings = await GetSetupWarningsAsync(settings, isConnected),
+            SetupWarnings = await WarningsAsync(isConnected, settings),
             DocumentTypeId = (int)settings.DocumentType,
             ExportTriggerId = (int)settings.ExportTrigger,
             ExportFromDateUtc = settings.ExportFromDateUtc,
@@ -78,35 +78,35 @@ public partial class LexwareOfficeSettingsController : BaseAdminController
             VoidCancelledOrders = settings.VoidCancelledOrders,
             SendInvoiceEmail = settings.SendInvoiceEmail,
             AddInvoiceToOrderNotes = settings.AddInvoiceToOrderNotes,
-            MessageTemplateId = (await _workflowMessageService
+            MessageTemplateId = (await _messageTemplateService
                 .GetMessageTemplatesByNameAsync(LexwareOfficeDefaults.TemplateName))
                 .FirstOrDefault()?.Id ?? 0,
             LogRetentionDays = inheritedSettings.LogRetentionDays,
             showDebugInfo = inheritedSettings.showDebugInfo,
             SerialNumber = inheritedSettings.SerialNumber,
             LogModeId = (int)settings.LogMode,
-            LicenseStatus = await _licensing.GetLicenseStatusAsync(),
-            StoreUrl = await _licensing.GetStoreUrlAsync(),
-            TrialPeriodEnd = _licensing.GetTrialPeriodEnd()
+            LicenseStatus = await _testDataPlugin.GetLicenseStatusAsync(),
+            StoreUrl = await _testDataPlugin.GetStoreUrlAsync(),
+            TrialPeriodEnd = _testDataPlugin.GetTrialPeriodEnd()
         };
 
-        model.AvailableDocumentTypes = await EnumListAsync(settings.DocumentType);
-        model.AvailableExportTriggers = await EnumListAsync(settings.ExportTrigger);
-        model.AvailableInvoiceDateSources = await EnumListAsync(settings.InvoiceDateSource);
-        model.AvailableShippingDateSources = await EnumListAsync(settings.ShippingDateSource);
-        model.AvailableSalesTypes = await EnumListAsync(settings.SalesType);
-        model.AvailableTaxModes = await EnumListAsync(settings.TaxMode);
-        model.AvailableDocumentLanguages = await EnumListAsync(settings.DocumentLanguage);
-        model.AvailableContactModes = await EnumListAsync(settings.ContactMode);
-        model.AvailableItemSyncModes = await EnumListAsync(settings.ItemSyncMode);
-        model.AvailableProductKeys = await EnumListAsync(settings.ProductKey);
-        model.AvailableLogModes = await EnumListAsync(settings.LogMode);
+        model.AvailableDocumentTypes = await ToEnumItemsAsync(settings.DocumentType);
+        model.AvailableExportTriggers = await ToEnumItemsAsync(settings.ExportTrigger);
+        model.AvailableInvoiceDateSources = await ToEnumItemsAsync(settings.InvoiceDateSource);
+        model.AvailableShippingDateSources = await ToEnumItemsAsync(settings.ShippingDateSource);
+        model.AvailableSalesTypes = await ToEnumItemsAsync(settings.SalesType);
+        model.AvailableTaxModes = await ToEnumItemsAsync(settings.TaxMode);
+        model.AvailableDocumentLanguages = await ToEnumItemsAsync(settings.DocumentLanguage);
+        model.AvailableContactModes = await ToEnumItemsAsync(settings.ContactMode);
+        model.AvailableItemSyncModes = await ToEnumItemsAsync(settings.ItemSyncMode);
+        model.AvailableProductKeys = await ToEnumItemsAsync(settings.ProductKey);
+        model.AvailableLogModes = await ToEnumItemsAsync(settings.LogMode);
 
         var listsWarnings = new List<string>();
 
         if (isConnected)
         {
-            var (layouts, layoutsWarning) = await _apiService.GetPrintLayoutsAsync(settings, storeScope);
+            var (layouts, layoutsWarning) = await _lexwareOfficeService.GetPrintLayoutsAsync(settings, storeScope);
             if (!string.IsNullOrEmpty(layoutsWarning))
                 listsWarnings.Add(layoutsWarning);
 
@@ -118,7 +118,7 @@ public partial class LexwareOfficeSettingsController : BaseAdminController
                     layout.Id))
                 .ToList();
 
-            var (categories, categoriesWarning) = await _apiService.GetPostingCategoriesAsync(settings, storeScope);
+            var (categories, categoriesWarning) = await _lexwareOfficeService.GetPostingCategoriesAsync(settings, storeScope);
             if (!string.IsNullOrEmpty(categoriesWarning))
                 listsWarnings.Add(categoriesWarning);
 
@@ -136,9 +136,9 @@ public partial class LexwareOfficeSettingsController : BaseAdminController
         if (!model.AvailablePostingCategories.Any())
         {
             model.AvailablePostingCategories.Add(new SelectListItem(
-                LocalizationKeys.Select, LexwareOfficeDefaults.SelectValueNoCategory));
+                await _localizationService.GetResourceAsync(LocalizationKeys.Select), LexwareOfficeDefaults.SelectValueNoCategory));
             model.AvailablePostingCategories.Add(new SelectListItem(
-                LocalizationKeys.Lists.NoPostingCategories,
+                await _localizationService.GetResourceAsync(LocalizationKeys.Lists.NoPostingCategories),
                 LexwareOfficeDefaults.NoCategoryValue));
         }
 
@@ -197,5 +197,19 @@ public partial class LexwareOfficeSettingsController : BaseAdminController
         }
 
         return model;
+    }
+
+    /// <summary>
+    /// Marks the item whose value equals the given value (case-insensitive) as selected
+    /// </summary>
+    /// <param name="items">select list items</param>
+    /// <param name="value">value to select</param>
+    private static void MarkSelectedValue(IList<SelectListItem> items, string value)
+    {
+        foreach (var item in items)
+        {
+            if (string.Equals(item.Value, value, StringComparison.InvariantCultureIgnoreCase))
+                item.Selected = true;
+        }
     }
 }

@@ -95,7 +95,7 @@ public partial class LexwareOfficeSettingsController : BaseAdminController
                 model.ApiKey_OverrideForStore || storeScope > 0,
                 storeScope,
                 clearCache: false);
-            await _cacheService.ClearCacheAsync();
+            await _lexwareOfficeService.ClearCacheAsync();
         }
 
         await _settingService.SaveSettingOverridablePerStoreAsync(settings, x => x.DocumentType,

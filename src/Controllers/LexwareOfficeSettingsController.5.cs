@@ -20,12 +20,12 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Controllers
     {
         public async Task TestConnectionAsync(int storeScope)
         {
-            var (profile, error) = await _api.TestConnectionAsync(storeScope);
+            var (profile, error) = await _lexwareOfficeService.TestConnectionAsync(storeScope);
             if (profile != null)
             {
                 _notificationService.SuccessNotification(
                     string.Format(
-                        await _localization.GetResourceAsync("Plugins.Misc.LexwareOffice.Connection.Success"),
+                        await _localizationService.GetResourceAsync("Plugins.Misc.LexwareOffice.Connection.Success"),
                         profile.CompanyName,
                         profile.TaxType,
                         string.IsNullOrWhiteSpace(profile.DistanceSalesPrinciple) ? "(-)" : profile.DistanceSalesPrinciple
@@ -37,7 +37,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Controllers
             {
                 _notificationService.ErrorNotification(
                     string.Format(
-                        await _localization.GetResourceAsync("Plugins.Misc.LexwareOffice.Connection.Error"),
+                        await _localizationService.GetResourceAsync("Plugins.Misc.LexwareOffice.Connection.Error"),
                         error
                     ),
                     true

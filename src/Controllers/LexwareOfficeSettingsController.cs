@@ -120,117 +120,6 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Controllers
             return Enum.IsDefined(typeof(TEnum), value) ? (TEnum)(object)value : fallback;
         }
 
-        private async Task<IList<string>> ValidateSettingsAsync(LexwareOfficeSettings settings, bool isConnected)
-        {
-            var warnings = new List<string>();
-            async Task AddWarningAsync(string key, params object[] args)
-            {
-                warnings.Add(string.Format(await _localizationService.GetResourceAsync(
-                    LexwareOfficeDefaults.LocalesKeys.ERROR_PREFIX + key), args));
-            }
-
-            if (string.IsNullOrWhiteSpace(settings.AccessToken))
-            {
-                await AddWarningAsync(SettingsKeys.WARNING_ACCESS_TOKEN);
-            }
-            else if (!isConnected)
-            {
-                await AddWarningAsync(SettingsKeys.WARNING_CONNECTION_FAILED);
-            }
-            if (string.IsNullOrWhiteSpace(settings.PaymentMethodName))
-            {
-                await AddWarningAsync(SettingsKeys.WARNING_PAYMENTMETHODNAME);
-            }
-
-            if (string.IsNullOrWhiteSpace(settings.PaymentTermLabelTemplate))
-            {
-                await AddWarningAsync(SettingsKeys.WARNING_PAYMENTTERMLABELTEMPLATE);
-            }
-
-            if ((settings.DocumentFormat == (int)LexwareOfficeDocumentFormat.Pdf ||
-                 settings.DocumentFormat == (int)LexwareOfficeDocumentFormat.PdfAndZugferdXml) &&
-                string.IsNullOrWhiteSpace(settings.PrintLayout))
-            {
-                await AddWarningAsync(SettingsKeys.WARNING_PRINTLAYOUT);
-            }
-
-            if (settings.PostingCategoryId == Guid.Empty)
-            {
-                await AddWarningAsync(SettingsKeys.WARNING_POSTINGCATEGORY);
-            }
-
-            if (settings.DocumentSendMode == (int)LexwareOfficeDocumentSendMode.SendAfterCreate &&
-                !settings.CreateDocuments)
-            {
-                warnings.Add(await _localizationService.GetResourceAsync(
-                    LexwareOfficeDefaults.LocalesKeys.ERROR_PREFIX + SettingsKeys.WARNING_SENDMODE));
-            }
-
-            return warnings;
-        }
-
-        private async Task<bool> SaveSettingsAsync(ConfigurationModel model, int storeScope)
-        {
-            await _settingService.SaveSettingsModelAsync(model, storeScope);
-            var apiKeyChanged = await _lexwareOfficeService.StoreApiKeyAsync(model.AccessToken, storeScope);
-
-            return apiKeyChanged;
-        }
-
-        private async Task<ConfigurationModel> PrepareConfigurationModelAsync(int storeScope)
-        {
-            var settings = await _lexwareOfficeService.LoadSettingsAsync(storeScope);
-            var isConnected = true;
-
-            if (!string.IsNullOrWhiteSpace(settings.AccessToken))
-            {
-                isConnected = await _lexwareOfficeService.TestConnectionAsync();
-            }
-
-            var warnings = await ValidateSettingsAsync(settings, isConnected);
-            var printLayouts = await _lexwareOfficeService.LoadPrintLayoutsAsync();
-            var postingCategories = await _lexwareOfficeService.LoadPostingCategoriesAsync();
-            var model = settings.ToSettingsModel<ConfigurationModel>();
-
-            model.ActiveStoreScopeConfiguration = storeScope;
-
-            model.DocumentFormatItems = await ToEnumItemsAsync((LexwareOfficeDocumentFormat)model.DocumentFormat);
-            model.DocumentSendModeItems = await ToEnumItemsAsync((LexwareOfficeDocumentSendMode)model.DocumentSendMode);
-            model.AccountingPostingItems = await ToEnumItemsAsync((AccountingPostingSet)model.AccountingPostingSet);
-
-            model.PrintLayoutItems = printLayouts
-                .Select(layout => new SelectListItem(
-                    layout.Default ? $"{layout.Name} (default)" : layout.Name,
-                    layout.Id))
-                .ToList();
-            AddMissingItem(model.PrintLayoutItems, model.PrintLayout);
-
-            model.PostingCategoryItems = postingCategories
-                .Where(category => string.Equals(category.Type, "INCOME", StringComparison.InvariantCultureIgnoreCase))
-                .OrderBy(category => category.GroupName)
-                .ThenBy(category => category.Name)
-                .Select(category => new SelectListItem(
-                    string.IsNullOrWhiteSpace(category.GroupName) || category.GroupName == category.Name
-                        ? category.Name
-                        : $"{category.GroupName} / {category.Name}",
-                    category.Id))
-                .ToList();
-
-            if (!settings.HasPostingCategoryId && Guid.TryParse(settings.PostingCategoryName, out var savedId))
-            {
-                settings.PostingCategoryId = savedId;
-            }
-
-            AddMissingItem(model.PostingCategoryItems, settings.PostingCategoryId.ToString());
-
-            foreach (var warning in warnings)
-            {
-                _notificationService.WarningNotification(warning);
-            }
-
-            return model;
-        }
-
         #endregion // Private methods
 
         #region Methods
@@ -241,7 +130,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Controllers
             var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
             var model = await PrepareConfigurationModelAsync(storeScope);
 
-            await CheckPluginStateAsync();
+            await CheckPendingMigrationsErrorsAsync();
 
             return View(GetViewPath("Configure"), model);
         }
@@ -256,7 +145,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Controllers
             }
 
             var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
-            var newApiKey = await SaveSettingsAsync(model, storeScope);
+            var newApiKey = await ValidateAndProcessConfigure(model, storeScope);
             await _testDataPlugin.RefreshRegisterAsync();
 
             _notificationService.SuccessNotification(
@@ -264,7 +153,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Controllers
 
             if (newApiKey)
             {
-                await CheckConnectionAsync(storeScope);
+                await TestConnectionAsync(storeScope);
             }
 
             return BackToConfiguration();
@@ -277,8 +166,8 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Controllers
         public async Task<IActionResult> TestConnection(ConfigurationModel model)
         {
             var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
-            await SaveSettingsAsync(model, storeScope);
-            await CheckConnectionAsync(storeScope);
+            await ValidateAndProcessConfigure(model, storeScope);
+            await TestConnectionAsync(storeScope);
 
             return BackToConfiguration();
         }

@@ -9,11 +9,11 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Data
         public override void MapEntity(CreateTableExpressionBuilder table)
         {
             table
-                .WithColumn(nameof(LexwareRefundSync.PaymentRefundId)).AsString(100).Nullable()
-                .WithColumn(nameof(LexwareRefundSync.RefundPaymentId)).AsString(100).Nullable()
-                .WithColumn(nameof(LexwareRefundSync.VoucherStatus)).AsString(50).Nullable()
+                .WithColumn(nameof(LexwareRefundSync.CreditNoteNumber)).AsString(100).Nullable()
+                .WithColumn(nameof(LexwareRefundSync.OrganizationId)).AsString(100).Nullable()
+                .WithColumn(nameof(LexwareRefundSync.CreditNoteStatus)).AsString(50).Nullable()
                 .WithColumn(nameof(LexwareRefundSync.CreditNoteId)).AsString(100).Nullable()
-                .WithColumn(nameof(LexwareRefundSync.ReversalAmount)).AsDecimal(18, 4);
+                .WithColumn(nameof(LexwareRefundSync.Amount)).AsDecimal(18, 4);
         }
     }
 }

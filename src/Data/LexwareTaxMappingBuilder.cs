@@ -12,10 +12,10 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Data
         public override void MapEntity(CreateTableExpressionBuilder table)
         {
             table
-                .WithColumn(nameof(LexwareTaxMapping.TaxRuleGroupKey)).AsString(50).Nullable()
-                .WithColumn(nameof(LexwareTaxMapping.TaxRate)).AsString(50).Nullable()
-                .WithColumn(nameof(LexwareTaxMapping.ExceptionProductSkus)).AsString(1000).Nullable()
-                .WithColumn(nameof(LexwareTaxMapping.RevenueAccountNumber)).AsString(100).Nullable();
+                .WithColumn(nameof(LexwareTaxMapping.TaxType)).AsString(50).Nullable()
+                .WithColumn(nameof(LexwareTaxMapping.TaxSubType)).AsString(50).Nullable()
+                .WithColumn(nameof(LexwareTaxMapping.TaxTypeNote)).AsString(1000).Nullable()
+                .WithColumn(nameof(LexwareTaxMapping.PostingCategoryId)).AsString(100).Nullable();
         }
     }
 }

@@ -987,6 +987,11 @@ public class LexwareHttpClient
     #region Properties
 
     /// <summary>
+    /// Specifies the prefix of the setting keys that hold the synchronization state of a Lexware organization
+    /// </summary>
+    public const string SettingsPrefix = "LexwareOfficeSettings.";
+
+    /// <summary>
     /// Serializer settings for Newtonsoft.Json.
     /// </summary>
     public static readonly JsonSerializerSettings SerializerSettings = new()

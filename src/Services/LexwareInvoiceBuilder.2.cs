@@ -53,7 +53,7 @@ public partial class LexwareInvoiceBuilder
         var domesticType = gross ? "gross" : "net";
 
         //a configured mapping rule has the highest priority
-        var mapping = await k.ResolveAsync(order.StoreId, taxAddress?.CountryId ?? 0, decision.IsBusiness);
+        var mapping = await _taxMappingService.ResolveAsync(order.StoreId, taxAddress?.CountryId ?? 0, decision.IsBusiness);
         decision.TaxTypeNote = string.IsNullOrWhiteSpace(mapping?.TaxTypeNote) ? null : mapping.TaxTypeNote.Trim();
         decision.PostingCategoryId = string.IsNullOrWhiteSpace(mapping?.PostingCategoryId) ? null : mapping.PostingCategoryId.Trim();
         if (!string.IsNullOrWhiteSpace(mapping?.TaxType))
@@ -168,7 +168,7 @@ public partial class LexwareInvoiceBuilder
 
             lines.Add(new LineDraft
             {
-                Name = name + " " + LexwareDocumentTexts.FormatRate(language, groups[i].Rate) + "%",
+                Name = name + " " + LexwareDocumentTexts.FormatRate(language, groups[i].Rate),
                 UnitName = flatRate,
                 AmountExclTax = -excl,
                 AmountInclTax = -incl,
@@ -255,7 +255,7 @@ public partial class LexwareInvoiceBuilder
     protected virtual async Task<(LexwareVoucherAddress? Address, string? BillingName)> PrepareAddressAsync(Order order,
         LexwareOfficeSettings settings)
     {
-        var address = await e.GetAddressByIdAsync(order.BillingAddressId);
+        var address = await _addressService.GetAddressByIdAsync(order.BillingAddressId);
         if (address == null)
         {
             return (null, null);

@@ -127,15 +127,15 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
         public virtual async Task<(LexwareContact Contact, string? Email)> PrepareContactAsync(
             Order order, LexwareOfficeSettings settings, LexwareInvoiceDraft draft)
         {
-            Address? billingAddress = await e.GetAddressByIdAsync(order.BillingAddressId);
+            Address? billingAddress = await _addressService.GetAddressByIdAsync(order.BillingAddressId);
             Address? shippingAddress = order.ShippingAddressId == null
                 ? null
-                : await e.GetAddressByIdAsync(order.ShippingAddressId.Value);
+                : await _addressService.GetAddressByIdAsync(order.ShippingAddressId.Value);
 
             string? email = billingAddress?.Email?.Trim();
             if (string.IsNullOrWhiteSpace(email))
             {
-                Customer? customer = await h.GetCustomerByIdAsync(order.CustomerId);
+                Customer? customer = await _customerService.GetCustomerByIdAsync(order.CustomerId);
                 email = customer?.Email?.Trim();
             }
 
@@ -147,10 +147,10 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                 firstName = null;
             }
 
-            LexwareContactAddress? billing = await CreateContactAddressAsync(billingAddress);
+            LexwareContactAddress? billing = await ToLexwareAddressAsync(billingAddress);
             LexwareContactAddress? shipping = shippingAddress != null &&
                 shippingAddress.Id != billingAddress?.Id
-                ? await CreateContactAddressAsync(shippingAddress)
+                ? await ToLexwareAddressAsync(shippingAddress)
                 : null;
 
             string? phone = Cut(billingAddress?.PhoneNumber, 30);

@@ -118,7 +118,7 @@ public partial class LexwareInvoiceBuilder
                 if (amount == 0) continue;
                 lines.Add(ToLineItem(new LineDraft
                 {
-                    Name = groups.Count > 1 ? title + " " + LexwareDocumentTexts.FormatRate(language, groups[index].Rate) + "%" : title,
+                    Name = groups.Count > 1 ? title + " " + LexwareDocumentTexts.FormatRate(language, groups[index].Rate) : title,
                     UnitName = LexwareDocumentTexts.Get(language, "pieceUnitName"),
                     AmountInclTax = amount,
                     AmountExclTax = decision.IsVatFree ? amount : Round2(amount * 100 / (100 + groups[index].Rate)),

@@ -27,7 +27,7 @@ public partial class LexwareInvoiceBuilder
       var draft = new LexwareInvoiceDraft
       {
          Language = settings.DocumentType == DocumentType.Invoice
-            ? await GetDocumentLanguageAsync(order, settings)
+            ? await GetDocumentLanguageAsync(settings, order)
             : BrandTokens.EmptyText
       };
 
@@ -60,7 +60,7 @@ public partial class LexwareInvoiceBuilder
          draft.Warnings.Add($"Für {BrandTokens.TaxTypeGross} muss das Lexware-Kundenprofil \"{BrandTokens.TaxTypeGross}\" verwenden. Nach der Einmalprüfung muss der Kunde deshalb mit der Kleinunternehmeroption angelegt werden.");
       }
 
-      var lines = await BuildLinesAsync(order, settings, decision, draft);
+      var lines = await BuildOrderLinesAsync(decision, order, draft, settings);
       if (!string.IsNullOrEmpty(draft.Error))
       {
          return draft;
@@ -90,6 +90,15 @@ public partial class LexwareInvoiceBuilder
       }
 
       var lexwareLines = lines.Select(line => ToLineItem(line, decision)).ToList();
+      for (var index = 0; index < lines.Count; index++)
+      {
+         if (lines[index].Candidate == null)
+            continue;
+
+         lines[index].Candidate.Line = lexwareLines[index];
+         draft.ArticleCandidates.Add(lines[index].Candidate);
+      }
+
       var difference = draft.ExpectedTotal - SimulateInvoiceTotal(lexwareLines, decision);
       if (Math.Abs(difference) > 1.00m)
       {

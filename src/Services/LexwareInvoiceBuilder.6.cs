@@ -25,7 +25,7 @@ public partial class LexwareInvoiceBuilder
     /// <param name="draft">Invoice draft that receives errors and warnings</param>
     /// <param name="settings">Plugin settings</param>
     /// <returns>Document lines</returns>
-    public async Task<List<LexwareInvoiceBuilder.LineDraft>> BuildOrderLinesAsync(LexwareInvoiceBuilder.TaxDecision decision, Order order, LexwareInvoiceDraft draft, LexwareOfficeSettings settings)
+    protected async Task<List<LexwareInvoiceBuilder.LineDraft>> BuildOrderLinesAsync(LexwareInvoiceBuilder.TaxDecision decision, Order order, LexwareInvoiceDraft draft, LexwareOfficeSettings settings)
     {
         string langId = draft.Language;
         string serviceUnitName = LexwareDocumentTexts.Get(langId, "3");
@@ -55,7 +55,7 @@ public partial class LexwareInvoiceBuilder
             }
             lineTotalExclTax += orderItem.PriceExclTax;
             lineTotalInclTax += orderItem.PriceInclTax;
-            (decimal rate, string rateError) = GetGermanTaxRate(orderItem.PriceExclTax, orderItem.PriceInclTax);
+            (decimal rate, string rateError) = GetLineRate(orderItem.PriceExclTax, orderItem.PriceInclTax, orderRates, decision);
             if (!string.IsNullOrEmpty(rateError))
             {
                 draft.Error = $"{product.Name}: {rateError}";
@@ -79,9 +79,9 @@ public partial class LexwareInvoiceBuilder
             lineDraft.Rate = rate;
             lineDraft.IsGoods = true;
             lines.Add(lineDraft);
-            if (settings.ItemSyncMode != LexwareItemSyncMode.Never && settings.DocumentType == LexwareDocumentType.Invoice)
+            if (settings.ItemSyncMode != ItemSyncMode.Disabled && settings.DocumentType == DocumentType.Invoice)
             {
-                string? orderArticleNumber = await GetArticleNumberAsync(settings, product, orderItem.AttributesXml);
+                string? orderArticleNumber = await GetProductPositionTextAsync(settings, product, orderItem.AttributesXml);
                 if (string.IsNullOrWhiteSpace(orderArticleNumber))
                 {
                     draft.Warnings.Add(
@@ -113,7 +113,7 @@ public partial class LexwareInvoiceBuilder
         // Rounding differences between the line totals and the subtotal below 0.01 must not add a zero line to the document
         if (LexwareInvoiceBuilder.Round2(remainderExclTax) != 0m || LexwareInvoiceBuilder.Round2(remainderInclTax) != 0m)
         {
-            (decimal remainderRate, string remainderError) = GetGermanTaxRate(remainderExclTax, remainderInclTax);
+            (decimal remainderRate, string remainderError) = GetLineRate(remainderExclTax, remainderInclTax, orderRates, decision);
             if (!string.IsNullOrEmpty(remainderError))
             {
                 draft.Error = $"{LexwareDocumentTexts.Get(langId, "7")}: {remainderError}";
@@ -137,7 +137,7 @@ public partial class LexwareInvoiceBuilder
         if (order.OrderShippingExclTax != 0m || order.OrderShippingInclTax != 0m)
         {
             (decimal shippingRate, string shippingError) =
-                GetGermanTaxRate(order.OrderShippingExclTax, order.OrderShippingInclTax);
+                GetLineRate(order.OrderShippingExclTax, order.OrderShippingInclTax, orderRates, decision);
             if (!string.IsNullOrEmpty(shippingError))
             {
                 draft.Error = $"{LexwareDocumentTexts.Get(langId, "32")}: {shippingError}";
@@ -157,8 +157,8 @@ public partial class LexwareInvoiceBuilder
         }
         if (order.PaymentMethodAdditionalFeeExclTax != 0m || order.PaymentMethodAdditionalFeeInclTax != 0m)
         {
-            (decimal paymentFeeRate, string paymentFeeError) = GetGermanTaxRate(order.PaymentMethodAdditionalFeeExclTax,
-                order.PaymentMethodAdditionalFeeInclTax);
+            (decimal paymentFeeRate, string paymentFeeError) = GetLineRate(order.PaymentMethodAdditionalFeeExclTax,
+                order.PaymentMethodAdditionalFeeInclTax, orderRates, decision);
             if (!string.IsNullOrEmpty(paymentFeeError))
             {
                 draft.Error = $"{LexwareDocumentTexts.Get(langId, "27")}: {paymentFeeError}";

@@ -24,6 +24,27 @@ public partial class LexwareInvoiceBuilder
     private readonly Nop.Services.Shipping.IShipmentService _shipmentService;
     private readonly Nop.Core.Domain.Tax.TaxSettings _taxSettings;
 
+    /// <summary>
+    /// Matches line breaks and the tags that end or start a block, which become a new line in plain text
+    /// </summary>
+    private static readonly System.Text.RegularExpressions.Regex a = new(@"<\s*br\s*/?\s*>|<\s*/?\s*(p|div|li|ul|ol|tr|table|h[1-6])\b[^>]*>",
+        System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Compiled);
+
+    /// <summary>
+    /// Matches the remaining tags, which are removed from plain text
+    /// </summary>
+    private static readonly System.Text.RegularExpressions.Regex b = new(@"<[^>]*>",
+        System.Text.RegularExpressions.RegexOptions.Compiled);
+
+    /// <summary>
+    /// EU member states other than Germany (upper-case ISO codes)
+    /// </summary>
+    private static readonly HashSet<string> c = new(StringComparer.InvariantCultureIgnoreCase)
+    {
+        "AT", "BE", "BG", "CY", "CZ", "DK", "EE", "ES", "FI", "FR", "GR", "HR", "HU", "IE",
+        "IT", "LT", "LU", "LV", "MT", "NL", "PL", "PT", "RO", "SE", "SI", "SK"
+    };
+
     protected static decimal Round2(decimal value) => Math.Round(value, 2, MidpointRounding.AwayFromZero);
     protected static decimal Round4(decimal value) => Math.Round(value, 4, MidpointRounding.AwayFromZero);
 
@@ -139,33 +160,6 @@ public partial class LexwareInvoiceBuilder
     {
         var currency = await _currencyService.GetCurrencyByIdAsync(_currencySettings.PrimaryStoreCurrencyId);
         return currency?.CurrencyCode?.Trim().ToUpperInvariant();
-    }
-
-    public virtual async Task<string?> GetArticleNumberAsync(LexwareOfficeSettings settings, Nop.Core.Domain.Catalog.Product product, string? attributesXml)
-    {
-        var template = string.IsNullOrWhiteSpace(settings.ArticleNumberTemplate) ? "{SKU}" : settings.ArticleNumberTemplate;
-        var result = template
-            .Replace("{GTIN}", product.Gtin ?? string.Empty, StringComparison.InvariantCultureIgnoreCase)
-            .Replace("{ManufacturerPartNumber}", product.ManufacturerPartNumber ?? string.Empty, StringComparison.InvariantCultureIgnoreCase)
-            .Replace("{SKU}", product.Sku ?? string.Empty, StringComparison.InvariantCultureIgnoreCase);
-
-        if (result.Contains("{CogsCode}", StringComparison.InvariantCultureIgnoreCase))
-        {
-            var cogsCode = await _localizationService.GetResourceAsync("Plugins.Misc.LexwareOffice.InvoiceNumber.Variable.CogsCode");
-            result = result.Replace("{CogsCode}", cogsCode, StringComparison.InvariantCultureIgnoreCase);
-        }
-        if (result.Contains("{AttributeCombinationBarcode}", StringComparison.InvariantCultureIgnoreCase) || result.Contains("{AttributeCombinationSKU}", StringComparison.InvariantCultureIgnoreCase))
-        {
-            var attribute = attributesXml?.Split([ "ProductAttribute", "Code=\"" ], StringSplitOptions.RemoveEmptyEntries).Skip(1).FirstOrDefault()?.Split('"').FirstOrDefault() ?? "000";
-
-            if (result.Contains("{AttributeCombinationSKU}"))
-                result = result.Replace("{AttributeCombinationSKU}", $"{product.Sku}-{attribute}", StringComparison.InvariantCultureIgnoreCase);
-
-            if (result.Contains("{AttributeCombinationBarcode}"))
-                result = result.Replace("{AttributeCombinationBarcode}", $"{product.Gtin}{attribute}", StringComparison.InvariantCultureIgnoreCase);
-        }
-
-        return string.IsNullOrWhiteSpace(result) ? null : result.Trim();
     }
 
     public virtual DateTime GetDocumentDate(Nop.Core.Domain.Orders.Order order, LexwareOfficeSettings settings)

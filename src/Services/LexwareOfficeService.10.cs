@@ -112,7 +112,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
                           || !_orderProcessingService.CanMarkOrderAsPaid(order))
             return false;
 
-        var paymentResponse = await _httpClient.GetPaymentAsync(connection, record.InvoiceId);
+        var paymentResponse = await _lexwareHttpClient.GetPaymentAsync(connection, record.InvoiceId);
         if (!paymentResponse.IsSuccess)
         {
             await _logService.LogAsync(settings, record.StoreId, LexwareLogType.Webhook, LexwareLogLevel.Information,
@@ -128,7 +128,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         if (!hasRealPayment || writtenOff)
         {
             record.MarkedPaidOnUtc = DateTime.UtcNow;
-            await _recordService.UpdateAsync(record);
+            await _orderSyncService.UpdateAsync(record);
             await _logService.LogAsync(settings, record.StoreId, LexwareLogType.Webhook, LexwareLogLevel.Information,
                 writtenOff
                     ? $"Invoice {record.InvoiceNumber} for order #{order.CustomOrderNumber} was written off in Lexware Office - not marking the order as paid."
@@ -140,14 +140,14 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         await _orderProcessingService.MarkOrderAsPaidAsync(order);
 
         record.MarkedPaidOnUtc = DateTime.UtcNow;
-        await _recordService.UpdateAsync(record);
+        await _orderSyncService.UpdateAsync(record);
 
         var paidDate = LexwareHttpClient.ParseDateTime(paymentResponse.Data?.PaidDate);
         await _logService.LogAsync(settings, record.StoreId, LexwareLogType.Webhook, LexwareLogLevel.Verbose,
             $"Order #{order.CustomOrderNumber} marked as paid from invoice {record.InvoiceNumber}{(paidDate == null ? string.Empty : $" (paid on {paidDate:yyyy-MM-dd})")}.",
             paymentResponse.FormatDetails(), order.Id);
 
-        await AddOrderNoteAsync(order.Id, $"Lexware Office: invoice {record.InvoiceNumber} was paid (detected via API).", onlyOnce: false);
+        await AddOrderNoteAsync(order.Id, $"Lexware Office: invoice {record.InvoiceNumber} was paid (detected via API).");
         return true;
     }
 
@@ -162,7 +162,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         var markedPaid = 0;
         var stalePaidOn = DateTime.UtcNow.AddDays(-7);
 
-        foreach (var record in await _recordService.GetPaidNotMarkedAsync(storeId, stalePaidOn, 20))
+        foreach (var record in await _orderSyncService.GetPaidNotMarkedAsync(storeId, stalePaidOn, 20))
         {
             if (await TryMarkOrderPaidAsync(record, settings, connection))
                 markedPaid++;
@@ -232,7 +232,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
             record.DocumentStatus = LexwareDocumentStatus.Pending;
         }
 
-        await _recordService.UpdateAsync(record);
+        await _orderSyncService.UpdateAsync(record);
 
         if (finalized)
         {
@@ -258,9 +258,9 @@ public partial class LexwareOfficeService : ILexwareOfficeService
     /// </summary>
     /// <param name="orderId">Order identifier</param>
     /// <returns>The current sync record, and a message when the status couldn't be re-checked; otherwise <c>null</c> as message</returns>
-    public virtual async Task<(LexwareOrderSync Record, string Node)> RefreshStatusManuallyAsync(int orderId)
+    public virtual async Task<(LexwareOrderSync Sync, string Info)> RefreshStatusManuallyAsync(int orderId)
     {
-        var record = await _recordService.GetByOrderIdAsync(orderId);
+        var record = await _orderSyncService.GetByOrderIdAsync(orderId);
         if (record == null || string.IsNullOrWhiteSpace(record.InvoiceId))
             return (record, "No Lexware Office invoice for this order - nothing to check");
 
@@ -275,7 +275,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         decimal? total;
         if (record.DocumentType == DocumentType.SalesVoucher)
         {
-            var voucherResponse = await _httpClient.GetVoucherAsync(connection, record.InvoiceId);
+            var voucherResponse = await _lexwareHttpClient.GetVoucherAsync(connection, record.InvoiceId);
             if (!voucherResponse.IsSuccess || voucherResponse.Data == null)
                 return (record, voucherResponse.Error ?? "Couldn't read the document from Lexware Office");
 
@@ -285,7 +285,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         }
         else
         {
-            var response = await _httpClient.GetInvoiceAsync(connection, record.InvoiceId);
+            var response = await _lexwareHttpClient.GetInvoiceAsync(connection, record.InvoiceId);
             if (!response.IsSuccess || response.Data == null)
                 return (record, response.Error ?? "Couldn't read the invoice from Lexware Office");
 

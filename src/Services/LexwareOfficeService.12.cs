@@ -25,7 +25,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         var lastRunDate = today;
         var lastEntryCount = 0;
         if (storedSegments.Length == 2
-            && TryParseStoredDate(storedSegments[0], out var parsedDate)
+            && TryParseDate(storedSegments[0], out var parsedDate)
             && int.TryParse(storedSegments[1], out var parsedEntryCount)
             && parsedEntryCount >= 0)
         {
@@ -34,7 +34,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         }
         else
         {
-            lastRunDate = TryParseStoredDate(storedSegments[0], out var fallbackDate) ? fallbackDate.AddDays(-1) : today.AddDays(-30);
+            lastRunDate = TryParseDate(storedSegments[0], out var fallbackDate) ? fallbackDate.AddDays(-1) : today.AddDays(-30);
         }
 
         var settingsByStore = new Dictionary<int, LexwareOfficeSettings>();
@@ -72,7 +72,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
                     return response.Error;
                 }
 
-                await _lexwareLogService.LogAsync(await GetSettingsAsync(connection.StoreId), connection.StoreId, LexwareLogType.PaymentStatus, LexwareLogLevel.Error, $"Lexware payment status synchronization failed: {response.Error}", response.FormatDetails());
+                await _logService.LogAsync(await GetSettingsAsync(connection.StoreId), connection.StoreId, LexwareLogType.PaymentStatus, LexwareLogLevel.Error, $"Lexware payment status synchronization failed: {response.Error}", response.FormatDetails());
                 return null;
             }
 
@@ -84,7 +84,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
                     .Where(item => !string.IsNullOrWhiteSpace(item.Id))
                     .GroupBy(item => item.Id)
                     .ToDictionary(group => group.Key, group => group.Last());
-                foreach (var sync in await _lexwareSyncService.GetByInvoiceIdsAsync(invoiceIds))
+                foreach (var sync in await _orderSyncService.GetByInvoiceIdsAsync(invoiceIds))
                 {
                     if (!itemsById.TryGetValue(sync.InvoiceId, out var item))
                     {
@@ -103,7 +103,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
                     }
                 }
 
-                foreach (var sync in await _lexwareSyncService.GetRefundsByCreditNoteIdsAsync(invoiceIds))
+                foreach (var sync in await _orderSyncService.GetRefundsByCreditNoteIdsAsync(invoiceIds))
                 {
                     if (!itemsById.TryGetValue(sync.CreditNoteId, out var item))
                     {
@@ -123,7 +123,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
                         sync.CreditNoteNumber = Nop.Core.CommonHelper.EnsureMaximumLength(item.VoucherNumber, 100);
                     }
 
-                    await _lexwareSyncService.UpdateRefundAsync(sync);
+                    await _orderSyncService.UpdateRefundAsync(sync);
                 }
             }
 

@@ -10,7 +10,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
     /// Disconnects from the Lexware Office API by removing the stored connection settings.
     /// </summary>
     /// <returns>Whether the disconnect was successful and an error message otherwise.</returns>
-    public async Task<(bool Success, string ErrorMessage)> DisconnectAsync(int storeScope)
+    public async Task<(bool Success, string ErrorText)> DisconnectAsync(int storeScope)
     {
         //Load settings
         var settings = await _settingService.LoadSettingAsync<LexwareOfficeSettings>(storeScope);
@@ -24,7 +24,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         {
             settings.ApiKey = string.Empty;
             await _settingService.SaveSettingAsync(settings, settings => settings.ApiKey, 0, false);
-            await SaveProfileAsync();
+            await ConnectAsync(0, null);
         }
         else
         {
@@ -44,7 +44,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         await ClearCacheAsync();
 
         //Log the disconnect action
-        await _lexwareLogService.LogAsync(settings, storeScope, LexwareLogType.Connection, LexwareLogLevel.Success,
+        await _logService.LogAsync(settings, storeScope, LexwareLogType.Connection, LexwareLogLevel.Success,
             storeScope == 0 ? "Disconnected from Lexware Office API" : "Disconnected from Lexware Office API for store scope. Global connection details remain unchanged.");
 
         return (true, null);

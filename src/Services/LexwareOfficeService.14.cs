@@ -31,7 +31,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
 {
     public partial class LexwareOfficeService : ILexwareOfficeService
     {
-        public async Task<(LexwareOrderSync Record, LexwareUploadResult Result)> SyncOrderByIdAsync(int orderId)
+        public async Task<(LexwareOrderSync Sync, LexwareUploadResult Result)> ExportOrderManuallyAsync(int orderId)
         {
             var order = await _orderService.GetOrderByIdAsync(orderId);
             if (order == null || order.Deleted)
@@ -65,7 +65,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                     return (null, ErrorResult($"Order #{orderId} not found"));
                 }
 
-                var record = await _syncRepository.GetOrCreateAsync(order, LexwareSyncStatus.Pending, UploadSource.Manual);
+                var record = await _orderSyncService.GetOrCreateAsync(order, LexwareSyncStatus.Pending, UploadSource.Manual);
 
                 if (record.Status == LexwareSyncStatus.Uploaded && !string.IsNullOrWhiteSpace(record.InvoiceId))
                 {

@@ -14,7 +14,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         DocumentLookup result = new DocumentLookup();
         if (isVoucher)
         {
-            LexwareResponse<LexwarePage<LexwareVoucherListItem>> numberResponse = await this.w.GetVoucherListAsync(connection, "", "", [
+            LexwareResponse<LexwarePage<LexwareVoucherListItem>> numberResponse = await this._lexwareHttpClient.GetVoucherListAsync(connection, "", "", [
                 new KeyValuePair<string, string>("", voucherNumber.Replace("", "").Replace("", "").Replace("", ""))
             ], 0);
             if (!numberResponse.IsSuccess)
@@ -35,7 +35,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         bool complete = false;
         for (int page = 0; page < MaxLookupPages; page++)
         {
-            LexwareResponse<LexwarePage<LexwareVoucherListItem>> listResponse = await this.w.GetVoucherListAsync(connection, "", "", [
+            LexwareResponse<LexwarePage<LexwareVoucherListItem>> listResponse = await this._lexwareHttpClient.GetVoucherListAsync(connection, "", "", [
                 new KeyValuePair<string, string>("voucherDateFrom", LexwareHttpClient.FormatDate(LexwareHttpClient.ToGermanDate(windowFromUtc))),
                 new KeyValuePair<string, string>("voucherDateTo", LexwareHttpClient.FormatDate(LexwareHttpClient.ToGermanDate(windowToUtc))),
                 new KeyValuePair<string, string>("", "")
@@ -58,7 +58,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         string normalizedIntroduction = NormalizeText(introduction);
         foreach (string candidateId in ownCandidates)
         {
-            LexwareResponse<LexwareSalesVoucher> creditNote = await this.w.GetCreditNoteAsync(connection, candidateId);
+            LexwareResponse<LexwareSalesVoucher> creditNote = await this._lexwareHttpClient.GetCreditNoteAsync(connection, candidateId);
             if (!creditNote.IsSuccess)
                 return result.Fail(creditNote);
             if (string.Equals(NormalizeText(creditNote.Data?.Introduction), normalizedIntroduction, StringComparison.InvariantCulture))

@@ -6,7 +6,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services;
 
 public partial class LexwareOfficeService : ILexwareOfficeService
 {
-    public virtual async Task<DocumentLookup> FindExistingDocumentAsync(LexwareInvoiceDraft draft, LexwareOfficeSettings settings, LexwareConnection connection, LexwareOrderSync record, string? contactId)
+    protected virtual async Task<DocumentLookup> FindExistingDocumentAsync(LexwareInvoiceDraft draft, LexwareOfficeSettings settings, LexwareConnection connection, LexwareOrderSync record, string? contactId)
     {
         DocumentLookup result = new DocumentLookup();
         if (settings.DocumentType == DocumentType.SalesVoucher)
@@ -31,7 +31,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
             {
                 List<LexwareVoucherListItem> items = response.Data?.Content?.Where(delegate (LexwareVoucherListItem item)
                 {
-                    if (string.Equals(item.Id, record.LexwareVoucherId, StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals(item.Id, record.InvoiceId, StringComparison.OrdinalIgnoreCase))
                     {
                         return false;
                     }
@@ -71,7 +71,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
                         return result;
                     }
                     List<LexwareVoucherListItem> list = response2.Data?.Content ?? new List<LexwareVoucherListItem>();
-                    items2.AddRange(list.Where((LexwareVoucherListItem item) => !string.Equals(item.Id, record.LexwareVoucherId, StringComparison.OrdinalIgnoreCase)));
+                    items2.AddRange(list.Where((LexwareVoucherListItem item) => !string.Equals(item.Id, record.InvoiceId, StringComparison.OrdinalIgnoreCase)));
                     LexwarePage<LexwareVoucherListItem>? data = response2.Data;
                     bool isLast = data == null || data.Last != false;
                     if (isLast || !list.Any())

@@ -32,7 +32,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
             }
             else
             {
-                var response = await _lexwareClient.FindArticlesAsync(connection, group.Key);
+                var response = await _lexwareHttpClient.FindArticlesAsync(connection, group.Key);
                 if (!response.IsSuccess)
                 {
                     draft.Warnings.Add($"Artikel {group.Key}: Lexware-Artikelsuche ist fehlgeschlagen: {response.Error}");
@@ -60,17 +60,17 @@ public partial class LexwareOfficeService : ILexwareOfficeService
                         UnitName = firstCandidate.Line.UnitName,
                         Price = new LexwareArticlePrice
                         {
-                            NetPrice = taxType ? null : firstCandidate.NetPrice,
-                            GrossPrice = taxType ? firstCandidate.GrossPrice : null,
+                            NetPrice = taxType ? firstCandidate.NetPrice : null,
+                            GrossPrice = taxType ? null : firstCandidate.GrossPrice,
                             LeadingPrice = taxType ? LeadingPrice.Net : LeadingPrice.Gross,
                             TaxRate = firstCandidate.TaxRate
                         }
                     };
-                    var createResponse = await _lexwareClient.CreateArticleAsync(connection, article2);
+                    var createResponse = await _lexwareHttpClient.CreateArticleAsync(connection, article2);
                     if (!createResponse.IsSuccess || string.IsNullOrWhiteSpace(createResponse.Data?.Id))
                     {
                         draft.Warnings.Add($"Artikel {group.Key}: Lexware-Artikel konnte nicht angelegt werden: {createResponse.Error}");
-                        await _lexwareLogService.LogAsync(settings, order.StoreId, LexwareLogType.Item, LexwareLogLevel.Error,
+                        await _logService.LogAsync(settings, order.StoreId, LexwareLogType.Item, LexwareLogLevel.Error,
                             $"Artikel {group.Key} / Bestellung {order.CustomOrderNumber}: Anlegen fehlgeschlagen: {createResponse.Error}",
                             createResponse.FormatDetails(), order.Id, group.Key);
                         continue;
@@ -78,7 +78,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
 
                     articleId = createResponse.Data.Id;
                     articleType = firstCandidate.Type;
-                    await _lexwareLogService.LogAsync(settings, order.StoreId, LexwareLogType.Item, LexwareLogLevel.Success,
+                    await _logService.LogAsync(settings, order.StoreId, LexwareLogType.Item, LexwareLogLevel.Success,
                         $"Artikel {group.Key} wurde beim Lexware-Mapping neu angelegt, Bestellung {order.CustomOrderNumber}",
                         createResponse.FormatDetails(), order.Id, group.Key);
                 }

@@ -39,9 +39,9 @@ public partial class LexwareOfficeService : ILexwareOfficeService
     /// <param name="draft">Prepared invoice draft</param>
     /// <param name="connection">Lexware connection</param>
     /// <returns>Outcome with the Lexware contact id, or an error</returns>
-    public async Task<ContactOutcome> ResolveContactAsync(Order order, LexwareOfficeSettings settings, LexwareInvoiceDraft draft, LexwareConnection connection)
+    protected async Task<ContactOutcome> ResolveContactAsync(Order order, LexwareOfficeSettings settings, LexwareInvoiceDraft draft, LexwareConnection connection)
     {
-        var (prepared, email) = await _mapper.PrepareContactAsync(order, settings, draft);
+        var (prepared, email) = await _invoiceBuilder.PrepareContactAsync(order, settings, draft);
         var kind = draft.RequiresCompanyContact
             ? YellowContact
             : draft.RequiresTaxFreeContact
@@ -49,7 +49,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
                 : prepared.Company != null ? CompanyContact : PrivateContact;
 
         var outcome = new ContactOutcome();
-        var vatId = NormalizeVatId(prepared.Company?.VatRegistrationId);
+        var vatId = NormalizeKey(prepared.Company?.VatRegistrationId);
         CacheKey cacheKey = null;
 
         if (!string.IsNullOrWhiteSpace(email))
@@ -68,7 +68,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
 
             if (email.Length >= 3)
             {
-                var found = await _lexwareClient.FindContactsByEmailAsync(connection, email);
+                var found = await _lexwareHttpClient.FindContactsByEmailAsync(connection, email);
 
                 if (!found.IsSuccess)
                 {
@@ -81,7 +81,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
 
                 var existing = found.Data?.Content?
                     .Where(contact => contact.Roles?.Customer?.Tags?.Contains(Tag) == true)
-                    .OrderBy(contact => contact.Archived ? 1 : 0)
+                    .OrderBy(contact => contact.Archived == true ? 1 : 0)
                     .FirstOrDefault();
 
                 if (existing != null)
@@ -93,7 +93,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
             }
         }
 
-        var created = await _lexwareClient.CreateContactAsync(connection, prepared);
+        var created = await _lexwareHttpClient.CreateContactAsync(connection, prepared);
         if (created.IsSuccess && !string.IsNullOrWhiteSpace(created.Data?.Id))
         {
             outcome.ContactId = created.Data.Id;

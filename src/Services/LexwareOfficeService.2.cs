@@ -10,16 +10,16 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services;
 
 public partial class LexwareOfficeService : ILexwareOfficeService
 {
-    public virtual async Task<(byte[] Content, string FileName, string ErrorMessage)> GetInvoicePdfAsync(int orderId)
+    public virtual async Task<(byte[] Bytes, string FileName, string Error)> GetInvoicePdfAsync(int orderId)
     {
-        var record = await j.GetByOrderIdAsync(orderId);
+        var record = await _orderSyncService.GetByOrderIdAsync(orderId);
         if (record == null || string.IsNullOrWhiteSpace(record.InvoiceId))
             return (null, null, Str.a("", 57795));
 
         if (record.DocumentType != DocumentType.Invoice)
             return (null, null, Str.a("", 59857));
 
-        var settings = await s.LoadSettingAsync<LexwareOfficeSettings>(record.StoreId);
+        var settings = await _settingService.LoadSettingAsync<LexwareOfficeSettings>(record.StoreId);
         if (string.IsNullOrWhiteSpace(settings.ApiKey))
             return (null, null, Str.a("", 63685));
 
@@ -30,31 +30,31 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         return (content, fileName, errorMessage);
     }
 
-    public virtual async Task<(byte[] Content, string FileName, string ErrorMessage)> GetCreditNotePdfAsync(int refundId)
+    public virtual async Task<(byte[] Bytes, string FileName, string Error)> GetCreditNotePdfAsync(int refundId)
     {
-        var refund = await j.GetRefundByIdAsync(refundId);
+        var refund = await _orderSyncService.GetRefundByIdAsync(refundId);
         if (refund == null || string.IsNullOrWhiteSpace(refund.CreditNoteId))
             return (null, null, Str.a("", 61754));
 
-        var record = await j.GetByOrderIdAsync(refund.OrderId);
+        var record = await _orderSyncService.GetByOrderIdAsync(refund.OrderId);
         if (record?.DocumentType == DocumentType.SalesVoucher)
             return (null, null, Str.a("", 59013));
 
-        var settings = await s.LoadSettingAsync<LexwareOfficeSettings>(refund.StoreId);
+        var settings = await _settingService.LoadSettingAsync<LexwareOfficeSettings>(refund.StoreId);
         var fileName = GetPdfFileName(Str.a("", 59521), refund.CreditNoteNumber, refund.OrderId);
         var path = GetPdfPath(refund.CreditNoteId, fileName);
-        if (o.FileExists(path))
+        if (_nopFileProvider.FileExists(path))
         {
-            var cached = await o.ReadAllBytesAsync(path);
+            var cached = await _nopFileProvider.ReadAllBytesAsync(path);
             return (cached, fileName, null);
         }
 
         var connection = CreateConnection(settings, refund.StoreId);
-        var (download, content, _) = await w.DownloadCreditNotePdfAsync(connection, refund.CreditNoteId);
+        var (download, content, _) = await _lexwareHttpClient.DownloadCreditNotePdfAsync(connection, refund.CreditNoteId);
         if (!download.IsSuccess || content == null || content.Length == 0)
             return (null, null, download.Error ?? Str.a("", 58231));
 
-        await o.WriteAllBytesAsync(path, content);
+        await _nopFileProvider.WriteAllBytesAsync(path, content);
         return (content, fileName, null);
     }
 

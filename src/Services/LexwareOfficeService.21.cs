@@ -10,9 +10,9 @@ public partial class LexwareOfficeService : ILexwareOfficeService
     /// Sends the document of a single order's uploaded invoice. Manual runs use the store's shared run
     /// window, so a busy store returns an error.
     /// </summary>
-    public async Task<(LexwareOrderSync syncRecord, string error)> SendOrderAsync(int orderId) {
+    public async Task<(LexwareOrderSync Sync, string Error)> SendDocumentManuallyAsync(int orderId) {
 
-        var syncRecord = await _lexwareService.GetByOrderIdAsync(orderId);
+        var syncRecord = await _orderSyncService.GetByOrderIdAsync(orderId);
         if (syncRecord == null || syncRecord.Status != LexwareSyncStatus.Uploaded || string.IsNullOrWhiteSpace(syncRecord.InvoiceId))
             return (syncRecord, "Plugins.MelveVo.Misc.LexwareOffice.Order.NoSyncRecord");
         if (syncRecord.DocumentType != DocumentType.Invoice)
@@ -32,11 +32,11 @@ public partial class LexwareOfficeService : ILexwareOfficeService
             return (syncRecord, "Plugins.MelveVo.Misc.LexwareOffice.Manual.AlreadyRunning");
         try {
             // Re-read inside the window: an API sweep may have changed this order meanwhile.
-            syncRecord = await _lexwareService.GetByOrderIdAsync(orderId);
+            syncRecord = await _orderSyncService.GetByOrderIdAsync(orderId);
             if (syncRecord == null || syncRecord.Status != LexwareSyncStatus.Uploaded || string.IsNullOrWhiteSpace(syncRecord.InvoiceId))
                 return (syncRecord, "Plugins.MelveVo.Misc.LexwareOffice.Order.NoSyncRecord");
 
-            var (ok, _, error) = await SendDocumentAsync(syncRecord, null, settings, CreateConnection(settings, syncRecord.StoreId), true);
+            var (ok, _, error) = await ProcessSyncRecordAsync(syncRecord, settings, CreateConnection(settings, syncRecord.StoreId), null, true);
 
             return (syncRecord, !ok || !string.IsNullOrEmpty(error)
                 ? error ?? "Plugins.MelveVo.Misc.LexwareOffice.Sync.Unexpected"
@@ -50,8 +50,8 @@ public partial class LexwareOfficeService : ILexwareOfficeService
     /// <summary>
     /// Manually syncs a single refund. Busy store returns an error.
     /// </summary>
-    public async Task<(LexwareRefundSync refundSync, string error)> SendRefundAsync(int refundId) {
-        var refundSync = await _lexwareService.GetRefundByIdAsync(refundId);
+    public async Task<(LexwareRefundSync Refund, string Error)> SendRefundManuallyAsync(int refundId) {
+        var refundSync = await _orderSyncService.GetRefundByIdAsync(refundId);
         if (refundSync == null)
             return (null, "Plugins.MelveVo.Misc.LexwareOffice.Refund.NotFound");
         if (refundSync.Status == LexwareRefundStatus.Created)
@@ -70,7 +70,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
             return (refundSync, "Plugins.MelveVo.Misc.LexwareOffice.Manual.AlreadyRunning");
         try {
             // Re-read inside the window: the API sweep may have uploaded this refund while we were waiting.
-            refundSync = await _lexwareService.GetRefundByIdAsync(refundId);
+            refundSync = await _orderSyncService.GetRefundByIdAsync(refundId);
             if (refundSync == null)
                 return (null, "Plugins.MelveVo.Misc.LexwareOffice.Refund.NotFound");
             if (refundSync.Status == LexwareRefundStatus.Created)

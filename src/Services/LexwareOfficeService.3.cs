@@ -20,7 +20,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
 			{
 				return ids;
 			}
-			IList<LexwareOrderSync> rows = await j.GetByInvoiceIdsAsync(ids.ToArray());
+			IList<LexwareOrderSync> rows = await _orderSyncService.GetByInvoiceIdsAsync(ids.ToArray());
 			HashSet<string> owned = (from record in (IEnumerable<LexwareOrderSync>)rows
 				where record.OrderId != orderId
 				select record.InvoiceId).ToHashSet(StringComparer.InvariantCultureIgnoreCase);
@@ -33,21 +33,21 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
 		{
 			try
 			{
-				Language orderLanguage = await h.GetLanguageByIdAsync(order.CustomerLanguageId);
+				Language orderLanguage = await _languageService.GetLanguageByIdAsync(order.CustomerLanguageId);
 				await using MemoryStream stream = new MemoryStream();
-				await r.PrintOrderToPdfAsync(stream, order, orderLanguage);
+				await _pdfService.PrintOrderToPdfAsync(stream, order, orderLanguage);
 				byte[] pdf = stream.ToArray();
 				if (pdf.Length > 5242880)
 				{
 					return "Order PDF is larger than 5 MB and was not attached to Lexware voucher " + voucherNumber + ".";
 				}
 				string filename = string.Concat((voucherNumber ?? order.CustomOrderNumber).Split(Path.GetInvalidFileNameChars())) + ".pdf";
-				LexwareResponse<LexwareFileUpload> response = await w.UploadVoucherFileAsync(connection, voucherId, pdf, filename);
+				LexwareResponse<LexwareFileUpload> response = await _lexwareHttpClient.UploadVoucherFileAsync(connection, voucherId, pdf, filename);
 				if (response.IsSuccess)
 				{
 					return null;
 				}
-				await i.LogAsync(settings, order.StoreId, LexwareLogType.OrderUpload, LexwareLogLevel.Warning, "PDF for order " + order.CustomOrderNumber + ", voucher " + voucherNumber + " could not be uploaded: " + response.Error, response.FormatDetails(), order.Id);
+				await _logService.LogAsync(settings, order.StoreId, LexwareLogType.OrderUpload, LexwareLogLevel.Warning, "PDF for order " + order.CustomOrderNumber + ", voucher " + voucherNumber + " could not be uploaded: " + response.Error, response.FormatDetails(), order.Id);
 				return "PDF could not be uploaded to Lexware: " + response.Error;
 			}
 			catch (Exception ex)
@@ -86,7 +86,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
 				record.InvoiceTotal = draft.Voucher.TotalGrossAmount ?? draft.ExpectedTotal;
 				record.PaymentStatus = LexwarePaymentStatus.Open;
 				record.DocumentStatus = LexwareDocumentStatus.None;
-				await j.UpdateAsync(record);
+				await _orderSyncService.UpdateAsync(record);
 				if (settings.AttachPdfToVoucher && !alreadyExisted)
 				{
 					string pdfWarning = await AttachOrderPdfAsync(order, settings, connection, documentId, record.InvoiceNumber);
@@ -101,7 +101,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
 				record.ContactId = draft.Invoice.Address?.ContactId;
 				record.InvoiceStatus = (settings.FinalizeInvoices ? "open" : "draft");
 				record.InvoiceTotal = draft.ExpectedTotal;
-				var resourceResponse = await w.GetInvoiceAsync(connection, documentId);
+				var resourceResponse = await _lexwareHttpClient.GetInvoiceAsync(connection, documentId);
 				if (resourceResponse.IsSuccess && resourceResponse.Data != null)
 				{
 					var invoice = resourceResponse.Data;
@@ -126,13 +126,13 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
 				}
 				record.PaymentStatus = ToPaymentStatus(record.InvoiceStatus);
 				record.DocumentStatus = ((settings.SendInvoiceEmail || settings.AddInvoiceToOrderNotes) ? LexwareDocumentStatus.PendingOrder : LexwareDocumentStatus.None);
-				await j.UpdateAsync(record);
+				await _orderSyncService.UpdateAsync(record);
 			}
 			string kind = ((settings.DocumentType == DocumentType.SalesVoucher) ? "sales voucher" : "invoice");
 			string number = (string.IsNullOrWhiteSpace(record.InvoiceNumber) ? ("Lexware " + record.InvoiceStatus + " document") : record.InvoiceNumber);
 			LexwareUploadResult result = new LexwareUploadResult
 			{
-				Outcome = (alreadyExisted ? LexwareUploadResult.UploadOutcome.AlreadyExisted : LexwareUploadResult.UploadOutcome.Uploaded),
+				Outcome = (alreadyExisted ? LexwareUploadResult.UploadOutcome.AlreadyUploaded : LexwareUploadResult.UploadOutcome.Uploaded),
 				InvoiceId = record.InvoiceId,
 				InvoiceNumber = number,
 				InvoiceStatus = record.InvoiceStatus,
@@ -143,7 +143,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
 				Warnings = (warnings.Any() ? string.Join(Environment.NewLine, warnings) : null)
 			};
 			string context = (alreadyExisted ? ("Order " + order.CustomOrderNumber + " already existed in Lexware as " + kind + " " + number + ".") : ("Order " + order.CustomOrderNumber + " was uploaded to Lexware as " + kind + " " + number + " (status " + record.InvoiceStatus + ", total " + record.InvoiceTotal.ToString("0.00") + ", tax type " + record.TaxType + ")."));
-			await i.LogAsync(settings, order.StoreId, LexwareLogType.OrderUpload, (warnings.Any() || alreadyExisted) ? LexwareLogLevel.Warning : LexwareLogLevel.Information, context + (warnings.Any() ? (" Warnings: " + string.Join(" ", warnings)) : ""), string.Join(Environment.NewLine + Environment.NewLine, details), order.Id);
+			await _logService.LogAsync(settings, order.StoreId, LexwareLogType.OrderUpload, (warnings.Any() || alreadyExisted) ? LexwareLogLevel.Warning : LexwareLogLevel.Information, context + (warnings.Any() ? (" Warnings: " + string.Join(" ", warnings)) : ""), string.Join(Environment.NewLine + Environment.NewLine, details), order.Id);
 			await AddOrderNoteAsync(order.Id, "Lexware " + kind + " " + number + " (status: " + record.InvoiceStatus + ", voucherId: " + record.InvoiceId + ").");
 			await RequeueSkippedRefundsAsync(order.Id);
 			if (order.OrderStatus == OrderStatus.Cancelled)
@@ -158,8 +158,8 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
 			record.Status = LexwareSyncStatus.Skipped;
 			record.LastError = CommonHelper.EnsureMaximumLength(reason, 4000);
 			record.NextAttemptOnUtc = null;
-			await j.UpdateAsync(record);
-			await i.LogAsync(settings, record.StoreId, LexwareLogType.OrderUpload, LexwareLogLevel.Warning, "Skipped " + GetOrderNumber(order, record) + ": " + reason, null, record.OrderId);
+			await _orderSyncService.UpdateAsync(record);
+			await _logService.LogAsync(settings, record.StoreId, LexwareLogType.OrderUpload, LexwareLogLevel.Warning, "Skipped " + GetOrderNumber(order, record) + ": " + reason, null, record.OrderId);
 			return new LexwareUploadResult
 			{
 				Outcome = LexwareUploadResult.UploadOutcome.Skipped,
@@ -174,14 +174,14 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
 			{
 				return await SkipRecordAsync(record, order, settings, blocker + " — " + draft.Error);
 			}
-			DocumentLookup lookup = await FindCreatedDocumentAsync(record, order, settings, connection, draft);
+			DocumentLookup lookup = await FindExistingDocumentAsync(draft, settings, connection, record, null);
 			if (lookup.StopRun)
 			{
 				return await PostponeAsync(record, order, settings, lookup.Error, lookup.RetryAtUtc);
 			}
 			if (!string.IsNullOrEmpty(lookup.Error))
 			{
-				return await FailUploadAsync(record, order, settings, "Order " + order.CustomOrderNumber + ": " + lookup.Error, lookup.Details, LexwareLogType.OrderUpload);
+				return await FailUploadAsync(record, order, settings, "Order " + order.CustomOrderNumber + ": " + lookup.Error, lookup.Details, LexwareLogType.OrderUpload, retryable: true);
 			}
 			if (!string.IsNullOrWhiteSpace(lookup.MatchId))
 			{

@@ -125,7 +125,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
             record.LastSource = source;
 
             var countryClassifications = await GetCountryClassificationsAsync(settings, order.StoreId);
-            var draft = await _invoiceBuilder.BuildAsync(order, settings, store, countryClassifications);
+            var draft = await _invoiceBuilder.BuildInvoiceAsync(order, settings, countryClassifications, store);
             if (blocker is not null)
             {
                 return await SkipUncertainRecordAsync(record, order, settings, connection, draft, blocker);
@@ -139,7 +139,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
             ContactOutcome? contact = null;
             if (settings.ContactMode == Domain.ContactMode.PerCustomer || draft.RequiresContact)
             {
-                contact = await ResolveContactAsync(order, settings, connection, draft);
+                contact = await ResolveContactAsync(order, settings, draft, connection);
                 if (contact.StopRun)
                     return await PostponeAsync(record, order, settings, contact.Error!, contact.RetryAtUtc);
 
@@ -165,7 +165,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                 || (settings.DocumentType == DocumentType.SalesVoucher
                     && (record.Attempts > 0 || !string.IsNullOrWhiteSpace(record.LastError))))
             {
-                var lookup = await FindCreatedDocumentAsync(record, order, settings, connection, draft, contact?.ContactId);
+                var lookup = await FindExistingDocumentAsync(draft, settings, connection, record, contact?.ContactId);
                 if (lookup.StopRun)
                 {
                     return await PostponeAsync(record, order, settings, lookup.Error!, lookup.RetryAtUtc);
@@ -179,13 +179,13 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                 if (!string.IsNullOrWhiteSpace(lookup.MatchId))
                 {
                     return await LinkUploadedAsync(record, order, settings, connection, lookup.MatchId!, draft,
-                        null, reconciled: true);
+                        null, alreadyExisted: true);
                 }
             }
 
             // Article numbers are resolved at the latest possible point
             if (draft.Invoice is not null)
-                await ResolveArticlesAsync(draft, settings, connection, order);
+                await MapArticlesAsync(settings, draft, connection, order);
 
             record.UncertainSinceUtc = DateTime.UtcNow;
             record.UncertainTextHash = draft.Invoice is null
@@ -197,17 +197,17 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
             LexwareResponse<Api.LexwareCreatedResource> response;
             if (draft.Invoice is not null)
             {
-                response = await _httpClient.CreateInvoiceAsync(connection, draft.Invoice, settings.FinalizeInvoices);
+                response = await _lexwareHttpClient.CreateInvoiceAsync(connection, draft.Invoice, settings.FinalizeInvoices);
             }
             else
             {
-                response = await _httpClient.CreateVoucherAsync(connection, draft.Voucher!);
+                response = await _lexwareHttpClient.CreateVoucherAsync(connection, draft.Voucher!);
             }
 
             if (response.IsSuccess && !string.IsNullOrWhiteSpace(response.Data?.Id))
             {
                 return await LinkUploadedAsync(record, order, settings, connection, response.Data.Id!, draft,
-                    response);
+                    response, alreadyExisted: false);
             }
 
             var uncertain = response.IsUncertain || response.IsSuccess;

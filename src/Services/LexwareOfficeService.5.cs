@@ -45,7 +45,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
         protected virtual async Task ExportOrdersPerStoreAsync(Store store, LexwareRunResult runResult,
             bool waitForRun, ISet<string> checkedOrganizations)
         {
-            var settings = await s.LoadSettingAsync<LexwareOfficeSettings>(store.Id);
+            var settings = await _settingService.LoadSettingAsync<LexwareOfficeSettings>(store.Id);
             if (!IsEnabledAndConfigured(settings))
             {
                 return;
@@ -77,7 +77,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                 var nowUtc = DateTime.UtcNow;
 
                 // Upload due invoices one at a time.
-                var dueOrders = await j.GetDueAsync(store.Id, nowUtc, 50);
+                var dueOrders = await _orderSyncService.GetDueAsync(store.Id, nowUtc, 50);
                 foreach (var queued in dueOrders)
                 {
                     var @record = queued;
@@ -111,7 +111,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                     : settings.OrganizationId.Trim();
                 if (checkedOrganizations.Add(organizationKey))
                 {
-                    var taxError = await CheckDocumentStatusAsync(organizationKey, connection, runResult);
+                    var taxError = await SyncDocumentStatusUpdatesAsync(organizationKey, connection, runResult);
                     if (!string.IsNullOrEmpty(taxError))
                     {
                         runResult.Errors.Add($"{store.Name}: {taxError}");
@@ -123,14 +123,14 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                 runResult.OrdersMarkedPaid += await RetryMarkOrdersPaidAsync(store.Id, settings, connection);
 
                 // Bind accounting documents to their uploaded invoice.
-                var dueDocuments = await j.GetDueDocumentsAsync(
+                var dueDocuments = await _orderSyncService.GetDueDocumentsAsync(
                     store.Id, DateTime.UtcNow, 50);
                 foreach (var queued in dueDocuments)
                 {
                     var @record = queued;
                     try
                     {
-                        var (sent, stopRun, error) = await SendDocumentAsync(@record, null, settings, connection, false);
+                        var (sent, stopRun, error) = await ProcessSyncRecordAsync(@record, settings, connection, null, false);
                         if (sent)
                         {
                             runResult.DocumentsSent++;
@@ -150,7 +150,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                 }
 
                 // Push due refund credit notes, separate clock from invoices.
-                var dueRefunds = await j.GetDueRefundsAsync(
+                var dueRefunds = await _orderSyncService.GetDueRefundsAsync(
                     store.Id, DateTime.UtcNow, 50);
                 foreach (var refund in dueRefunds)
                 {
@@ -200,19 +200,19 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
 
             try
             {
-                var settings = await s.LoadSettingAsync<LexwareOfficeSettings>(order.StoreId);
+                var settings = await _settingService.LoadSettingAsync<LexwareOfficeSettings>(order.StoreId);
                 if (settings.ExportTrigger != trigger || !IsEnabledAndConfigured(settings)
                     || order.CreatedOnUtc < settings.ExportFromDateUtc)
                 {
                     return;
                 }
 
-                var existing = await j.GetByOrderIdAsync(order.Id);
+                var existing = await _orderSyncService.GetByOrderIdAsync(order.Id);
                 if (existing is null)
                 {
                     if (GetExportBlocker(order, settings, UploadSource.Event) is null)
                     {
-                        await j.GetOrCreateAsync(order, LexwareSyncStatus.Pending,
+                        await _orderSyncService.GetOrCreateAsync(order, LexwareSyncStatus.Pending,
                             UploadSource.Event);
                     }
 
@@ -226,7 +226,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                     existing.Attempts = 0;
                     existing.NextAttemptOnUtc = null;
                     existing.LastSource = UploadSource.Event;
-                    await j.UpdateAsync(existing);
+                    await _orderSyncService.UpdateAsync(existing);
                 }
             }
             catch (Exception exception)
@@ -247,7 +247,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
             var licenseError = await CheckLicenseAsync();
             if (!string.IsNullOrEmpty(licenseError))
             {
-                await l.WarningAsync(licenseError);
+                await _logger.WarningAsync(licenseError);
                 runResult.Errors.Add(licenseError);
 
                 return runResult;
@@ -256,7 +256,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
             // Each configured Lexware organisation is checked once per run.
             var checkedOrganizations = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase);
 
-            foreach (var store in await u.GetAllStoresAsync())
+            foreach (var store in await _storeService.GetAllStoresAsync())
             {
                 if (storeId.HasValue && store.Id != storeId.Value)
                 {
@@ -270,10 +270,10 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                 catch (Exception exception)
                 {
                     runResult.Errors.Add($"{store.Name}: {exception.Message}");
-                    await l.ErrorAsync($"Lexware export failed for store {store.Id} ({store.Name}).", exception);
+                    await _logger.ErrorAsync($"Lexware export failed for store {store.Id} ({store.Name}).", exception);
 
-                    var settings = await s.LoadSettingAsync<LexwareOfficeSettings>(store.Id);
-                    await i.LogAsync(settings, store.Id, LexwareLogType.Connection, LexwareLogLevel.Error,
+                    var settings = await _settingService.LoadSettingAsync<LexwareOfficeSettings>(store.Id);
+                    await _logService.LogAsync(settings, store.Id, LexwareLogType.Connection, LexwareLogLevel.Error,
                         $"Export run for store {store.Name} failed: {exception.Message}", exception.ToString());
                 }
             }
@@ -285,7 +285,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
         /// Queues orders for the next upload run. "Queueing" never uploads; the scheduled task
         /// and the on-demand run pick the records up. Uploaded orders are never re-queued.
         /// </summary>
-        public virtual async Task<(int Queued, int AlreadyExisting)> QueueOrdersAsync(
+        public virtual async Task<(int Queued, int Skipped)> QueueOrdersAsync(
             IList<int> orderIds, UploadSource source)
         {
             var ids = (orderIds ?? new List<int>()).Where(id => id > 0).Distinct().ToArray();
@@ -295,14 +295,14 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
             }
 
             // Settings are loaded per order store, which is not always the current store.
-            var orders = await q.GetOrdersByIdsAsync(ids);
+            var orders = await _orderService.GetOrdersByIdsAsync(ids);
             var queued = 0;
             var settingsByStore = new Dictionary<int, LexwareOfficeSettings>();
             foreach (var order in orders)
             {
                 if (!settingsByStore.TryGetValue(order.StoreId, out var settings))
                 {
-                    settings = await s.LoadSettingAsync<LexwareOfficeSettings>(order.StoreId);
+                    settings = await _settingService.LoadSettingAsync<LexwareOfficeSettings>(order.StoreId);
                     settingsByStore[order.StoreId] = settings;
                 }
                 if (!IsEnabledAndConfigured(settings))
@@ -310,7 +310,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                     continue;
                 }
 
-                var existing = await j.GetByOrderIdAsync(order.Id);
+                var existing = await _orderSyncService.GetByOrderIdAsync(order.Id);
                 if (existing?.Status == LexwareSyncStatus.Uploaded && !string.IsNullOrWhiteSpace(existing.InvoiceId))
                 {
                     // The invoice is done. Accounting bindings and refund credit notes can still
@@ -323,11 +323,11 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                         existing.Attempts = 0;
                         existing.NextAttemptOnUtc = null;
                         existing.LastSource = source;
-                        await j.UpdateAsync(existing);
+                        await _orderSyncService.UpdateAsync(existing);
                         requeued = true;
                     }
 
-                    foreach (var refund in await j.GetRefundsByOrderIdAsync(order.Id))
+                    foreach (var refund in await _orderSyncService.GetRefundsByOrderIdAsync(order.Id))
                     {
                         // Failed, abandoned and skipped refunds are queued again.
                         if (refund.Status is LexwareRefundStatus.Failed or LexwareRefundStatus.Abandoned
@@ -336,7 +336,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                             refund.Status = LexwareRefundStatus.Pending;
                             refund.Attempts = 0;
                             refund.NextAttemptOnUtc = null;
-                            await j.UpdateRefundAsync(refund);
+                            await _orderSyncService.UpdateRefundAsync(refund);
                             requeued = true;
                         }
                     }
@@ -360,7 +360,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                     continue;
                 }
 
-                existing ??= await j.GetOrCreateAsync(order, LexwareSyncStatus.Pending, source);
+                existing ??= await _orderSyncService.GetOrCreateAsync(order, LexwareSyncStatus.Pending, source);
                 if (existing.Status is LexwareSyncStatus.Abandoned or LexwareSyncStatus.Skipped)
                 {
                     existing.Attempts = 0;
@@ -369,7 +369,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                 existing.Status = LexwareSyncStatus.Pending;
                 existing.NextAttemptOnUtc = null;
                 existing.LastSource = source;
-                await j.UpdateAsync(existing);
+                await _orderSyncService.UpdateAsync(existing);
                 queued++;
             }
 
@@ -380,20 +380,20 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
         /// Queues every qualifying order in the given date range that has no record yet,
         /// regardless of the export trigger and its lookback window.
         /// </summary>
-        public virtual async Task<(int Queued, int AlreadyExisting)> QueueMissingOrdersAsync(
+        public virtual async Task<(int Queued, int Skipped)> QueueMissingOrdersAsync(
             int? storeId, DateTime createdFromUtc, DateTime createdToUtc)
         {
             var queued = 0;
             var existing = 0;
 
-            foreach (var store in await u.GetAllStoresAsync())
+            foreach (var store in await _storeService.GetAllStoresAsync())
             {
                 if (storeId.HasValue && storeId.Value > 0 && store.Id != storeId.Value)
                 {
                     continue;
                 }
 
-                var settings = await s.LoadSettingAsync<LexwareOfficeSettings>(store.Id);
+                var settings = await _settingService.LoadSettingAsync<LexwareOfficeSettings>(store.Id);
                 if (!IsEnabledAndConfigured(settings))
                 {
                     continue;
@@ -477,9 +477,9 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
             refund.Status = LexwareRefundStatus.Skipped;
             refund.LastError = CommonHelper.EnsureMaximumLength(reason, 4000);
             refund.NextAttemptOnUtc = null;
-            await j.UpdateRefundAsync(refund);
+            await _orderSyncService.UpdateRefundAsync(refund);
 
-            await i.LogAsync(settings, refund.StoreId, LexwareLogType.CreditNote, LexwareLogLevel.Warning,
+            await _logService.LogAsync(settings, refund.StoreId, LexwareLogType.CreditNote, LexwareLogLevel.Warning,
                 $"{DescribeRefund(refund, order)} wurde nicht übertragen: {reason}", null, refund.OrderId);
         }
         #endregion

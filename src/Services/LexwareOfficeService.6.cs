@@ -25,11 +25,11 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         refund.Status = abandoned
             ? LexwareRefundStatus.Failed
             : LexwareRefundStatus.Pending;
-        await j.UpdateRefundAsync(refund);
+        await _orderSyncService.UpdateRefundAsync(refund);
 
         var description = DescribeRefund(refund, order);
 
-        await i.LogAsync(settings, refund.StoreId, LexwareLogType.Error, LexwareLogLevel.Error, $"{description} fehlgeschlagen (Versuch {refund.Attempts}/{maxAttempts}): {error}", details, refund.OrderId);
+        await _logService.LogAsync(settings, refund.StoreId, LexwareLogType.Error, LexwareLogLevel.Error, $"{description} fehlgeschlagen (Versuch {refund.Attempts}/{maxAttempts}): {error}", details, refund.OrderId);
         await AddOrderNoteAsync(refund.OrderId,
             $"{description}-Automatik fehlgeschlagen (Versuch {refund.Attempts}/{maxAttempts}): {error}" +
             (abandoned
@@ -41,8 +41,8 @@ public partial class LexwareOfficeService : ILexwareOfficeService
     {
         refund.LastError = CommonHelper.EnsureMaximumLength(error, 4000);
         refund.NextAttemptOnUtc = GetPostponeUntilUtc(retryAtUtc);
-        await j.UpdateRefundAsync(refund);
-        await i.LogAsync(settings, refund.StoreId, LexwareLogType.Refund, LexwareLogLevel.Warning, $"Die Erstattung wartet, weil bereits ein Lexware-Vorgang läuft: {error}. Nächster Versuch: {refund.NextAttemptOnUtc:yyyy-MM-dd HH:mm:ss} UTC.", null, refund.OrderId);
+        await _orderSyncService.UpdateRefundAsync(refund);
+        await _logService.LogAsync(settings, refund.StoreId, LexwareLogType.Refund, LexwareLogLevel.Warning, $"Die Erstattung wartet, weil bereits ein Lexware-Vorgang läuft: {error}. Nächster Versuch: {refund.NextAttemptOnUtc:yyyy-MM-dd HH:mm:ss} UTC.", null, refund.OrderId);
     }
 
     protected virtual async Task CompleteRefundAsync(LexwareRefundSync refund, Order order, LexwareOfficeSettings settings, string message, string details, string warning = null)
@@ -55,9 +55,9 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         refund.NextAttemptOnUtc = null;
         refund.UncertainSinceUtc = null;
         refund.CompletedOnUtc = DateTime.UtcNow;
-        await j.UpdateRefundAsync(refund);
+        await _orderSyncService.UpdateRefundAsync(refund);
 
-        await i.LogAsync(settings, refund.StoreId, LexwareLogType.CreditNote,
+        await _logService.LogAsync(settings, refund.StoreId, LexwareLogType.CreditNote,
             string.IsNullOrEmpty(warning) ? LexwareLogLevel.Information : LexwareLogLevel.Warning,
             message + (string.IsNullOrEmpty(warning) ? string.Empty : $" Hinweis: {warning}"), details, refund.OrderId);
         await AddOrderNoteAsync(refund.OrderId, message);
@@ -65,7 +65,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
 
     protected virtual async Task RequeueSkippedRefundsAsync(int orderId)
     {
-        foreach (var refund in await j.GetRefundsByOrderIdAsync(orderId))
+        foreach (var refund in await _orderSyncService.GetRefundsByOrderIdAsync(orderId))
         {
             if (refund.Status != LexwareRefundStatus.Skipped || !string.IsNullOrWhiteSpace(refund.CreditNoteId))
                 continue;
@@ -73,7 +73,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
             refund.Status = LexwareRefundStatus.Pending;
             refund.Attempts = 0;
             refund.NextAttemptOnUtc = null;
-            await j.UpdateRefundAsync(refund);
+            await _orderSyncService.UpdateRefundAsync(refund);
         }
     }
 
@@ -83,7 +83,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         if (!ids.Any())
             return ids;
 
-        var claims = await j.GetRefundsByCreditNoteIdsAsync(ids.ToArray());
+        var claims = await _orderSyncService.GetRefundsByCreditNoteIdsAsync(ids.ToArray());
         var owned = claims
             .Where(item => item.Id != refundId)
             .Select(item => item.CreditNoteId)
@@ -96,7 +96,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
     {
         if (record.DocumentType != DocumentType.SalesVoucher)
         {
-            var previewResponse = await w.GetCreditNoteAsync(connection, refund.CreditNoteId);
+            var previewResponse = await _lexwareHttpClient.GetCreditNoteAsync(connection, refund.CreditNoteId);
             if (previewResponse.IsSuccess && previewResponse.Data != null)
             {
                 refund.CreditNoteNumber = CommonHelper.EnsureMaximumLength(previewResponse.Data.VoucherNumber, 100);
@@ -107,7 +107,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         if (refund.RefundType == LexwareRefundType.Void && record.Status != LexwareSyncStatus.Voided)
         {
             record.Status = LexwareSyncStatus.Voided;
-            await j.UpdateAsync(record);
+            await _orderSyncService.UpdateAsync(record);
         }
 
         await CompleteRefundAsync(refund, order, settings,

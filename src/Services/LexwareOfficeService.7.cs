@@ -15,7 +15,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         LexwareConnection connection,
         IList<LexwareRefundSync> orderRefunds)
     {
-        var invoiceResult = await httpClient.GetInvoiceAsync(connection, record.InvoiceId);
+        var invoiceResult = await _lexwareHttpClient.GetInvoiceAsync(connection, record.InvoiceId);
         var invoice = invoiceResult.Data;
         if (!invoiceResult.IsSuccess || invoice is null)
             if (invoiceResult.IsConnectionProblem)
@@ -33,7 +33,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
 
         record.InvoiceStatus = invoice.VoucherStatus;
         record.InvoiceNumber = invoice.VoucherNumber ?? record.InvoiceNumber;
-        await orderSyncService.UpdateAsync(record);
+        await _orderSyncService.UpdateAsync(record);
 
         switch (invoice.VoucherStatus?.ToLowerInvariant())
         {
@@ -73,7 +73,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
             .Select(item => item.Id)
             .ToList()
             .IndexOf(refund.Id) + 1;
-        var (creditNote, expectedTotal) = invoiceBuilder.BuildCreditNote(order, settings, invoice, refund,
+        var (creditNote, expectedTotal) = _invoiceBuilder.BuildCreditNote(order, settings, invoice, refund,
             Math.Max(1, creditIndex), expectedRemainingTotal);
         if (creditNote.Address is null)
         {
@@ -88,8 +88,8 @@ public partial class LexwareOfficeService : ILexwareOfficeService
 
         if (refund.UncertainSinceUtc.HasValue)
         {
-            var existing = await FindCreatedCreditNoteAsync(refund, connection, false, null,
-                creditNote.Introduction, expectedTotal);
+            var existing = await FindExistingCreditNoteAsync(connection, refund, null, expectedTotal,
+                creditNote.Introduction, false);
             if (existing.StopRun)
             {
                 await PostponeRefundAsync(refund, settings, existing.Error, existing.RetryAtUtc);
@@ -131,13 +131,13 @@ public partial class LexwareOfficeService : ILexwareOfficeService
 
             linked = noLinkedCreditExists && noExternalCreditNote;
             refund.UncertainSinceUtc = DateTime.UtcNow;
-            await orderSyncService.UpdateRefundAsync(refund);
-            var response = await httpClient.CreateCreditNoteAsync(connection, creditNote, linked ? record.InvoiceId : null);
+            await _orderSyncService.UpdateRefundAsync(refund);
+            var response = await _lexwareHttpClient.CreateCreditNoteAsync(connection, creditNote, linked ? record.InvoiceId : null);
             details.Add(response.FormatDetails());
             if (!response.IsSuccess && linked && response.IsValidationError)
             {
                 linked = false;
-                response = await httpClient.CreateCreditNoteAsync(connection, creditNote, null);
+                response = await _lexwareHttpClient.CreateCreditNoteAsync(connection, creditNote, null);
                 details.Add(response.FormatDetails());
             }
 
@@ -164,8 +164,8 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         refund.CreditNoteId = CommonHelper.EnsureMaximumLength(creditNoteId, 100);
         refund.IsLinked = linked;
         refund.OrganizationId = connection.OrganizationId;
-        await orderSyncService.UpdateRefundAsync(refund);
-        var creditResponse = await httpClient.GetCreditNoteAsync(connection, creditNoteId);
+        await _orderSyncService.UpdateRefundAsync(refund);
+        var creditResponse = await _lexwareHttpClient.GetCreditNoteAsync(connection, creditNoteId);
         if (creditResponse.IsSuccess && creditResponse.Data is not null)
         {
             refund.CreditNoteNumber = CommonHelper.EnsureMaximumLength(creditResponse.Data.VoucherNumber, 100);
@@ -175,7 +175,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         if (refund.RefundType == LexwareRefundType.Void)
         {
             record.Status = LexwareSyncStatus.Voided;
-            await orderSyncService.UpdateAsync(record);
+            await _orderSyncService.UpdateAsync(record);
         }
 
         var warning = linked ? null : "The Lexware credit note could not be linked to the original invoice and must be linked and confirmed manually in Lexware.";

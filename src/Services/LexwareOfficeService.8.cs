@@ -26,7 +26,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         LexwareConnection connection,
         IList<LexwareRefundSync> orderRefunds)
     {
-        var invoice = await w.GetVoucherAsync(connection, record.InvoiceId);
+        var invoice = await _lexwareHttpClient.GetVoucherAsync(connection, record.InvoiceId);
         var originalInvoice = invoice.Data;
         if (!invoice.IsSuccess || originalInvoice == null)
         {
@@ -80,19 +80,19 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         }
 
         var documentNumber = orderRefunds.Select(item => item.Id).ToList().IndexOf(refund.Id) + 1;
-        var voucher = x.BuildCreditVoucher(order, originalInvoice, refund, Math.Max(1, documentNumber), amount);
+        var voucher = _invoiceBuilder.BuildCreditVoucher(order, originalInvoice, refund, Math.Max(1, documentNumber), amount);
 
         var details = new List<string>();
         string? createdVoucherId = null;
         if (refund.UncertainSinceUtc.HasValue || refund.Attempts > 0 || !string.IsNullOrWhiteSpace(refund.LastError))
         {
-            var existingVoucher = await FindCreatedCreditNoteAsync(
-                refund,
+            var existingVoucher = await FindExistingCreditNoteAsync(
                 connection,
-                isCredit: true,
-                expectedDocumentNumber: voucher.VoucherNumber,
-                reference: null,
-                amount: voucher.TotalGrossAmount.GetValueOrDefault());
+                refund,
+                voucherNumber: voucher.VoucherNumber,
+                expectedTotal: voucher.TotalGrossAmount.GetValueOrDefault(),
+                introduction: null,
+                isVoucher: true);
             if (existingVoucher.StopRun)
             {
                 await PostponeRefundAsync(refund, settings, existingVoucher.Error, existingVoucher.RetryAtUtc);
@@ -111,8 +111,8 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         if (string.IsNullOrWhiteSpace(createdVoucherId))
         {
             refund.UncertainSinceUtc = DateTime.UtcNow;
-            await j.UpdateRefundAsync(refund);
-            var creditVoucher = await w.CreateVoucherAsync(connection, voucher);
+            await _orderSyncService.UpdateRefundAsync(refund);
+            var creditVoucher = await _lexwareHttpClient.CreateVoucherAsync(connection, voucher);
             details.Add(creditVoucher.FormatDetails());
             if (!creditVoucher.IsSuccess || string.IsNullOrWhiteSpace(creditVoucher.Data?.Id))
             {
@@ -148,12 +148,12 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         refund.CreditNoteStatus = "Open";
         refund.IsLinked = false;
         refund.OrganizationId = connection.OrganizationId;
-        await j.UpdateRefundAsync(refund);
+        await _orderSyncService.UpdateRefundAsync(refund);
 
         if (refund.RefundType == LexwareRefundType.Void)
         {
             record.Status = LexwareSyncStatus.Voided;
-            await j.UpdateAsync(record);
+            await _orderSyncService.UpdateAsync(record);
         }
 
         await CompleteRefundAsync(
@@ -167,14 +167,14 @@ public partial class LexwareOfficeService : ILexwareOfficeService
 
     protected virtual async Task<(bool? Success, bool StopRun)> SendRefundAsync(LexwareRefundSync refund, LexwareOfficeSettings settings, LexwareConnection connection, UploadSource source)
     {
-        var order = await q.GetOrderByIdAsync(refund.OrderId);
+        var order = await _orderService.GetOrderByIdAsync(refund.OrderId);
         if (order == null)
         {
             await SkipRefundAsync(refund, null, settings, "The refund was skipped because the order no longer exists.");
             return (null, false);
         }
 
-        var record = await j.GetByOrderIdAsync(refund.OrderId);
+        var record = await _orderSyncService.GetByOrderIdAsync(refund.OrderId);
         if (record != null && !string.IsNullOrWhiteSpace(refund.CreditNoteId))
             return await CompleteKnownCreditNoteAsync(refund, record, order, settings, connection);
 
@@ -184,7 +184,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
             {
                 refund.LastError = "The original order has not been uploaded to Lexware Office successfully yet.";
                 refund.NextAttemptOnUtc = DateTime.UtcNow.AddMinutes(10);
-                await j.UpdateRefundAsync(refund);
+                await _orderSyncService.UpdateRefundAsync(refund);
                 return (null, false);
             }
 
@@ -212,7 +212,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
             return (null, false);
         }
 
-        var orderRefunds = await j.GetRefundsByOrderIdAsync(order.Id);
+        var orderRefunds = await _orderSyncService.GetRefundsByOrderIdAsync(order.Id);
         if (record.DocumentType == DocumentType.SalesVoucher)
             return await SendCreditVoucherAsync(refund, record, order, settings, connection, orderRefunds);
         return await SendCreditNoteAsync(refund, record, order, settings, connection, orderRefunds);

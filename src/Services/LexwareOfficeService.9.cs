@@ -72,9 +72,9 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                 UpdatedOnUtc = now
             };
 
-            await j.InsertRefundAsync(refund);
+            await _orderSyncService.InsertRefundAsync(refund);
 
-            await i.LogAsync(settings, order.StoreId, LexwareLogType.CreditNote, LexwareLogLevel.Warning,
+            await _logService.LogAsync(settings, order.StoreId, LexwareLogType.CreditNote, LexwareLogLevel.Warning,
                 $"{DescribeRefund(refund, order)} is missed for the order: {refund.LastError}", null, order.Id);
 
             await AddOrderNoteAsync(order.Id, $"{DescribeRefund(refund, order)} is missed for the order: {refund.LastError}");
@@ -107,13 +107,13 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                 var pageIndex = 0;
                 while (true)
                 {
-                    var orders = await q.SearchOrdersAsync(store.Id, createdFromUtc: createdFromUtc,
+                    var orders = await _orderService.SearchOrdersAsync(store.Id, createdFromUtc: createdFromUtc,
                         osIds: orderStatusIds, psIds: paymentStatusIds, pageIndex: pageIndex, pageSize: 200);
 
                     var orderIds = orders.Select(order => order.Id).ToArray();
-                    var records = (await j.GetByOrderIdsAsync(orderIds))
+                    var records = (await _orderSyncService.GetByOrderIdsAsync(orderIds))
                         .ToDictionary(record => record.OrderId);
-                    var refunds = (await j.GetRefundsByOrderIdsAsync(orderIds)).ToLookup(refund => refund.OrderId);
+                    var refunds = (await _orderSyncService.GetRefundsByOrderIdsAsync(orderIds)).ToLookup(refund => refund.OrderId);
 
                     foreach (var order in orders)
                     {
@@ -125,9 +125,9 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                         var missedRefund = GetMissedRefund(order, record, refunds[order.Id].ToList(), cancellation);
 
                         //the refund amounts of recently synced refunds may not be recorded yet, in which case the order is not actually missing a refund
-                        if (missedRefund.HasValue && !(await q.GetOrderNotesByOrderIdAsync(order.Id)).Any(note => note.CreatedOnUtc > DateTime.UtcNow.AddMinutes(-10)))
+                        if (missedRefund.HasValue && !(await _orderService.GetOrderNotesByOrderIdAsync(order.Id)).Any(note => note.CreatedOnUtc > DateTime.UtcNow.AddMinutes(-10)))
                         {
-                            var orderRefunds = await j.GetRefundsByOrderIdAsync(order.Id);
+                            var orderRefunds = await _orderSyncService.GetRefundsByOrderIdAsync(order.Id);
 
                             missedRefund = GetMissedRefund(order, record, orderRefunds, cancellation);
                             if (missedRefund.HasValue)
@@ -157,14 +157,14 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
 
             try
             {
-                var settings = await s.LoadSettingAsync<LexwareOfficeSettings>(order.StoreId);
+                var settings = await _settingService.LoadSettingAsync<LexwareOfficeSettings>(order.StoreId);
                 if (!settings.Enabled || !settings.SyncRefunds)
                     return;
 
-                var firstRefund = !(await j.GetRefundsByOrderIdAsync(order.Id)).Where(refund => refund.RefundType != LexwareRefundType.Void).Any();
+                var firstRefund = !(await _orderSyncService.GetRefundsByOrderIdAsync(order.Id)).Where(refund => refund.RefundType != LexwareRefundType.Void).Any();
 
                 var now = DateTime.UtcNow;
-                await j.InsertRefundAsync(new LexwareRefundSync
+                await _orderSyncService.InsertRefundAsync(new LexwareRefundSync
                 {
                     OrderId = order.Id,
                     StoreId = order.StoreId,
@@ -179,7 +179,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
             {
                 await LogMessageAsync($"Error adding the refund record for the order {order.Id} was refunded {amount} EUR, {exception.Message}");
 
-                await l.ErrorAsync($"Error add Lexware Office refund record was refunded {amount:f2} for the order #{order.CustomOrderNumber}", exception);
+                await _logger.ErrorAsync($"Error add Lexware Office refund record was refunded {amount:f2} for the order #{order.CustomOrderNumber}", exception);
             }
         }
 
@@ -193,23 +193,23 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
 
             try
             {
-                var settings = await s.LoadSettingAsync<LexwareOfficeSettings>(order.StoreId);
+                var settings = await _settingService.LoadSettingAsync<LexwareOfficeSettings>(order.StoreId);
                 if (!settings.Enabled || !settings.VoidCancelledOrders)
                     return;
 
                 //a cancelled order is voided in Lexware only when it has a Lexware invoice
-                var record = await j.GetByOrderIdAsync(order.Id);
+                var record = await _orderSyncService.GetByOrderIdAsync(order.Id);
                 if (record?.Status != LexwareSyncStatus.Uploaded || string.IsNullOrWhiteSpace(record.InvoiceId))
                     return;
 
-                var refunds = await j.GetRefundsByOrderIdAsync(order.Id);
+                var refunds = await _orderSyncService.GetRefundsByOrderIdAsync(order.Id);
 
                 //the order is already voided or fully refunded, skip voiding it
                 if (refunds.Any(refund => refund.RefundType == LexwareRefundType.Void && refund.Status != LexwareRefundStatus.Skipped) || refunds.Any(refund => refund.RefundType == LexwareRefundType.Full && refund.Status != LexwareRefundStatus.Skipped))
                     return;
 
                 var now = DateTime.UtcNow;
-                await j.InsertRefundAsync(new LexwareRefundSync
+                await _orderSyncService.InsertRefundAsync(new LexwareRefundSync
                 {
                     OrderId = order.Id,
                     StoreId = order.StoreId,
@@ -224,7 +224,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
             {
                 await LogMessageAsync($"Error adding the void record for the order {order.Id} was cancelled, {exception.Message}");
 
-                await l.ErrorAsync($"Error add Lexware Office void record when the order #{order.CustomOrderNumber} was cancelled", exception);
+                await _logger.ErrorAsync($"Error add Lexware Office void record when the order #{order.CustomOrderNumber} was cancelled", exception);
             }
         }
     }

@@ -25,7 +25,7 @@ public partial class LexwareOfficeService
     if (order == null || order.Deleted)
     {
       record.DocumentStatus = LexwareDocumentStatus.Skipped;
-      await _lexwareOrderSyncService.UpdateAsync(record).ConfigureAwait(false);
+      await _orderSyncService.UpdateAsync(record).ConfigureAwait(false);
 
       return (false, false, null);
     }
@@ -36,28 +36,28 @@ public partial class LexwareOfficeService
     if (!emailWanted && !noteWanted)
     {
       record.DocumentStatus = LexwareDocumentStatus.None;
-      await _lexwareOrderSyncService.UpdateAsync(record).ConfigureAwait(false);
+      await _orderSyncService.UpdateAsync(record).ConfigureAwait(false);
       return (false, false, null);
     }
 
     var invoice = await GetInvoicePdfAsync(record, connection)
       .ConfigureAwait(false);
-    if (invoice.Pdf == null)
+    if (invoice.Content == null)
     {
-      if (invoice.Defer)
+      if (invoice.RetryableError)
       {
         record.NextAttemptOnUtc =
-          GetPostponeUntilUtc(invoice.PostponeUntil);
-        await _lexwareOrderSyncService.UpdateAsync(record)
+          GetPostponeUntilUtc(invoice.RetryAtUtc);
+        await _orderSyncService.UpdateAsync(record)
           .ConfigureAwait(false);
         return (false, true, invoice.Error);
       }
 
-      if (invoice.Skipped)
+      if (invoice.IsConflict)
       {
         record.InvoiceStatus = LexwareInvoiceStatus.Skipped;
         record.DocumentStatus = LexwareDocumentStatus.Pending;
-        await _lexwareOrderSyncService.UpdateAsync(record)
+        await _orderSyncService.UpdateAsync(record)
           .ConfigureAwait(false);
         return (false, false, null);
       }
@@ -66,8 +66,9 @@ public partial class LexwareOfficeService
           record,
           order,
           settings,
-          $"{MelveVo.Plugin.Misc.LexwareOffice.Domain.LexwareOfficeDefaults.SystemName}: {invoice.Error}",
-          manual: true)
+          $"{LexwareOfficeDefaults.SystemName}: {invoice.Error}",
+          null,
+          retryable: true)
         .ConfigureAwait(false);
       return (false, false, invoice.Error);
     }
@@ -81,9 +82,9 @@ public partial class LexwareOfficeService
         DownloadGuid = Guid.NewGuid(),
         UseDownloadUrl = false,
         DownloadUrl = string.Empty,
-        DownloadBinary = invoice.Pdf,
+        DownloadBinary = invoice.Content,
         ContentType = "application/pdf",
-        Filename = Path.GetFileNameWithoutExtension(invoice.File),
+        Filename = Path.GetFileNameWithoutExtension(invoice.FileName),
         Extension = ".pdf",
         IsNew = true
       };
@@ -99,10 +100,10 @@ public partial class LexwareOfficeService
               culture,
               LexwareOfficeDefaults.Resources.InvoiceAttached,
               record.InvoiceNumber),
-          showToCustomer: true,
+          displayToCustomer: true,
           downloadId: download.Id)
         .ConfigureAwait(false);
-      await _lexwareOrderSyncService.UpdateAsync(record).ConfigureAwait(false);
+      await _orderSyncService.UpdateAsync(record).ConfigureAwait(false);
       errors.Add("note");
     }
 
@@ -110,11 +111,11 @@ public partial class LexwareOfficeService
     bool emailAuth = false;
     if (emailWanted)
     {
-      (emailError, emailAuth) = await QueueInvoiceEmailAsync(
+      (emailError, emailAuth) = await SendOrderSyncNotificationAsync(
           order,
           record,
           invoice.Item2!,
-          invoice.File!)
+          invoice.FileName!)
         .ConfigureAwait(false);
       if (string.IsNullOrEmpty(emailError))
       {
@@ -125,7 +126,7 @@ public partial class LexwareOfficeService
     if (errors.Any())
     {
       record.DocumentSentOnUtc = DateTime.UtcNow;
-      await _lexwareLogService.LogAsync(settings, record.StoreId,
+      await _logService.LogAsync(settings, record.StoreId,
         MelveVo.Plugin.Misc.LexwareOffice.Domain.LexwareLogType.Info, MelveVo.Plugin.Misc.LexwareOffice.Domain.LexwareLogLevel.Info,
         $"Invoice {record.InvoiceNumber} fertig für Bestellung {order.CustomOrderNumber} ({string.Join(", ", errors)}).", null,
         orderId: order.Id).ConfigureAwait(false);
@@ -140,8 +141,9 @@ public partial class LexwareOfficeService
           record,
           order,
           settings,
-          $"{MelveVo.Plugin.Misc.LexwareOffice.Domain.LexwareOfficeDefaults.SystemName}: {emailError}",
-          manual: emailAuth)
+          $"{LexwareOfficeDefaults.SystemName}: {emailError}",
+          null,
+          retryable: emailAuth)
           .ConfigureAwait(false);
       return (errors.Any(), false, emailError);
     }
@@ -149,7 +151,7 @@ public partial class LexwareOfficeService
     record.DocumentStatus = LexwareDocumentStatus.Sent;
     record.Attempts = 0;
     record.NextAttemptOnUtc = null;
-    await _lexwareOrderSyncService.UpdateAsync(record).ConfigureAwait(false);
+    await _orderSyncService.UpdateAsync(record).ConfigureAwait(false);
     return (errors.Any(), false, null);
   }
   #endregion

@@ -58,6 +58,11 @@ public partial class LexwareOfficeService : ILexwareOfficeService
     protected const int MaxLookupPages = 10;
     protected const int MaxLookupCandidates = 30;
     private static readonly ConcurrentDictionary<int, SemaphoreSlim> _storeLocks = new();
+    private const string YellowContact = "yellow";
+    private const string TaxFreeContact = "taxfree";
+    private const string CompanyContact = "company";
+    private const string PrivateContact = "private";
+    private const string Tag = "shop";
 
     #endregion
 
@@ -235,7 +240,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         };
     }
 
-    public virtual async Task<(LexwareProfile Profile, string Error)> TestConnectionAsync(int storeScope)
+    public virtual async Task<(LexwareProfile Profile, string ErrorMessage)> TestConnectionAsync(int storeScope)
     {
         var settings = await _settingService.LoadSettingAsync<LexwareOfficeSettings>(storeScope);
 
@@ -262,7 +267,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
             await ClearCacheAsync();
         }
 
-        await SaveProfileAsync(storeScope, profile);
+        await ConnectAsync(storeScope, profile);
 
         await _logService.LogAsync(settings, storeScope, LexwareLogType.Connection,
             LexwareLogLevel.Information,
@@ -272,14 +277,14 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         return (profile, null);
     }
 
-    public virtual async Task<(IList<LexwarePrintLayout> PrintLayouts, string Error)>
+    public virtual async Task<(IList<LexwarePrintLayout> Layouts, string ErrorMessage)>
         GetPrintLayoutsAsync(LexwareOfficeSettings settings, int storeId)
     {
         return await GetCachedListAsync(settings, storeId, LexwareCacheKeys.PrintLayoutsCacheKey,
             connection => _lexwareHttpClient.GetPrintLayoutsAsync(connection));
     }
 
-    public virtual async Task<(IList<LexwarePostingCategory> PostingCategories, string Error)>
+    public virtual async Task<(IList<LexwarePostingCategory> Categories, string ErrorMessage)>
         GetPostingCategoriesAsync(LexwareOfficeSettings settings, int storeId)
     {
         return await GetCachedListAsync(settings, storeId, LexwareCacheKeys.PostingCategoriesCacheKey,

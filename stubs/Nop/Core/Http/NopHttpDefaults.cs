@@ -1,0 +1,13 @@
+// Stand-in for nopCommerce's Nop.Core.Http.NopHttpDefaults: HTTP-related defaults (the namespace the plug-in imports).
+namespace Nop.Core.Http;
+
+/// <summary>
+/// Represents default values related to HTTP features
+/// </summary>
+public static partial class NopHttpDefaults
+{
+    /// <summary>
+    /// Gets the name of the default HTTP client
+    /// </summary>
+    public static string DefaultHttpClient => "default";
+}

@@ -1,0 +1,33 @@
+// Stand-in for nopCommerce's Nop.Web.Areas.Admin.Models.Common.SystemWarningLevel: the levels of the admin's system warnings.
+namespace Nop.Web.Areas.Admin.Models.Common;
+
+/// <summary>
+/// Represents a system warning level
+/// </summary>
+public enum SystemWarningLevel
+{
+    /// <summary>
+    /// Pass
+    /// </summary>
+    Pass,
+
+    /// <summary>
+    /// Recommendation
+    /// </summary>
+    Recommendation,
+
+    /// <summary>
+    /// Copyright removal key
+    /// </summary>
+    CopyrightRemovalKey,
+
+    /// <summary>
+    /// Warning
+    /// </summary>
+    Warning,
+
+    /// <summary>
+    /// Fail
+    /// </summary>
+    Fail
+}
