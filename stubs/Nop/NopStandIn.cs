@@ -19,6 +19,7 @@ using Nop.Services.Customers;
 using Nop.Services.Directory;
 using Nop.Services.Events;
 using Nop.Services.Helpers;
+using Nop.Services.Installation;
 using Nop.Services.Localization;
 using Nop.Services.Logging;
 using Nop.Services.Media;
@@ -168,6 +169,7 @@ public static partial class NopStandIn
         services.AddScoped<INotificationService>(serviceProvider => serviceProvider.GetRequiredService<NotificationService>());
         services.AddScoped<IPermissionService, PermissionService>();
         services.AddScoped<IScheduleTaskService, ScheduleTaskService>();
+        services.AddScoped<InstallationService>();
 
         //settings
         AddSettings(services, pluginAssemblies.Prepend(typeof(NopStandIn).Assembly));
