@@ -212,6 +212,13 @@ public static class InstallLocaleResources
             ["Plugins.MelveVo.Misc.LexwareOffice.Sync.Unexpected"] = "The document could not be sent.",
             ["Plugins.MelveVo.Misc.LexwareOffice.Refund.NotFound"] = "The refund was not found.",
             ["Plugins.MelveVo.Misc.LexwareOffice.Refund.AlreadyUploaded"] = "The credit note has already been created.",
+            ["Plugins.MelveVo.Misc.LexwareOffice.Order.Exported"] = "The order has been exported to Lexware Office ({0}).",
+            ["Plugins.MelveVo.Misc.LexwareOffice.Order.NotExported"] = "The order has not been exported to Lexware Office.",
+            ["Plugins.MelveVo.Misc.LexwareOffice.Order.StatusRefreshed"] = "The Lexware Office status has been refreshed.",
+            ["Plugins.MelveVo.Misc.LexwareOffice.Order.DocumentSent"] = "The document has been sent.",
+            ["Plugins.MelveVo.Misc.LexwareOffice.Order.Queued"] = "Orders queued: {0}, skipped: {1}.",
+            ["Plugins.MelveVo.Misc.LexwareOffice.Refund.Sent"] = "The credit note has been created in Lexware Office.",
+            ["Plugins.MelveVo.Misc.LexwareOffice.Pdf.NotAvailable"] = "The PDF is not available.",
 
             //configuration page
             [LocalizationKeys.Select] = "Select",

@@ -1,8 +1,14 @@
 using MelveVo.Plugin.Misc.LexwareOffice.Domain;
 using MelveVo.Plugin.Misc.LexwareOffice.Models;
+using MelveVo.Plugin.Misc.LexwareOffice.Services;
+using Microsoft.AspNetCore.Mvc.Rendering;
 using Nop.Core.Domain.Orders;
+using Nop.Services;
 using Nop.Services.Helpers;
 using Nop.Services.Localization;
+using Nop.Services.Orders;
+using Nop.Services.Stores;
+using Nop.Web.Framework.Models.Extensions;
 
 namespace MelveVo.Plugin.Misc.LexwareOffice.Factories;
 
@@ -14,16 +20,23 @@ public class LexwareModelFactory
     #region Fields
 
     private readonly IDateTimeHelper _dateTimeHelper;
+    private readonly ILexwareLogService _lexwareLogService;
     private readonly ILocalizationService _localizationService;
+    private readonly IOrderService _orderService;
+    private readonly IStoreService _storeService;
 
     #endregion
 
     #region Ctor
 
-    public LexwareModelFactory(IDateTimeHelper dateTimeHelper, ILocalizationService localizationService)
+    public LexwareModelFactory(IDateTimeHelper dateTimeHelper, ILexwareLogService lexwareLogService, ILocalizationService localizationService,
+        IOrderService orderService, IStoreService storeService)
     {
         _dateTimeHelper = dateTimeHelper;
+        _lexwareLogService = lexwareLogService;
         _localizationService = localizationService;
+        _orderService = orderService;
+        _storeService = storeService;
     }
 
     #endregion
@@ -40,6 +53,19 @@ public class LexwareModelFactory
         return utcDate.HasValue
             ? await _dateTimeHelper.ConvertToUserTimeAsync(utcDate.Value, DateTimeKind.Utc)
             : null;
+    }
+
+    /// <summary>
+    /// Prepares the items of an enum filter: "any" (empty value) first, the selected item marked
+    /// </summary>
+    private static async Task<IList<SelectListItem>> PrepareEnumItemsAsync<TEnum>(string anyText, int? selectedId) where TEnum : struct
+    {
+        var items = (await default(TEnum).ToSelectListAsync(false))
+            .Select(item => new SelectListItem(item.Text, item.Value, item.Value == selectedId?.ToString()))
+            .ToList();
+        items.Insert(0, new SelectListItem(anyText, string.Empty, !selectedId.HasValue));
+
+        return items;
     }
 
     /// <summary>
@@ -149,6 +175,57 @@ public class LexwareModelFactory
             CompletedOn = await ToLocalTimeAsync(refund.CompletedOnUtc),
             CanSend = canSend && refund.Status != LexwareRefundStatus.Created && refund.Status != LexwareRefundStatus.Pending
         };
+    }
+
+    /// <summary>
+    /// Prepares the filter options of the log search model
+    /// </summary>
+    /// <param name="searchModel">Log search model</param>
+    /// <param name="logTypeId">Selected log type identifier; null for any</param>
+    /// <param name="logLevelId">Selected log level identifier; null for any</param>
+    /// <returns>Log search model</returns>
+    public virtual async Task<LexwareLogSearchModel> PrepareLogSearchModelAsync(LexwareLogSearchModel searchModel, int? logTypeId, int? logLevelId)
+    {
+        var anyText = await _localizationService.GetResourceAsync("Plugins.Misc.LexwareOffice.Any");
+
+        searchModel.AvailableStores.Add(new SelectListItem(anyText, "0"));
+        foreach (var store in await _storeService.GetAllStoresAsync())
+            searchModel.AvailableStores.Add(new SelectListItem(store.Name, store.Id.ToString()));
+
+        searchModel.AvailableLogTypes = await PrepareEnumItemsAsync<LexwareLogType>(anyText, logTypeId);
+        searchModel.AvailableLogLevels = await PrepareEnumItemsAsync<LexwareLogLevel>(anyText, logLevelId);
+
+        return searchModel;
+    }
+
+    /// <summary>
+    /// Prepares one page of log rows
+    /// </summary>
+    /// <param name="searchModel">Log search model (dates are whole days)</param>
+    /// <param name="logTypeId">Log type identifier; null for any</param>
+    /// <param name="logLevelId">Log level identifier; null for any</param>
+    /// <returns>Log list model</returns>
+    public virtual async Task<LexwareLogListModel> PrepareLogListModelAsync(LexwareLogSearchModel searchModel, int? logTypeId, int? logLevelId)
+    {
+        var logs = await _lexwareLogService.SearchLogsAsync(searchModel.CreatedFrom?.Date, searchModel.CreatedTo?.Date.AddDays(1),
+            searchModel.StoreId, logTypeId, logLevelId, searchModel.OrderId, searchModel.SearchText, searchModel.Page - 1, searchModel.PageSize);
+        var storeNames = (await _storeService.GetAllStoresAsync()).ToDictionary(store => store.Id, store => store.Name);
+
+        return await new LexwareLogListModel().PrepareToGridAsync(searchModel, logs, () => logs.SelectAwait(async log => new LexwareLogModel
+        {
+            Id = log.Id,
+            StoreName = storeNames.GetValueOrDefault(log.StoreId),
+            LogTypeId = log.LogTypeId,
+            LogType = await _localizationService.GetLocalizedEnumAsync(log.LogType),
+            LogLevelId = log.LogLevelId,
+            LogLevel = await _localizationService.GetLocalizedEnumAsync(log.LogLevel),
+            OrderId = log.OrderId,
+            CustomOrderNumber = log.OrderId > 0 ? (await _orderService.GetOrderByIdAsync(log.OrderId))?.CustomOrderNumber : null,
+            Sku = log.Sku,
+            Message = log.Message,
+            Details = log.Details,
+            CreatedOn = await _dateTimeHelper.ConvertToUserTimeAsync(log.CreatedOnUtc, DateTimeKind.Utc)
+        }));
     }
 
     #endregion

@@ -78,7 +78,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                 }
 
                 // run manually regardless of state
-                if (record.Status == LexwareSyncStatus.Abandoned || record.Status == LexwareSyncStatus.Skipped)
+                if (record.Status == LexwareSyncStatus.Abandoned || record.Status == LexwareSyncStatus.Skipped || record.Status == LexwareSyncStatus.Failed)
                 {
                     record.Attempts = 0;
                 }

@@ -361,7 +361,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                 }
 
                 existing ??= await _orderSyncService.GetOrCreateAsync(order, LexwareSyncStatus.Pending, source);
-                if (existing.Status is LexwareSyncStatus.Abandoned or LexwareSyncStatus.Skipped)
+                if (existing.Status is LexwareSyncStatus.Abandoned or LexwareSyncStatus.Skipped or LexwareSyncStatus.Failed)
                 {
                     existing.Attempts = 0;
                 }
