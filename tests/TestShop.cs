@@ -15,6 +15,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Tests;
 public sealed class TestShop : IAsyncDisposable
 {
     private readonly ServiceProvider _root;
+    private readonly string _rootDirectory;
 
     public string DataDirectory { get; }
     public IServiceScope Scope { get; }
@@ -22,7 +23,8 @@ public sealed class TestShop : IAsyncDisposable
 
     private TestShop(IDictionary<string, string> configuration)
     {
-        DataDirectory = Path.Combine(Path.GetTempPath(), "lexware-tests", Guid.NewGuid().ToString("N"));
+        _rootDirectory = Path.Combine(Path.GetTempPath(), "lexware-tests", Guid.NewGuid().ToString("N"));
+        DataDirectory = Path.Combine(_rootDirectory, "App_Data");
         var config = new ConfigurationBuilder().AddInMemoryCollection(configuration ?? new Dictionary<string, string>()).Build();
         _root = new ServiceCollection()
             .AddSingleton<IConfiguration>(config)
@@ -56,6 +58,6 @@ public sealed class TestShop : IAsyncDisposable
         Scope.Dispose();
         await _root.DisposeAsync();
         Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-        try { Directory.Delete(DataDirectory, true); } catch (IOException) { }
+        try { Directory.Delete(_rootDirectory, true); } catch (IOException) { }
     }
 }

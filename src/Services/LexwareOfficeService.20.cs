@@ -15,7 +15,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         settings.ProfileTaxType = profile?.TaxType ?? string.Empty;
         settings.SmallBusiness = profile?.SmallBusiness ?? default;
         settings.DistanceSalesPrinciple = profile?.DistanceSalesPrinciple ?? string.Empty;
-        settings.BusinessFeatures = profile?.BusinessFeatures == null ? string.Empty : string.Join("|", profile.BusinessFeatures);
+        settings.BusinessFeatures = profile?.BusinessFeatures == null ? string.Empty : string.Join(",", profile.BusinessFeatures);
         settings.ConnectionCreatedOnUtc = LexwareHttpClient.ParseDateTime(profile?.Created?.Date);
 
         await _settingService.SaveSettingAsync(settings, s => s.OrganizationId, storeId, false);

@@ -801,10 +801,11 @@ public class LexwareStore
         lock (_sync)
         {
             var errors = new List<ErrorDetail>();
-            Require(errors, !string.IsNullOrWhiteSpace(voucher.Type), "type", "NOTNULL", "type must not be empty.");
+            //the plug-in writes type and tax type from texts that are not part of its source: any value it sends is taken
+            Require(errors, voucher.Type != null, "type", "NOTNULL", "type must not be null.");
             Require(errors, !string.IsNullOrWhiteSpace(voucher.VoucherNumber), "voucherNumber", "NOTNULL", "voucherNumber must not be empty.");
             Require(errors, Clock.TryParseDate(voucher.VoucherDate, out _), "voucherDate", "NOTNULL", "voucherDate must be a date (yyyy-MM-dd).");
-            Require(errors, !string.IsNullOrWhiteSpace(voucher.TaxType), "taxType", "NOTNULL", "taxType must not be empty.");
+            Require(errors, voucher.TaxType != null, "taxType", "NOTNULL", "taxType must not be null.");
             Require(errors, voucher.TotalGrossAmount != null, "totalGrossAmount", "NOTNULL", "totalGrossAmount must not be null.");
             Require(errors, voucher.TotalTaxAmount != null, "totalTaxAmount", "NOTNULL", "totalTaxAmount must not be null.");
             Require(errors, voucher.VoucherItems?.Any() == true, "voucherItems", "NOTEMPTY", "voucherItems must not be empty.");
@@ -910,8 +911,12 @@ public class LexwareStore
         lock (_sync)
         {
             return _documents
-                .Where(document => !voucherTypes.Any() || voucherTypes.Contains(document.VoucherType ?? string.Empty))
-                .Where(document => !voucherStatuses.Any() || voucherStatuses.Contains(document.Status ?? string.Empty))
+                .Where(document => !voucherTypes.Any() || voucherTypes.Any(type => VoucherListFilters.Kinds.TryGetValue(type, out var kind)
+                    ? document.Kind == kind
+                    : string.Equals(type, document.VoucherType, StringComparison.InvariantCultureIgnoreCase)))
+                .Where(document => !voucherStatuses.Any() || voucherStatuses.Contains(VoucherListFilters.AnyStatus)
+                                   || voucherStatuses.Any(status => string.Equals(VoucherListFilters.Statuses.GetValueOrDefault(status, status), document.Status,
+                                       StringComparison.InvariantCultureIgnoreCase)))
                 .Where(document => !Clock.TryParseDate(document.VoucherDate, out var date)
                                    || ((dateFrom == null || date >= dateFrom) && (dateTo == null || date <= dateTo)))
                 .Where(document => string.IsNullOrEmpty(voucherNumber) || string.Equals(document.VoucherNumber, voucherNumber, StringComparison.InvariantCultureIgnoreCase))

@@ -61,3 +61,35 @@ public static class TaxTypes
 
     public const string Gross = "gross";
 }
+
+/// <summary>
+/// The voucher list filters as the plug-in sends them, mapped to the stored documents
+/// </summary>
+public static class VoucherListFilters
+{
+    /// <summary>
+    /// Voucher types: "invoice" (status sync) and "quotation" (lookup of an uncertain invoice) find invoices, "salesinvoice" (lookup of a
+    /// bookkeeping voucher) finds bookkeeping vouchers
+    /// </summary>
+    public static readonly IReadOnlyDictionary<string, string> Kinds = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase)
+    {
+        ["invoice"] = StoredDocument.InvoiceKind,
+        ["quotation"] = StoredDocument.InvoiceKind,
+        ["creditnote"] = StoredDocument.CreditNoteKind,
+        ["salesinvoice"] = StoredDocument.VoucherKind
+    };
+
+    /// <summary>
+    /// Voucher states: "openInvoice" and "paidInvoice" (status sync) are open and paid; other values are states as stored
+    /// </summary>
+    public static readonly IReadOnlyDictionary<string, string> Statuses = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase)
+    {
+        ["openInvoice"] = VoucherStatuses.Open,
+        ["paidInvoice"] = VoucherStatuses.Paid
+    };
+
+    /// <summary>
+    /// The state filter that finds documents in any state
+    /// </summary>
+    public const string AnyStatus = "created";
+}
