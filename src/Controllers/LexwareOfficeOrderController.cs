@@ -6,6 +6,7 @@ using MelveVo.Plugin.Misc.LexwareOffice.Services;
 using Nop.Services.Localization;
 using Nop.Services.Messages;
 using Nop.Web.Areas.Admin.Controllers;
+using Nop.Web.Framework;
 using Nop.Web.Framework.Mvc.Filters;
 
 namespace MelveVo.Plugin.Misc.LexwareOffice.Controllers;
@@ -17,7 +18,6 @@ public class LexwareOfficeOrderController : BaseAdminController
 {
     #region Fields
 
-    private const string OrderListUrl = "/Order/List";
     private const string LogViewPath = "~/Plugins/MelveVo.Misc.LexwareOffice/Views/LexwareLog/List.cshtml";
 
     private readonly ILexwareOfficeService _lexwareOfficeService;
@@ -47,12 +47,17 @@ public class LexwareOfficeOrderController : BaseAdminController
 
     #region Utilities
 
-    private static string GetOrderUrl(int orderId) => orderId > 0 ? "/Order/Details/" + orderId : OrderListUrl;
+    /// <summary>
+    /// Returns to the admin order page, or to the order list when there is no order
+    /// </summary>
+    private IActionResult ToOrder(int orderId) => orderId > 0
+        ? RedirectToAction("Edit", "Order", new { id = orderId, area = AreaNames.ADMIN })
+        : RedirectToAction("List", "Order", new { area = AreaNames.ADMIN });
 
     /// <summary>
-    /// Shows the success text, or the error the service returned (a resource key or a text), and returns to the URL
+    /// Shows the success text, or the error the service returned (a resource key or a text), and returns to the given page
     /// </summary>
-    private async Task<IActionResult> NotifyAsync(string url, string error, string successKey, params object[] args)
+    private async Task<IActionResult> NotifyAsync(IActionResult next, string error, string successKey, params object[] args)
     {
         if (string.IsNullOrEmpty(error))
             _notificationService.SuccessNotification(string.Format(await _localizationService.GetResourceAsync(successKey), args));
@@ -61,18 +66,18 @@ public class LexwareOfficeOrderController : BaseAdminController
                 ? await _localizationService.GetResourceAsync(error)
                 : error);
 
-        return Redirect(url);
+        return next;
     }
 
     /// <summary>
-    /// Returns the PDF, or shows the service's error and returns to the URL
+    /// Returns the PDF, or shows the service's error and returns to the given page
     /// </summary>
-    private async Task<IActionResult> PdfAsync((byte[] Bytes, string FileName, string Error) pdf, string url)
+    private async Task<IActionResult> PdfAsync((byte[] Bytes, string FileName, string Error) pdf, IActionResult next)
     {
         if (pdf.Bytes?.Length > 0)
             return File(pdf.Bytes, "application/pdf", pdf.FileName);
 
-        return await NotifyAsync(url, string.IsNullOrEmpty(pdf.Error) ? "Plugins.MelveVo.Misc.LexwareOffice.Pdf.NotAvailable" : pdf.Error, null);
+        return await NotifyAsync(next, string.IsNullOrEmpty(pdf.Error) ? "Plugins.MelveVo.Misc.LexwareOffice.Pdf.NotAvailable" : pdf.Error, null);
     }
 
     /// <summary>
@@ -92,7 +97,7 @@ public class LexwareOfficeOrderController : BaseAdminController
         var exported = result.Outcome is LexwareUploadResult.UploadOutcome.Uploaded or LexwareUploadResult.UploadOutcome.AlreadyUploaded;
         var error = exported ? null : string.IsNullOrEmpty(result.ErrorMessage) ? "Plugins.MelveVo.Misc.LexwareOffice.Order.NotExported" : result.ErrorMessage;
 
-        return await NotifyAsync(GetOrderUrl(orderId), error, "Plugins.MelveVo.Misc.LexwareOffice.Order.Exported", result.InvoiceNumber);
+        return await NotifyAsync(ToOrder(orderId), error, "Plugins.MelveVo.Misc.LexwareOffice.Order.Exported", result.InvoiceNumber);
     }
 
     [HttpPost]
@@ -101,7 +106,7 @@ public class LexwareOfficeOrderController : BaseAdminController
     {
         var (_, info) = await _lexwareOfficeService.RefreshStatusManuallyAsync(orderId);
 
-        return await NotifyAsync(GetOrderUrl(orderId), info, "Plugins.MelveVo.Misc.LexwareOffice.Order.StatusRefreshed");
+        return await NotifyAsync(ToOrder(orderId), info, "Plugins.MelveVo.Misc.LexwareOffice.Order.StatusRefreshed");
     }
 
     [HttpPost]
@@ -110,7 +115,7 @@ public class LexwareOfficeOrderController : BaseAdminController
     {
         var (_, error) = await _lexwareOfficeService.SendDocumentManuallyAsync(orderId);
 
-        return await NotifyAsync(GetOrderUrl(orderId), error, "Plugins.MelveVo.Misc.LexwareOffice.Order.DocumentSent");
+        return await NotifyAsync(ToOrder(orderId), error, "Plugins.MelveVo.Misc.LexwareOffice.Order.DocumentSent");
     }
 
     [HttpPost]
@@ -119,7 +124,7 @@ public class LexwareOfficeOrderController : BaseAdminController
     {
         var (refund, error) = await _lexwareOfficeService.SendRefundManuallyAsync(refundId);
 
-        return await NotifyAsync(GetOrderUrl(refund?.OrderId ?? 0), error, "Plugins.MelveVo.Misc.LexwareOffice.Refund.Sent");
+        return await NotifyAsync(ToOrder(refund?.OrderId ?? 0), error, "Plugins.MelveVo.Misc.LexwareOffice.Refund.Sent");
     }
 
     [HttpPost]
@@ -128,7 +133,7 @@ public class LexwareOfficeOrderController : BaseAdminController
     {
         var (queued, skipped) = await _lexwareOfficeService.QueueOrdersAsync(selectedIds?.ToList() ?? new List<int>(), UploadSource.Manual);
 
-        return await NotifyAsync(OrderListUrl, null, "Plugins.MelveVo.Misc.LexwareOffice.Order.Queued", queued, skipped);
+        return await NotifyAsync(ToOrder(0), null, "Plugins.MelveVo.Misc.LexwareOffice.Order.Queued", queued, skipped);
     }
 
     [HttpPost]
@@ -138,13 +143,13 @@ public class LexwareOfficeOrderController : BaseAdminController
         var (queued, skipped) = await _lexwareOfficeService.QueueMissingOrdersAsync(storeId,
             DateTime.SpecifyKind(createdFrom.Date, DateTimeKind.Utc), DateTime.SpecifyKind(createdTo.Date.AddDays(1), DateTimeKind.Utc));
 
-        return await NotifyAsync(OrderListUrl, null, "Plugins.MelveVo.Misc.LexwareOffice.Order.Queued", queued, skipped);
+        return await NotifyAsync(ToOrder(0), null, "Plugins.MelveVo.Misc.LexwareOffice.Order.Queued", queued, skipped);
     }
 
     [CheckPermission(LexwareOfficePermissions.View)]
     public async Task<IActionResult> DownloadInvoicePdf(int orderId)
     {
-        return await PdfAsync(await _lexwareOfficeService.GetInvoicePdfAsync(orderId), GetOrderUrl(orderId));
+        return await PdfAsync(await _lexwareOfficeService.GetInvoicePdfAsync(orderId), ToOrder(orderId));
     }
 
     [CheckPermission(LexwareOfficePermissions.View)]
@@ -153,7 +158,7 @@ public class LexwareOfficeOrderController : BaseAdminController
         var pdf = await _lexwareOfficeService.GetCreditNotePdfAsync(refundId);
         var orderId = pdf.Bytes?.Length > 0 ? 0 : (await _lexwareOrderSyncService.GetRefundByIdAsync(refundId))?.OrderId ?? 0;
 
-        return await PdfAsync(pdf, GetOrderUrl(orderId));
+        return await PdfAsync(pdf, ToOrder(orderId));
     }
 
     [CheckPermission(LexwareOfficePermissions.ViewLog)]

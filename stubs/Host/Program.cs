@@ -23,6 +23,7 @@ builder.Services.AddControllersWithViews(options => options.Filters.Add(new Auto
     .AddApplicationPart(pluginAssembly)
     .AddRazorRuntimeCompilation(options => options.FileProviders.Add(new PluginViewsFileProvider(
         "/Plugins/MelveVo.Misc.LexwareOffice/Views/", new PhysicalFileProvider(Path.GetFullPath(Path.Combine(contentRoot, "..", "..", "src", "Views"))))));
+builder.Services.Configure<Microsoft.AspNetCore.Mvc.Razor.RazorViewEngineOptions>(options => options.AreaViewLocationFormats.Add("/Views/{1}/{0}.cshtml"));
 builder.Services.AddHostedService<TaskTimer>();
 
 var app = builder.Build();

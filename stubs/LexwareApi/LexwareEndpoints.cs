@@ -3,6 +3,7 @@
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using System.Text.Json.Serialization.Metadata;
 using Microsoft.AspNetCore.WebUtilities;
 
 namespace LexwareApi;
@@ -15,12 +16,27 @@ public static class LexwareEndpoints
     #region Fields
 
     /// <summary>
-    /// JSON: camelCase, case-insensitive reading, nulls omitted
+    /// JSON: camelCase, case-insensitive reading, nulls omitted; names the plug-in's models set by Newtonsoft [JsonProperty] kept (countryNameEN)
     /// </summary>
     public static readonly JsonSerializerOptions JsonOptions = new(JsonSerializerDefaults.Web)
     {
         DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull,
-        Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping
+        Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping,
+        TypeInfoResolver = new DefaultJsonTypeInfoResolver
+        {
+            Modifiers =
+            {
+                info =>
+                {
+                    foreach (var property in info.Properties)
+                    {
+                        if (property.AttributeProvider?.GetCustomAttributes(typeof(Newtonsoft.Json.JsonPropertyAttribute), true).FirstOrDefault()
+                            is Newtonsoft.Json.JsonPropertyAttribute { PropertyName: { } name })
+                            property.Name = name;
+                    }
+                }
+            }
+        }
     };
 
     #endregion
@@ -32,7 +48,7 @@ public static class LexwareEndpoints
     /// <summary>
     /// Answers an error in the shape LexwareHttpClient.ParseError reads
     /// </summary>
-    public static IResult Error(HttpContext context, int status, string message, List<ErrorDetail> details = null) => Json(new ApiError
+    public static IResult Error(HttpContext context, int status, string message, List<LexwareErrorDetail> details = null) => Json(new ApiError
     {
         Timestamp = Clock.Format(Clock.Now()),
         Status = status,
@@ -73,7 +89,7 @@ public static class LexwareEndpoints
         }
 
         return (null, Error(context, StatusCodes.Status400BadRequest, "Validation failed for request.",
-            new List<ErrorDetail> { new() { Field = "body", Violation = "NOTNULL", Message = "The request body must not be empty." } }));
+            new List<LexwareErrorDetail> { new() { Field = "body", Violation = "NOTNULL", Message = "The request body must not be empty." } }));
     }
 
     /// <summary>
@@ -180,20 +196,8 @@ public static class LexwareEndpoints
             return error ?? ToResult(context, store.CreateInvoice(invoice, IsTrue(context, "finalize"), BaseUrl(context)));
         });
 
-        app.MapGet("/invoices/{id}", (HttpContext context, LexwareStore store, string id) =>
-            store.GetSalesVoucher(id, StoredDocument.InvoiceKind) is { } invoice ? Json(invoice) : NotFound(context, id));
-
-        app.MapGet("/invoices/{id}/file", (HttpContext context, LexwareStore store, string id) =>
-        {
-            var result = store.GetPdf(id, StoredDocument.InvoiceKind);
-
-            return result.IsSuccess
-                ? Results.File(result.Value.Content, "application/pdf", result.Value.FileName)
-                : Error(context, result.Status, result.Message);
-        });
-
         app.MapGet("/invoices/{id}/document", (HttpContext context, LexwareStore store, string id) =>
-            ToResult(context, store.GetDocumentFile(id)));
+            ToResult(context, store.GetDocumentFile(id, StoredDocument.InvoiceKind)));
 
         app.MapPost("/credit-notes", async (HttpContext context, LexwareStore store) =>
         {
@@ -203,17 +207,20 @@ public static class LexwareEndpoints
                 IsTrue(context, "finalize"), BaseUrl(context)));
         });
 
-        app.MapGet("/credit-notes/{id}", (HttpContext context, LexwareStore store, string id) =>
-            store.GetSalesVoucher(id, StoredDocument.CreditNoteKind) is { } creditNote ? Json(creditNote) : NotFound(context, id));
-
-        app.MapGet("/credit-notes/{id}/file", (HttpContext context, LexwareStore store, string id) =>
+        foreach (var (path, kind) in new[] { ("invoices", StoredDocument.InvoiceKind), ("credit-notes", StoredDocument.CreditNoteKind) })
         {
-            var result = store.GetPdf(id, StoredDocument.CreditNoteKind);
+            app.MapGet($"/{path}/{{id}}", (HttpContext context, LexwareStore store, string id) =>
+                store.GetSalesVoucher(id, kind) is { } voucher ? Json(voucher) : NotFound(context, id));
 
-            return result.IsSuccess
-                ? Results.File(result.Value.Content, "application/pdf", result.Value.FileName)
-                : Error(context, result.Status, result.Message);
-        });
+            app.MapGet($"/{path}/{{id}}/file", (HttpContext context, LexwareStore store, string id) =>
+            {
+                var result = store.GetPdf(id, kind);
+
+                return result.IsSuccess
+                    ? Results.File(result.Value.Content, "application/pdf", result.Value.FileName)
+                    : Error(context, result.Status, result.Message);
+            });
+        }
 
         #endregion
 
@@ -239,7 +246,7 @@ public static class LexwareEndpoints
             if (file == null)
             {
                 return Error(context, StatusCodes.Status400BadRequest, "Validation failed for request.",
-                    new List<ErrorDetail> { new() { Field = "file", Violation = "NOTNULL", Message = "The multipart part \"file\" is missing." } });
+                    new List<LexwareErrorDetail> { new() { Field = "file", Violation = "NOTNULL", Message = "The multipart part \"file\" is missing." } });
             }
 
             using var stream = new MemoryStream();
@@ -254,7 +261,7 @@ public static class LexwareEndpoints
 
         app.MapGet("/voucherlist", (HttpContext context, LexwareStore store) =>
         {
-            var errors = new List<ErrorDetail>();
+            var errors = new List<LexwareErrorDetail>();
             DateOnly? ReadDate(string key)
             {
                 var value = context.Request.Query[key].ToString();
@@ -264,7 +271,7 @@ public static class LexwareEndpoints
                 if (Clock.TryParseDate(value, out var date))
                     return date;
 
-                errors.Add(new ErrorDetail { Field = key, Violation = "INVALID", Message = $"{key} must be yyyy-MM-dd." });
+                errors.Add(new LexwareErrorDetail { Field = key, Violation = "INVALID", Message = $"{key} must be yyyy-MM-dd." });
                 return null;
             }
 
@@ -290,17 +297,14 @@ public static class LexwareEndpoints
         app.MapPost("/_standin/invoices/{id}/finalize", (HttpContext context, LexwareStore store, string id) =>
             ToResult(context, store.FinalizeInvoice(id)));
 
-        app.MapPost("/_standin/invoices/{id}/pay", async (HttpContext context, LexwareStore store, string id) =>
-            ToResult(context, store.BookPayment(id, StoredDocument.InvoiceKind, await ReadOptionalPaymentAsync(context))));
+        foreach (var (path, kind) in new[] { ("invoices", StoredDocument.InvoiceKind), ("vouchers", StoredDocument.VoucherKind) })
+        {
+            app.MapPost($"/_standin/{path}/{{id}}/pay", async (HttpContext context, LexwareStore store, string id) =>
+                ToResult(context, store.BookPayment(id, kind, await ReadOptionalPaymentAsync(context))));
 
-        app.MapPost("/_standin/invoices/{id}/void", (HttpContext context, LexwareStore store, string id) =>
-            ToResult(context, store.Void(id, StoredDocument.InvoiceKind)));
-
-        app.MapPost("/_standin/vouchers/{id}/pay", async (HttpContext context, LexwareStore store, string id) =>
-            ToResult(context, store.BookPayment(id, StoredDocument.VoucherKind, await ReadOptionalPaymentAsync(context))));
-
-        app.MapPost("/_standin/vouchers/{id}/void", (HttpContext context, LexwareStore store, string id) =>
-            ToResult(context, store.Void(id, StoredDocument.VoucherKind)));
+            app.MapPost($"/_standin/{path}/{{id}}/void", (HttpContext context, LexwareStore store, string id) =>
+                ToResult(context, store.Void(id, kind)));
+        }
 
         app.MapGet("/_standin/state", (LexwareStore store) => Json(store.GetState()));
 

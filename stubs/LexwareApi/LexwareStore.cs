@@ -2,6 +2,7 @@
 
 using System.Globalization;
 using System.Text.Json.Serialization;
+using static MelveVo.Plugin.Misc.LexwareOffice.Domain.LexwareCountryCodes;
 
 namespace LexwareApi;
 
@@ -16,15 +17,15 @@ public class StoreResult<T>
 
     public string Message { get; set; }
 
-    public List<ErrorDetail> Details { get; set; }
+    public List<LexwareErrorDetail> Details { get; set; }
 
     public bool IsSuccess => Status < 300;
 
     public static StoreResult<T> Ok(T value, int status = StatusCodes.Status200OK) => new() { Value = value, Status = status };
 
-    public static StoreResult<T> Fail(int status, string message, List<ErrorDetail> details = null) => new() { Status = status, Message = message, Details = details };
+    public static StoreResult<T> Fail(int status, string message, List<LexwareErrorDetail> details = null) => new() { Status = status, Message = message, Details = details };
 
-    public static StoreResult<T> Invalid(List<ErrorDetail> details) => Fail(StatusCodes.Status400BadRequest, "Validation failed for request.", details);
+    public static StoreResult<T> Invalid(List<LexwareErrorDetail> details) => Fail(StatusCodes.Status400BadRequest, "Validation failed for request.", details);
 }
 
 /// <summary>
@@ -57,23 +58,20 @@ public class StoredDocument
     public string VoucherType => Kind == VoucherKind ? BookkeepingVoucher.Type : Kind;
 
     [JsonIgnore]
+    public IStoredVoucher Voucher => (IStoredVoucher)SalesVoucher ?? BookkeepingVoucher;
+
+    [JsonIgnore]
     public string Status
     {
-        get => SalesVoucher?.VoucherStatus ?? BookkeepingVoucher?.VoucherStatus;
-        set
-        {
-            if (SalesVoucher != null)
-                SalesVoucher.VoucherStatus = value;
-            else
-                BookkeepingVoucher.VoucherStatus = value;
-        }
+        get => Voucher.VoucherStatus;
+        set => Voucher.VoucherStatus = value;
     }
 
     [JsonIgnore]
-    public string VoucherNumber => SalesVoucher?.VoucherNumber ?? BookkeepingVoucher?.VoucherNumber;
+    public string VoucherNumber => Voucher.VoucherNumber;
 
     [JsonIgnore]
-    public string VoucherDate => SalesVoucher?.VoucherDate ?? BookkeepingVoucher?.VoucherDate;
+    public string VoucherDate => Voucher.VoucherDate;
 
     [JsonIgnore]
     public decimal Total => (SalesVoucher != null ? SalesVoucher.TotalPrice?.TotalGrossAmount : BookkeepingVoucher.TotalGrossAmount) ?? 0;
@@ -86,18 +84,8 @@ public class StoredDocument
     /// </summary>
     public void Touch()
     {
-        var now = Clock.Format(Clock.Now());
-
-        if (SalesVoucher != null)
-        {
-            SalesVoucher.UpdatedDate = now;
-            SalesVoucher.Version = (SalesVoucher.Version ?? 0) + 1;
-        }
-        else
-        {
-            BookkeepingVoucher.UpdatedDate = now;
-            BookkeepingVoucher.Version = (BookkeepingVoucher.Version ?? 0) + 1;
-        }
+        Voucher.UpdatedDate = Clock.Format(Clock.Now());
+        Voucher.Version = (Voucher.Version ?? 0) + 1;
     }
 }
 
@@ -205,15 +193,15 @@ public class LexwareStore
 
     private static decimal Round4(decimal value) => Math.Round(value, 4, MidpointRounding.AwayFromZero);
 
-    private static void Require(List<ErrorDetail> errors, bool condition, string field, string violation, string message)
+    private static void Require(List<LexwareErrorDetail> errors, bool condition, string field, string violation, string message)
     {
         if (!condition)
-            errors.Add(new ErrorDetail { Field = field, Violation = violation, Message = message });
+            errors.Add(new LexwareErrorDetail { Field = field, Violation = violation, Message = message });
     }
 
     private static bool IsTaxed(string taxType) =>
         string.Equals(taxType, TaxTypes.Net, StringComparison.InvariantCultureIgnoreCase) ||
-        string.Equals(taxType, TaxTypes.Gross, StringComparison.InvariantCultureIgnoreCase);
+        string.Equals(taxType, BrandTokens.TaxTypeGross, StringComparison.InvariantCultureIgnoreCase);
 
     private static IEnumerable<string> GetEmails(Contact contact)
     {
@@ -225,6 +213,22 @@ public class LexwareStore
             .Where(email => !string.IsNullOrWhiteSpace(email));
     }
 
+    /// <summary>
+    /// Sets the id, organization, dates and first version of a new resource; gets the date
+    /// </summary>
+    private string Stamp(IStored resource)
+    {
+        var now = Clock.Format(Clock.Now());
+
+        resource.Id = Guid.NewGuid().ToString();
+        resource.OrganizationId = Options.OrganizationId;
+        resource.CreatedDate = now;
+        resource.UpdatedDate = now;
+        resource.Version = 1;
+
+        return now;
+    }
+
     private StoredDocument Find(string id, params string[] kinds)
     {
         return _documents.FirstOrDefault(document => string.Equals(document.Id, id, StringComparison.InvariantCultureIgnoreCase)
@@ -232,14 +236,27 @@ public class LexwareStore
     }
 
     /// <summary>
+    /// Finds an open invoice or bookkeeping voucher; otherwise the failure (404, or 409: only an open voucher <paramref name="action"/>)
+    /// </summary>
+    private StoreResult<T> FindOpen<T>(string id, string kind, string action, out StoredDocument document)
+    {
+        document = Find(id, kind);
+        if (document == null)
+            return StoreResult<T>.Fail(StatusCodes.Status404NotFound, $"Voucher {id} not found.");
+
+        return document.Status == VoucherStatuses.Open ? null
+            : StoreResult<T>.Fail(StatusCodes.Status409Conflict, $"Voucher {id} is {document.Status}; only an open voucher {action}.");
+    }
+
+    /// <summary>
     /// Gets one page of a list
     /// </summary>
-    public static Page<T> ToPage<T>(IReadOnlyList<T> all, int page, int size)
+    public static LexwarePage<T> ToPage<T>(IReadOnlyList<T> all, int page, int size)
     {
         var totalPages = all.Count == 0 ? 0 : (all.Count + size - 1) / size;
         var content = all.Skip(page * size).Take(size).ToList();
 
-        return new Page<T>
+        return new LexwarePage<T>
         {
             Content = content,
             First = page == 0,
@@ -259,9 +276,9 @@ public class LexwareStore
     private static void ComputeTotals(SalesVoucher voucher)
     {
         var taxType = voucher.TaxConditions?.TaxType;
-        var gross = string.Equals(taxType, TaxTypes.Gross, StringComparison.InvariantCultureIgnoreCase);
+        var gross = string.Equals(taxType, BrandTokens.TaxTypeGross, StringComparison.InvariantCultureIgnoreCase);
         var taxed = IsTaxed(taxType);
-        var currency = voucher.TotalPrice?.Currency ?? "EUR";
+        var currency = voucher.TotalPrice?.Currency ?? BrandTokens.Currency;
         var totalDiscount = voucher.TotalPrice?.TotalDiscountPercentage ?? 0;
         var lineSums = new Dictionary<decimal, decimal>();
 
@@ -290,7 +307,7 @@ public class LexwareStore
             lineSums[rate] = (lineSums.TryGetValue(rate, out var sum) ? sum : 0) + amount;
         }
 
-        var taxAmounts = new List<TaxAmount>();
+        var taxAmounts = new List<LexwareTaxAmount>();
         var discountAbsolute = 0m;
         foreach (var (rate, sum) in lineSums.OrderByDescending(pair => pair.Key))
         {
@@ -314,16 +331,16 @@ public class LexwareStore
                 tax = Round2(net * rate / 100);
             }
 
-            taxAmounts.Add(new TaxAmount { TaxRatePercentage = rate, NetAmount = net, Amount = tax });
+            taxAmounts.Add(new LexwareTaxAmount { TaxRatePercentage = rate, NetAmount = net, TaxAmount = tax });
         }
 
         voucher.TaxAmounts = taxAmounts;
-        voucher.TotalPrice = new TotalPrice
+        voucher.TotalPrice = new LexwareTotalPrice
         {
             Currency = currency,
             TotalNetAmount = taxAmounts.Sum(group => group.NetAmount),
-            TotalTaxAmount = taxAmounts.Sum(group => group.Amount),
-            TotalGrossAmount = taxAmounts.Sum(group => group.NetAmount + group.Amount),
+            TotalTaxAmount = taxAmounts.Sum(group => group.TaxAmount),
+            TotalGrossAmount = taxAmounts.Sum(group => group.NetAmount + group.TaxAmount),
             TotalDiscountAbsolute = discountAbsolute == 0 ? null : discountAbsolute,
             TotalDiscountPercentage = voucher.TotalPrice?.TotalDiscountPercentage
         };
@@ -332,9 +349,9 @@ public class LexwareStore
     /// <summary>
     /// Validates the fields a sales voucher needs
     /// </summary>
-    private List<ErrorDetail> ValidateSalesVoucher(SalesVoucher voucher)
+    private List<LexwareErrorDetail> ValidateSalesVoucher(SalesVoucher voucher)
     {
-        var errors = new List<ErrorDetail>();
+        var errors = new List<LexwareErrorDetail>();
 
         Require(errors, Clock.TryParseDate(voucher.VoucherDate, out _), "voucherDate", "NOTNULL", "voucherDate must be a date (yyyy-MM-ddTHH:mm:ss.SSSXXX).");
         Require(errors, voucher.Address != null, "address", "NOTNULL", "address must not be null.");
@@ -353,7 +370,7 @@ public class LexwareStore
         }
 
         Require(errors, voucher.LineItems?.Any() == true, "lineItems", "NOTEMPTY", "lineItems must not be empty.");
-        var gross = string.Equals(voucher.TaxConditions?.TaxType, TaxTypes.Gross, StringComparison.InvariantCultureIgnoreCase);
+        var gross = string.Equals(voucher.TaxConditions?.TaxType, BrandTokens.TaxTypeGross, StringComparison.InvariantCultureIgnoreCase);
         for (var index = 0; index < (voucher.LineItems?.Count ?? 0); index++)
         {
             var line = voucher.LineItems[index];
@@ -388,16 +405,10 @@ public class LexwareStore
     /// </summary>
     private StoredDocument AddSalesVoucher(SalesVoucher voucher, string kind, bool finalize)
     {
-        var now = Clock.Format(Clock.Now());
-
-        voucher.Id = Guid.NewGuid().ToString();
-        voucher.OrganizationId = Options.OrganizationId;
-        voucher.CreatedDate = now;
-        voucher.UpdatedDate = now;
-        voucher.Version = 1;
+        Stamp(voucher);
         voucher.Archived = false;
         voucher.Language ??= "de";
-        voucher.VoucherStatus = finalize ? VoucherStatuses.Open : VoucherStatuses.Draft;
+        voucher.VoucherStatus = finalize ? VoucherStatuses.Open : LexwareVoucherStatuses.Draft;
         voucher.VoucherNumber = finalize ? NextNumber(kind) : null;
         voucher.RelatedVouchers = new List<RelatedVoucher>();
         voucher.Files = null;
@@ -448,7 +459,7 @@ public class LexwareStore
     private static string GetContactName(Contact contact) =>
         contact?.Company?.Name ?? string.Join(" ", new[] { contact?.Person?.FirstName, contact?.Person?.LastName }.Where(part => !string.IsNullOrWhiteSpace(part)));
 
-    private CreatedResource ToCreated(string baseUrl, string path, string id, string createdDate, string updatedDate, int? version) => new()
+    private LexwareCreatedResource ToCreated(string baseUrl, string path, string id, string createdDate, string updatedDate, int? version) => new()
     {
         Id = id,
         ResourceUri = baseUrl + path + id,
@@ -470,14 +481,14 @@ public class LexwareStore
             VoucherStatus = document.Status,
             VoucherNumber = document.VoucherNumber,
             VoucherDate = document.VoucherDate,
-            CreatedDate = sales?.CreatedDate ?? voucher.CreatedDate,
-            UpdatedDate = sales?.UpdatedDate ?? voucher.UpdatedDate,
+            CreatedDate = document.Voucher.CreatedDate,
+            UpdatedDate = document.Voucher.UpdatedDate,
             DueDate = sales?.DueDate ?? voucher.DueDate,
             ContactId = contactId,
             ContactName = sales?.Address?.Name ?? voucher.ContactName,
             TotalAmount = document.Total,
             OpenAmount = document.OpenAmount,
-            Currency = sales?.TotalPrice?.Currency ?? "EUR",
+            Currency = sales?.TotalPrice?.Currency ?? BrandTokens.Currency,
             Archived = false
         };
     }
@@ -494,22 +505,22 @@ public class LexwareStore
     /// <summary>
     /// Gets the countries of the taxonomy
     /// </summary>
-    public static IReadOnlyList<Country> Countries { get; } = new List<Country>
+    public static IReadOnlyList<LexwareCountry> Countries { get; } = new List<LexwareCountry>
     {
-        new() { CountryCode = "DE", CountryNameEn = "Germany", CountryNameDe = "Deutschland", TaxClassification = TaxClassifications.Domestic },
-        new() { CountryCode = "AT", CountryNameEn = "Austria", CountryNameDe = "Österreich", TaxClassification = TaxClassifications.EuOss },
-        new() { CountryCode = "FR", CountryNameEn = "France", CountryNameDe = "Frankreich", TaxClassification = TaxClassifications.EuOss },
-        new() { CountryCode = "NL", CountryNameEn = "Netherlands", CountryNameDe = "Niederlande", TaxClassification = TaxClassifications.EuOss },
-        new() { CountryCode = "IT", CountryNameEn = "Italy", CountryNameDe = "Italien", TaxClassification = TaxClassifications.EuOss },
-        new() { CountryCode = "CH", CountryNameEn = "Switzerland", CountryNameDe = "Schweiz", TaxClassification = TaxClassifications.Other },
-        new() { CountryCode = "US", CountryNameEn = "United States", CountryNameDe = "Vereinigte Staaten", TaxClassification = TaxClassifications.Other },
-        new() { CountryCode = "GB", CountryNameEn = "United Kingdom", CountryNameDe = "Vereinigtes Königreich", TaxClassification = TaxClassifications.Other }
+        new() { CountryCode = "DE", CountryNameEn = "Germany", CountryNameDe = "Deutschland", TaxClassification = Klassifizierungen.Inland },
+        new() { CountryCode = "AT", CountryNameEn = "Austria", CountryNameDe = "Österreich", TaxClassification = Klassifizierungen.EuInnergemeinschaftlich },
+        new() { CountryCode = "FR", CountryNameEn = "France", CountryNameDe = "Frankreich", TaxClassification = Klassifizierungen.EuInnergemeinschaftlich },
+        new() { CountryCode = "NL", CountryNameEn = "Netherlands", CountryNameDe = "Niederlande", TaxClassification = Klassifizierungen.EuInnergemeinschaftlich },
+        new() { CountryCode = "IT", CountryNameEn = "Italy", CountryNameDe = "Italien", TaxClassification = Klassifizierungen.EuInnergemeinschaftlich },
+        new() { CountryCode = "CH", CountryNameEn = "Switzerland", CountryNameDe = "Schweiz", TaxClassification = Klassifizierungen.Drittlandgeschaeft },
+        new() { CountryCode = "US", CountryNameEn = "United States", CountryNameDe = "Vereinigte Staaten", TaxClassification = Klassifizierungen.Drittlandgeschaeft },
+        new() { CountryCode = "GB", CountryNameEn = "United Kingdom", CountryNameDe = "Vereinigtes Königreich", TaxClassification = Klassifizierungen.Drittlandgeschaeft }
     };
 
     /// <summary>
     /// Gets the print layouts
     /// </summary>
-    public static IReadOnlyList<PrintLayout> PrintLayouts { get; } = new List<PrintLayout>
+    public static IReadOnlyList<LexwarePrintLayout> PrintLayouts { get; } = new List<LexwarePrintLayout>
     {
         new() { Id = "8f3a2c61-0d4e-4b7a-9c15-3e6f1a2b7c01", Name = "Standard", Default = true },
         new() { Id = "8f3a2c61-0d4e-4b7a-9c15-3e6f1a2b7c02", Name = "Shop (ohne Logo)", Default = false }
@@ -518,7 +529,7 @@ public class LexwareStore
     /// <summary>
     /// Gets the posting categories (sales categories have the type "income")
     /// </summary>
-    public static IReadOnlyList<PostingCategory> PostingCategories { get; } = new List<PostingCategory>
+    public static IReadOnlyList<LexwarePostingCategory> PostingCategories { get; } = new List<LexwarePostingCategory>
     {
         new() { Id = "c2f1a7e0-5b3d-4e8f-a1c6-7d9e0b4f2a01", Name = "Warenverkauf", Type = "income", GroupName = "Einnahmen", SplitAllowed = true },
         new() { Id = "c2f1a7e0-5b3d-4e8f-a1c6-7d9e0b4f2a02", Name = "Dienstleistung", Type = "income", GroupName = "Einnahmen", SplitAllowed = true },
@@ -536,11 +547,11 @@ public class LexwareStore
     /// <summary>
     /// Gets the profile of the organization
     /// </summary>
-    public Profile GetProfile() => new()
+    public LexwareProfile GetProfile() => new()
     {
         OrganizationId = Options.OrganizationId,
         CompanyName = Options.CompanyName,
-        Created = new ProfileCreated
+        Created = new LexwareProfileCreated
         {
             UserId = "0b7c9d2e-1f3a-4c5b-8d6e-9f0a1b2c3d4e",
             UserName = "Stand-in User",
@@ -562,14 +573,14 @@ public class LexwareStore
     /// <summary>
     /// Creates a contact
     /// </summary>
-    public StoreResult<CreatedResource> CreateContact(Contact contact, string baseUrl)
+    public StoreResult<LexwareCreatedResource> CreateContact(Contact contact, string baseUrl)
     {
-        var errors = new List<ErrorDetail>();
+        var errors = new List<LexwareErrorDetail>();
         Require(errors, contact.Roles?.Customer != null || contact.Roles?.Vendor != null, "roles", "NOTNULL", "roles must contain customer or vendor.");
         Require(errors, !string.IsNullOrWhiteSpace(contact.Company?.Name) || !string.IsNullOrWhiteSpace(contact.Person?.LastName),
             "company.name", "NOTNULL", "Either company.name or person.lastName must be given.");
         if (errors.Any())
-            return StoreResult<CreatedResource>.Invalid(errors);
+            return StoreResult<LexwareCreatedResource>.Invalid(errors);
 
         lock (_sync)
         {
@@ -594,7 +605,7 @@ public class LexwareStore
 
             _contacts.Add(contact);
 
-            return StoreResult<CreatedResource>.Ok(ToCreated(baseUrl, "contacts/", contact.Id, null, null, contact.Version), StatusCodes.Status201Created);
+            return StoreResult<LexwareCreatedResource>.Ok(ToCreated(baseUrl, "contacts/", contact.Id, null, null, contact.Version), StatusCodes.Status201Created);
         }
     }
 
@@ -634,9 +645,9 @@ public class LexwareStore
     /// <summary>
     /// Creates an article
     /// </summary>
-    public StoreResult<CreatedResource> CreateArticle(Article article, string baseUrl)
+    public StoreResult<LexwareCreatedResource> CreateArticle(Article article, string baseUrl)
     {
-        var errors = new List<ErrorDetail>();
+        var errors = new List<LexwareErrorDetail>();
         Require(errors, !string.IsNullOrWhiteSpace(article.Title), "title", "NOTNULL", "title must not be empty.");
         Require(errors, !string.IsNullOrWhiteSpace(article.Type), "type", "NOTNULL", "type must not be empty.");
         Require(errors, article.Price != null, "price", "NOTNULL", "price must not be null.");
@@ -647,24 +658,19 @@ public class LexwareStore
         }
 
         if (errors.Any())
-            return StoreResult<CreatedResource>.Invalid(errors);
+            return StoreResult<LexwareCreatedResource>.Invalid(errors);
 
         lock (_sync)
         {
-            var now = Clock.Format(Clock.Now());
             var factor = 1 + article.Price.TaxRate.Value / 100;
 
             article.Price.NetPrice ??= Round4(article.Price.GrossPrice.Value / factor);
             article.Price.GrossPrice ??= Round4(article.Price.NetPrice.Value * factor);
-            article.Id = Guid.NewGuid().ToString();
-            article.OrganizationId = Options.OrganizationId;
-            article.CreatedDate = now;
-            article.UpdatedDate = now;
-            article.Version = 1;
+            var now = Stamp(article);
             article.Archived = false;
             _articles.Add(article);
 
-            return StoreResult<CreatedResource>.Ok(ToCreated(baseUrl, "articles/", article.Id, now, now, article.Version), StatusCodes.Status201Created);
+            return StoreResult<LexwareCreatedResource>.Ok(ToCreated(baseUrl, "articles/", article.Id, now, now, article.Version), StatusCodes.Status201Created);
         }
     }
 
@@ -688,17 +694,17 @@ public class LexwareStore
     /// <summary>
     /// Creates an invoice, as draft or finalized (open, with a number)
     /// </summary>
-    public StoreResult<CreatedResource> CreateInvoice(SalesVoucher invoice, bool finalize, string baseUrl)
+    public StoreResult<LexwareCreatedResource> CreateInvoice(SalesVoucher invoice, bool finalize, string baseUrl)
     {
         lock (_sync)
         {
             var errors = ValidateSalesVoucher(invoice);
             if (errors.Any())
-                return StoreResult<CreatedResource>.Invalid(errors);
+                return StoreResult<LexwareCreatedResource>.Invalid(errors);
 
             var document = AddSalesVoucher(invoice, StoredDocument.InvoiceKind, finalize);
 
-            return StoreResult<CreatedResource>.Ok(ToCreated(baseUrl, "invoices/", document.Id, invoice.CreatedDate, invoice.UpdatedDate, invoice.Version),
+            return StoreResult<LexwareCreatedResource>.Ok(ToCreated(baseUrl, "invoices/", document.Id, invoice.CreatedDate, invoice.UpdatedDate, invoice.Version),
                 StatusCodes.Status201Created);
         }
     }
@@ -706,7 +712,7 @@ public class LexwareStore
     /// <summary>
     /// Creates a credit note; with a preceding invoice both are linked by their related vouchers
     /// </summary>
-    public StoreResult<CreatedResource> CreateCreditNote(SalesVoucher creditNote, string precedingSalesVoucherId, bool finalize, string baseUrl)
+    public StoreResult<LexwareCreatedResource> CreateCreditNote(SalesVoucher creditNote, string precedingSalesVoucherId, bool finalize, string baseUrl)
     {
         lock (_sync)
         {
@@ -721,17 +727,17 @@ public class LexwareStore
             }
 
             if (errors.Any())
-                return StoreResult<CreatedResource>.Invalid(errors);
+                return StoreResult<LexwareCreatedResource>.Invalid(errors);
 
             var document = AddSalesVoucher(creditNote, StoredDocument.CreditNoteKind, finalize);
             if (invoice != null)
             {
-                creditNote.RelatedVouchers.Add(new RelatedVoucher { Id = invoice.Id, VoucherNumber = invoice.VoucherNumber, VoucherType = VoucherTypes.Invoice });
-                invoice.SalesVoucher.RelatedVouchers.Add(new RelatedVoucher { Id = creditNote.Id, VoucherNumber = creditNote.VoucherNumber, VoucherType = VoucherTypes.CreditNote });
+                creditNote.RelatedVouchers.Add(new RelatedVoucher { Id = invoice.Id, VoucherNumber = invoice.VoucherNumber, VoucherType = StoredDocument.InvoiceKind });
+                invoice.SalesVoucher.RelatedVouchers.Add(new RelatedVoucher { Id = creditNote.Id, VoucherNumber = creditNote.VoucherNumber, VoucherType = StoredDocument.CreditNoteKind });
                 invoice.Touch();
             }
 
-            return StoreResult<CreatedResource>.Ok(ToCreated(baseUrl, "credit-notes/", document.Id, creditNote.CreatedDate, creditNote.UpdatedDate, creditNote.Version),
+            return StoreResult<LexwareCreatedResource>.Ok(ToCreated(baseUrl, "credit-notes/", document.Id, creditNote.CreatedDate, creditNote.UpdatedDate, creditNote.Version),
                 StatusCodes.Status201Created);
         }
     }
@@ -752,16 +758,11 @@ public class LexwareStore
     {
         lock (_sync)
         {
-            var document = Find(id, kind);
-            if (document == null)
-                return StoreResult<(byte[], string)>.Fail(StatusCodes.Status404NotFound, $"Resource {id} not found.");
+            var file = GetDocumentFile(id, kind);
+            if (!file.IsSuccess)
+                return StoreResult<(byte[], string)>.Fail(file.Status, file.Message);
 
-            if (document.Status == VoucherStatuses.Draft)
-                return StoreResult<(byte[], string)>.Fail(StatusCodes.Status409Conflict, "A draft has no document file; finalize it first.");
-
-            var voucher = document.SalesVoucher;
-            voucher.Files ??= new DocumentFiles { DocumentFileId = Guid.NewGuid().ToString() };
-
+            var voucher = Find(id, kind).SalesVoucher;
             var title = kind == StoredDocument.CreditNoteKind ? "Gutschrift" : "Rechnung";
             var content = PdfWriter.Write(title, Options.CompanyName, voucher);
 
@@ -770,17 +771,17 @@ public class LexwareStore
     }
 
     /// <summary>
-    /// Renders the document file of an invoice and gets its id; a draft has none (409)
+    /// Renders the document file of an invoice or a credit note and gets its id; a draft has none (409)
     /// </summary>
-    public StoreResult<DocumentFiles> GetDocumentFile(string id)
+    public StoreResult<DocumentFiles> GetDocumentFile(string id, string kind)
     {
         lock (_sync)
         {
-            var document = Find(id, StoredDocument.InvoiceKind);
+            var document = Find(id, kind);
             if (document == null)
                 return StoreResult<DocumentFiles>.Fail(StatusCodes.Status404NotFound, $"Resource {id} not found.");
 
-            if (document.Status == VoucherStatuses.Draft)
+            if (document.Status == LexwareVoucherStatuses.Draft)
                 return StoreResult<DocumentFiles>.Fail(StatusCodes.Status409Conflict, "A draft has no document file; finalize it first.");
 
             document.SalesVoucher.Files ??= new DocumentFiles { DocumentFileId = Guid.NewGuid().ToString() };
@@ -796,11 +797,11 @@ public class LexwareStore
     /// <summary>
     /// Creates a bookkeeping voucher (status open)
     /// </summary>
-    public StoreResult<CreatedResource> CreateVoucher(BookkeepingVoucher voucher, string baseUrl)
+    public StoreResult<LexwareCreatedResource> CreateVoucher(BookkeepingVoucher voucher, string baseUrl)
     {
         lock (_sync)
         {
-            var errors = new List<ErrorDetail>();
+            var errors = new List<LexwareErrorDetail>();
             //the plug-in writes type and tax type from texts that are not part of its source: any value it sends is taken
             Require(errors, voucher.Type != null, "type", "NOTNULL", "type must not be null.");
             Require(errors, !string.IsNullOrWhiteSpace(voucher.VoucherNumber), "voucherNumber", "NOTNULL", "voucherNumber must not be empty.");
@@ -823,8 +824,8 @@ public class LexwareStore
 
             if (!errors.Any())
             {
-                var itemsGross = voucher.VoucherItems.Sum(item => item.Amount.Value);
-                var itemsTax = voucher.VoucherItems.Sum(item => item.TaxAmount ?? 0);
+                var itemsGross = voucher.VoucherItems.Sum(item => item.Amount);
+                var itemsTax = voucher.VoucherItems.Sum(item => item.TaxAmount);
                 Require(errors, itemsGross == voucher.TotalGrossAmount, "totalGrossAmount", "SUM_MISMATCH",
                     $"totalGrossAmount {voucher.TotalGrossAmount} differs from the sum of the voucher items {itemsGross}.");
                 Require(errors, itemsTax == voucher.TotalTaxAmount, "totalTaxAmount", "SUM_MISMATCH",
@@ -832,14 +833,9 @@ public class LexwareStore
             }
 
             if (errors.Any())
-                return StoreResult<CreatedResource>.Invalid(errors);
+                return StoreResult<LexwareCreatedResource>.Invalid(errors);
 
-            var now = Clock.Format(Clock.Now());
-            voucher.Id = Guid.NewGuid().ToString();
-            voucher.OrganizationId = Options.OrganizationId;
-            voucher.CreatedDate = now;
-            voucher.UpdatedDate = now;
-            voucher.Version = 1;
+            var now = Stamp(voucher);
             voucher.VoucherStatus = VoucherStatuses.Open;
             voucher.Files = new List<string>();
             if (!string.IsNullOrWhiteSpace(voucher.ContactId) && string.IsNullOrWhiteSpace(voucher.ContactName))
@@ -847,7 +843,7 @@ public class LexwareStore
 
             _documents.Add(new StoredDocument { Id = voucher.Id, Kind = StoredDocument.VoucherKind, BookkeepingVoucher = voucher, Sequence = ++_lastSequence });
 
-            return StoreResult<CreatedResource>.Ok(ToCreated(baseUrl, "vouchers/", voucher.Id, now, now, voucher.Version), StatusCodes.Status201Created);
+            return StoreResult<LexwareCreatedResource>.Ok(ToCreated(baseUrl, "vouchers/", voucher.Id, now, now, voucher.Version), StatusCodes.Status201Created);
         }
     }
 
@@ -863,16 +859,16 @@ public class LexwareStore
     /// <summary>
     /// Attaches a file to a bookkeeping voucher
     /// </summary>
-    public StoreResult<FileUpload> AddVoucherFile(string id, string fileName, string contentType, byte[] content)
+    public StoreResult<LexwareFileUpload> AddVoucherFile(string id, string fileName, string contentType, byte[] content)
     {
         lock (_sync)
         {
             var document = Find(id, StoredDocument.VoucherKind);
             if (document == null)
-                return StoreResult<FileUpload>.Fail(StatusCodes.Status404NotFound, $"Resource {id} not found.");
+                return StoreResult<LexwareFileUpload>.Fail(StatusCodes.Status404NotFound, $"Resource {id} not found.");
 
             if (content.Length == 0)
-                return StoreResult<FileUpload>.Invalid(new List<ErrorDetail> { new() { Field = "file", Violation = "NOTEMPTY", Message = "The file is empty." } });
+                return StoreResult<LexwareFileUpload>.Invalid(new List<LexwareErrorDetail> { new() { Field = "file", Violation = "NOTEMPTY", Message = "The file is empty." } });
 
             var file = new StoredFile
             {
@@ -888,7 +884,7 @@ public class LexwareStore
             document.BookkeepingVoucher.Files.Add(file.Id);
             document.Touch();
 
-            return StoreResult<FileUpload>.Ok(new FileUpload { Id = file.Id }, StatusCodes.Status202Accepted);
+            return StoreResult<LexwareFileUpload>.Ok(new LexwareFileUpload { Id = file.Id }, StatusCodes.Status202Accepted);
         }
     }
 
@@ -942,7 +938,7 @@ public class LexwareStore
             return new Payment
             {
                 OpenAmount = document.OpenAmount,
-                Currency = document.SalesVoucher?.TotalPrice?.Currency ?? "EUR",
+                Currency = document.SalesVoucher?.TotalPrice?.Currency ?? BrandTokens.Currency,
                 VoucherType = document.VoucherType,
                 VoucherStatus = document.Status,
                 PaidDate = document.PaidDate,
@@ -966,7 +962,7 @@ public class LexwareStore
             if (document == null)
                 return StoreResult<SalesVoucher>.Fail(StatusCodes.Status404NotFound, $"Invoice {id} not found.");
 
-            if (document.Status != VoucherStatuses.Draft)
+            if (document.Status != LexwareVoucherStatuses.Draft)
                 return StoreResult<SalesVoucher>.Fail(StatusCodes.Status409Conflict, $"Invoice {id} is {document.Status}, not a draft.");
 
             document.Status = VoucherStatuses.Open;
@@ -984,17 +980,13 @@ public class LexwareStore
     {
         lock (_sync)
         {
-            var document = Find(id, kind);
-            if (document == null)
-                return StoreResult<Payment>.Fail(StatusCodes.Status404NotFound, $"Voucher {id} not found.");
-
-            if (document.Status != VoucherStatuses.Open)
-                return StoreResult<Payment>.Fail(StatusCodes.Status409Conflict, $"Voucher {id} is {document.Status}; only an open voucher takes a payment.");
+            if (FindOpen<Payment>(id, kind, "takes a payment", out var document) is { } failure)
+                return failure;
 
             var open = document.OpenAmount;
             var amount = request?.Amount ?? open;
             var date = DateOnly.FromDateTime(Clock.Now().DateTime);
-            var errors = new List<ErrorDetail>();
+            var errors = new List<LexwareErrorDetail>();
             Require(errors, amount > 0 && amount <= open, "amount", "RANGE", $"amount must be above 0 and at most the open amount {open}.");
             Require(errors, string.IsNullOrWhiteSpace(request?.Date) || Clock.TryParseDate(request.Date, out date), "date", "INVALID", "date must be yyyy-MM-dd.");
             if (errors.Any())
@@ -1003,10 +995,10 @@ public class LexwareStore
             var postingDate = Clock.Format(Clock.StartOfDay(date));
             document.PaymentItems.Add(new PaymentItem
             {
-                PaymentItemType = string.IsNullOrWhiteSpace(request?.PaymentItemType) ? PaymentItemTypes.PaymentDifference : request.PaymentItemType.Trim(),
+                PaymentItemType = string.IsNullOrWhiteSpace(request?.PaymentItemType) ? LexwarePaymentItemTypes.PaymentDifference : request.PaymentItemType.Trim(),
                 PostingDate = postingDate,
                 Amount = amount,
-                Currency = document.SalesVoucher?.TotalPrice?.Currency ?? "EUR"
+                Currency = document.SalesVoucher?.TotalPrice?.Currency ?? BrandTokens.Currency
             });
 
             if (document.OpenAmount <= 0)
@@ -1028,12 +1020,8 @@ public class LexwareStore
     {
         lock (_sync)
         {
-            var document = Find(id, kind);
-            if (document == null)
-                return StoreResult<string>.Fail(StatusCodes.Status404NotFound, $"Voucher {id} not found.");
-
-            if (document.Status != VoucherStatuses.Open)
-                return StoreResult<string>.Fail(StatusCodes.Status409Conflict, $"Voucher {id} is {document.Status}; only an open voucher can be voided.");
+            if (FindOpen<string>(id, kind, "can be voided", out var document) is { } failure)
+                return failure;
 
             document.Status = VoucherStatuses.Voided;
             document.Touch();

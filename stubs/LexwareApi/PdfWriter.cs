@@ -65,7 +65,7 @@ public static class PdfWriter
             (10, string.Empty)
         };
 
-        foreach (var item in (voucher.LineItems ?? new List<LineItem>()).Take(30))
+        foreach (var item in (voucher.LineItems ?? new List<LexwareLineItem>()).Take(30))
         {
             lines.Add((10, item.UnitPrice == null
                 ? item.Name

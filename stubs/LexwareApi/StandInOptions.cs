@@ -20,11 +20,6 @@ public class StandInOptions
     public const string DefaultOrganizationId = "5f0c3b8e-7a41-4c2e-9d6b-2a9e1c7f4b10";
 
     /// <summary>
-    /// The business feature the plug-in looks for before it writes English documents (the plug-in's BrandTokens.ActivePlanFeature)
-    /// </summary>
-    public const string ActivePlanFeature = "activePlan";
-
-    /// <summary>
     /// The tag the plug-in looks for on the customer role of contacts it may reuse (the plug-in's private const LexwareOfficeService.Tag)
     /// </summary>
     public const string DefaultContactTag = "shop";
@@ -51,7 +46,7 @@ public class StandInOptions
     /// <summary>
     /// Gets or sets the tax type of the profile ("net" or "gross")
     /// </summary>
-    public string TaxType { get; set; } = "net";
+    public string TaxType { get; set; } = TaxTypes.Net;
 
     /// <summary>
     /// Gets or sets a value indicating whether the organization is a small business
@@ -66,7 +61,7 @@ public class StandInOptions
     /// <summary>
     /// Gets or sets the business features of the profile
     /// </summary>
-    public List<string> BusinessFeatures { get; set; } = new() { "paymentconditions", "finalizeinvoices", ActivePlanFeature };
+    public List<string> BusinessFeatures { get; set; } = new() { "paymentconditions", "finalizeinvoices", BrandTokens.ActivePlanFeature };
 
     /// <summary>
     /// Gets or sets the tag added to the customer role of every stored contact (empty: none)

@@ -1,65 +1,18 @@
 // Stand-in for the Lexware Office public REST API: the values it writes, the same strings the plug-in writes or compares.
+// The values the plug-in declares (LexwareConstants.cs) are used from there.
 
 namespace LexwareApi;
 
 /// <summary>
-/// Voucher states
+/// Voucher states besides the plug-in's LexwareVoucherStatuses.Draft
 /// </summary>
 public static class VoucherStatuses
 {
-    public const string Draft = "draft";
-
     public const string Open = "open";
 
     public const string Paid = "paid";
 
     public const string Voided = "voided";
-}
-
-/// <summary>
-/// Voucher types of the voucher list and of related vouchers (bookkeeping vouchers list their own type)
-/// </summary>
-public static class VoucherTypes
-{
-    public const string Invoice = "invoice";
-
-    public const string CreditNote = "creditnote";
-}
-
-/// <summary>
-/// Tax classifications of the countries (the plug-in's LexwareCountryCodes.Klassifizierungen)
-/// </summary>
-public static class TaxClassifications
-{
-    public const string Domestic = "Domestic";
-
-    public const string EuOss = "EuOss";
-
-    public const string Other = "Other";
-}
-
-/// <summary>
-/// Payment item types (the plug-in's LexwarePaymentItemTypes)
-/// </summary>
-public static class PaymentItemTypes
-{
-    public const string PaymentDifference = "paymentDifference";
-
-    public const string CashDifference = "cashDifference";
-
-    public const string DebitWithdrawal = "debitWithdrawal";
-
-    public const string FullChargeOff = "fullChargeOff";
-}
-
-/// <summary>
-/// Tax types the totals are computed for; any other tax type is booked free of VAT
-/// </summary>
-public static class TaxTypes
-{
-    public const string Net = "net";
-
-    public const string Gross = "gross";
 }
 
 /// <summary>

@@ -50,13 +50,21 @@ public class OrderActionTests
         var controller = ActivatorUtilities.CreateInstance<LexwareOfficeOrderController>(shop.Services);
         controller.ControllerContext = new ControllerContext
         {
-            HttpContext = new DefaultHttpContext { RequestServices = shop.Services, Request = { QueryString = new QueryString(query) } }
+            HttpContext = new DefaultHttpContext { RequestServices = shop.Services, Request = { QueryString = new QueryString(query) } },
+            RouteData = new Microsoft.AspNetCore.Routing.RouteData()
         };
         controller.TempData = new TempDataDictionary(controller.HttpContext, new NoTempData());
+        controller.Url = new Microsoft.AspNetCore.Mvc.Routing.UrlHelper(controller.ControllerContext);
         return controller;
     }
 
     private static string Notified(TestShop shop) => ((NotificationService)shop.Get<INotificationService>()).TakeNotifications().Single().Message;
+
+    private static string Page(IActionResult result)
+    {
+        var redirect = (RedirectToActionResult)result;
+        return $"{redirect.ControllerName}/{redirect.ActionName}/{redirect.RouteValues?["id"]}";
+    }
 
     [Fact]
     public async Task QueueSelected_queues_exportable_orders_and_shows_the_counts()
@@ -67,7 +75,7 @@ public class OrderActionTests
 
         var result = await Controller(shop).QueueSelected([open, cancelled, 999]);
 
-        Assert.Equal("/Order/List", ((RedirectResult)result).Url);
+        Assert.Equal("Order/List/", Page(result));
         Assert.Equal("Orders queued: 1, skipped: 2.", Notified(shop));
         Assert.Equal(LexwareSyncStatus.Pending, (await shop.Get<ILexwareOrderSyncService>().GetByOrderIdAsync(open)).Status);
         Assert.Null(await shop.Get<ILexwareOrderSyncService>().GetByOrderIdAsync(cancelled));
@@ -95,7 +103,7 @@ public class OrderActionTests
 
         var result = await Controller(shop).ExportOrder(orderId);
 
-        Assert.Equal($"/Order/Details/{orderId}", ((RedirectResult)result).Url);
+        Assert.Equal($"Order/Edit/{orderId}", Page(result));
         Assert.Equal(await shop.Get<TestDataPlugin>().GetMessageAboutLicenceAsync(), Notified(shop));
         Assert.Null(await shop.Get<ILexwareOrderSyncService>().GetByOrderIdAsync(orderId));
     }
@@ -107,11 +115,11 @@ public class OrderActionTests
         var orderId = await OrderAsync(shop, DateTime.UtcNow);
         var controller = Controller(shop);
 
-        Assert.IsType<RedirectResult>(await controller.DownloadInvoicePdf(orderId));
+        Assert.Equal($"Order/Edit/{orderId}", Page(await controller.DownloadInvoicePdf(orderId)));
         Assert.Equal("The PDF is not available.", Notified(shop));
-        Assert.Equal($"/Order/Details/{orderId}", ((RedirectResult)await controller.SendDocument(orderId)).Url);
+        Assert.Equal($"Order/Edit/{orderId}", Page(await controller.SendDocument(orderId)));
         Assert.Equal("This order has no Lexware Office invoice.", Notified(shop));
-        Assert.Equal("/Order/List", ((RedirectResult)await controller.SendRefund(999)).Url);
+        Assert.Equal("Order/List/", Page(await controller.SendRefund(999)));
         Assert.Equal("The refund was not found.", Notified(shop));
     }
 

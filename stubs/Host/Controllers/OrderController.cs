@@ -1,4 +1,4 @@
-// Stand-in for nopCommerce's admin order pages (Order/List, Order/Details/{id}): the order list, a form to place an order and the order
+// Stand-in for nopCommerce's admin order pages (Admin/Order/List, Admin/Order/Edit/{id}): the order list, a form to place an order and the order
 // details with the shop's operations, each through the stand-in order processing.
 using Microsoft.AspNetCore.Mvc;
 using Nop.Core;
@@ -48,6 +48,7 @@ public class PlaceOrderForm
 /// <summary>
 /// Represents the admin order pages of the host
 /// </summary>
+[Area("Admin")]
 public class OrderController : Controller
 {
     private T S<T>() => HttpContext.RequestServices.GetRequiredService<T>();
@@ -132,10 +133,10 @@ public class OrderController : Controller
         };
         await S<IOrderProcessingService>().PlaceOrderAsync(order, items);
 
-        return RedirectToAction(nameof(Details), new { id = order.Id });
+        return RedirectToAction(nameof(Edit), new { id = order.Id });
     }
 
-    public async Task<IActionResult> Details(int id)
+    public async Task<IActionResult> Edit(int id)
     {
         var orderService = S<IOrderService>();
         var order = await orderService.GetOrderByIdAsync(id);
@@ -179,6 +180,6 @@ public class OrderController : Controller
         {
             S<INotificationService>().ErrorNotification(exception.Message);
         }
-        return RedirectToAction(nameof(Details), new { id });
+        return RedirectToAction(nameof(Edit), new { id });
     }
 }
