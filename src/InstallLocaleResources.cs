@@ -1,5 +1,6 @@
 using System.Reflection;
 using System.Text;
+using MelveVo.Plugin.Misc.LexwareOffice.Controllers;
 using MelveVo.Plugin.Misc.LexwareOffice.Domain;
 using MelveVo.Plugin.Misc.LexwareOffice.Services;
 using Nop.Core.Infrastructure;
@@ -58,27 +59,15 @@ public static class InstallLocaleResources
     }
 
     /// <summary>
-    /// Gets the resource keys of the display names of the plugin's models with the names of their properties
+    /// Gets the resource keys of the display names of the plugin's models
     /// </summary>
-    private static IEnumerable<(string Key, string PropertyName)> GetDisplayNameKeys(Assembly assembly)
+    private static IEnumerable<string> GetDisplayNameKeys(Assembly assembly)
     {
         return assembly.GetTypes()
             .SelectMany(type => type.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
-            .SelectMany(property => property.GetCustomAttributesData()
-                .Where(attribute => attribute.AttributeType == typeof(NopResourceDisplayNameAttribute)
-                    && attribute.ConstructorArguments.Count > 0
-                    && attribute.ConstructorArguments[0].Value is string)
-                .Select(attribute => ((string)attribute.ConstructorArguments[0].Value, property.Name)));
-    }
-
-    /// <summary>
-    /// Gets the enums of the plugin whose values are shown as text
-    /// </summary>
-    private static IEnumerable<Type> GetEnums(Assembly assembly)
-    {
-        var namespaces = new[] { typeof(LexwareLog).Namespace, typeof(LicenseStatus).Namespace };
-
-        return assembly.GetTypes().Where(type => type.IsEnum && namespaces.Contains(type.Namespace));
+            .SelectMany(property => property.GetCustomAttributesData())
+            .Where(attribute => attribute.AttributeType == typeof(NopResourceDisplayNameAttribute))
+            .Select(attribute => (string)attribute.ConstructorArguments[0].Value);
     }
 
     /// <summary>
@@ -90,36 +79,26 @@ public static class InstallLocaleResources
         var resources = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase)
         {
             //settings
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.Enabled"] = "Enabled",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.ApiKey"] = "API key",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.DocumentType"] = "Document type",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.ExportTrigger"] = "Export when",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.ExportFromDateUtc"] = "Export orders from",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.FinalizeInvoices"] = "Finalize invoices",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.InvoiceDateSource"] = "Invoice date",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.ShippingDateSource"] = "Delivery date",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.SalesType"] = "Type of sales",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.TaxMode"] = "Tax mode",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.DocumentLanguage"] = "Document language",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.PrintLayoutId"] = "Print layout",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.InvoiceTitle"] = "Invoice title",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.InvoiceIntroduction"] = "Introduction",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.InvoiceRemark"] = "Closing remark",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.PaidPaymentTermLabel"] = "Payment terms (paid orders)",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.UnpaidPaymentTermLabel"] = "Payment terms (unpaid orders)",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.PaymentTermDays"] = "Payment term (days)",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.UnitName"] = "Unit name",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.VoucherNumberPrefix"] = "Voucher number prefix",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.AttachPdfToVoucher"] = "Attach the order PDF to the voucher",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.PostingCategoryId"] = "Posting category",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.ExcludedPaymentMethods"] = "Excluded payment methods",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.SkipZeroTotalOrders"] = "Skip orders with a zero total",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.MaxUploadAttempts"] = "Maximum upload attempts",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.ContactMode"] = "Contacts",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.UseCompanyAsContact"] = "Use the company as contact",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.ItemSyncMode"] = "Articles",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.ProductKey"] = "Article number",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.UseDistanceSales"] = "Use distance sales",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.MarkOrdersPaid"] = "Mark orders as paid",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.SyncRefunds"] = "Create credit notes for refunds",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.VoidCancelledOrders"] = "Void invoices of cancelled orders",
@@ -128,21 +107,13 @@ public static class InstallLocaleResources
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.LogMode"] = "Log",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.LogRetentionDays"] = "Keep log entries (days)",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.showDebugInfo"] = "Write the debug log file",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.SerialNumber"] = "Serial number",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Fields.StoreUrl"] = "Store URL",
 
             //log
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Log.Store"] = "Store",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Log.LogType"] = "Type",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Log.LogLevel"] = "Level",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Log.OrderId"] = "Order",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Log.Sku"] = "SKU",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Log.Message"] = "Message",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Log.Details"] = "Details",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Log.CreatedOn"] = "Created on",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Log.Search.CreatedFrom"] = "Created from",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Log.Search.CreatedTo"] = "Created to",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Log.Search.Store"] = "Store",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Log.Search.LogType"] = "Type",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Log.Search.LogLevel"] = "Level",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Log.Search.OrderId"] = "Order ID",
@@ -150,48 +121,10 @@ public static class InstallLocaleResources
 
             //sync state of an order
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Sync.OrderId"] = "Order",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Sync.Store"] = "Store",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Sync.Status"] = "Status",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Sync.DocumentType"] = "Document type",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Sync.Invoice"] = "Invoice",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Sync.InvoiceNumber"] = "Invoice number",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Sync.InvoiceStatus"] = "Invoice status",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Sync.InvoiceTotal"] = "Invoice total",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Sync.TaxType"] = "Tax type",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Sync.PaymentStatus"] = "Payment status",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Sync.DocumentStatus"] = "Document status",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Sync.LastSource"] = "Last source",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Sync.Attempts"] = "Attempts",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Sync.LastError"] = "Last error",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Sync.NextAttemptOn"] = "Next attempt on",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Sync.UploadedOn"] = "Uploaded on",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Sync.UpdatedOn"] = "Updated on",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Sync.PaidOn"] = "Paid on",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Sync.MarkedPaidOn"] = "Marked as paid on",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Sync.DocumentSentOn"] = "Document sent on",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Sync.Refunds"] = "Refunds",
-
-            //refunds of an order
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Refund.RefundType"] = "Refund type",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Refund.Status"] = "Status",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Refund.Amount"] = "Amount",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Refund.CreditNoteNumber"] = "Credit note number",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Refund.CreditNoteStatus"] = "Credit note status",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Refund.Attempts"] = "Attempts",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Refund.LastError"] = "Last error",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Refund.NextAttemptOn"] = "Next attempt on",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Refund.CreatedOn"] = "Created on",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.Refund.CompletedOn"] = "Completed on",
 
             //tax mappings
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.TaxMapping.Fields.Store"] = "Store",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.TaxMapping.Fields.Country"] = "Country",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.TaxMapping.Fields.CustomerType"] = "Customer type",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.TaxMapping.Fields.TaxType"] = "Tax type",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.TaxMapping.Fields.TaxSubType"] = "Tax sub type",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.TaxMapping.Fields.TaxTypeNote"] = "Tax type note",
             ["Admin.MelveVo.Plugin.Misc.LexwareOffice.TaxMapping.Fields.PostingCategoryId"] = "Posting category",
-            ["Admin.MelveVo.Plugin.Misc.LexwareOffice.TaxMapping.Fields.DisplayOrder"] = "Display order",
             ["Plugins.Misc.LexwareOffice.TaxMapping.Saved"] = "The tax mapping has been added.",
             ["Plugins.Misc.LexwareOffice.TaxMapping.Updated"] = "The tax mapping has been updated.",
             ["Plugins.Misc.LexwareOffice.TaxMapping.Deleted"] = "The tax mapping has been deleted.",
@@ -199,16 +132,14 @@ public static class InstallLocaleResources
             ["Plugins.Misc.LexwareOffice.Any"] = "Any",
             ["Plugins.Misc.LexwareOffice.Unknown"] = "Unknown",
 
-            //connection and documents
+            //connection
             ["Plugins.Misc.LexwareOffice.Connection.Success"] = "Connected to Lexware Office: {0}, tax type {1}, distance sales {2}.",
             ["Plugins.Misc.LexwareOffice.Connection.Error"] = "The connection to Lexware Office failed: {0}",
-            ["Plugins.Misc.LexwareOffice.InvoiceNumber.Variable.CogsCode"] = "COGS",
 
             //order and refund actions
             ["Plugins.MelveVo.Misc.LexwareOffice.Order.NoSyncRecord"] = "This order has no Lexware Office invoice.",
             ["Plugins.MelveVo.Misc.LexwareOffice.Order.NotReady"] = "Only invoices can be sent.",
             ["Plugins.MelveVo.Misc.LexwareOffice.Order.NotConfigured"] = "The plugin is not enabled or not connected for this store.",
-            ["Plugins.MelveVo.Misc.LexwareOffice.Manual.AlreadyRunning"] = "An export run is already in progress. Please try again later.",
             ["Plugins.MelveVo.Misc.LexwareOffice.Sync.Unexpected"] = "The document could not be sent.",
             ["Plugins.MelveVo.Misc.LexwareOffice.Refund.NotFound"] = "The refund was not found.",
             ["Plugins.MelveVo.Misc.LexwareOffice.Refund.AlreadyUploaded"] = "The credit note has already been created.",
@@ -238,12 +169,19 @@ public static class InstallLocaleResources
 
         var assembly = typeof(InstallLocaleResources).Assembly;
 
-        //display names of model properties not listed above
-        foreach (var (key, propertyName) in GetDisplayNameKeys(assembly))
-            resources.TryAdd(key, ToText(propertyName));
+        //display names not listed above, from the last part of the key
+        foreach (var key in GetDisplayNameKeys(assembly))
+            resources.TryAdd(key, ToText(key[(key.LastIndexOf('.') + 1)..]));
 
-        //enum values
-        foreach (var enumType in GetEnums(assembly))
+        //names of the tax types and sub types that the tax-mapping page lists
+        foreach (var field in typeof(LexwareOfficeTaxMappingController).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+        {
+            foreach (var taxType in field.GetValue(null) as string[] ?? [])
+                resources.TryAdd($"Plugins.Misc.LexwareOffice.TaxTypes.{taxType}", taxType);
+        }
+
+        //values of the enums the pages show
+        foreach (var enumType in assembly.GetTypes().Where(type => type.IsEnum && !type.IsNested && type.Namespace == typeof(LexwareLog).Namespace))
         {
             foreach (var name in Enum.GetNames(enumType))
                 resources.TryAdd($"Enums.{enumType.FullName}.{name}", ToText(name));

@@ -333,9 +333,7 @@ public class TestDataPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
                 Subject = "%Store.Name%. Your invoice %LexwareOffice.Invoice.Number% for order #%Order.OrderNumber%",
                 Body = "<p>Hello %Order.CustomerFullName%,</p><p>please find attached the invoice %LexwareOffice.Invoice.Number% for your order #%Order.OrderNumber% (total %LexwareOffice.Invoice.Total%).</p><p>%Store.Name%</p>",
                 IsActive = true,
-                EmailAccountId = _emailAccountSettings.DefaultEmailAccountId,
-                AttachedDownloadId = 0,
-                LimitedToStores = false
+                EmailAccountId = _emailAccountSettings.DefaultEmailAccountId
             });
         }
 

@@ -14,7 +14,7 @@ public static class CommonDefaults
     /// <summary>
     /// Specifies the prefix of the resource keys of English texts
     /// </summary>
-    public const string TextResourcePrefix = "Plugins.MelveVo.Misc.LexwareOffice.Text.";
+    private const string TextResourcePrefix = "Plugins.MelveVo.Misc.LexwareOffice.Text.";
 
     /// <summary>
     /// Specifies the maximum length of the part of a resource key derived from the text

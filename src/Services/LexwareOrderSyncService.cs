@@ -53,9 +53,6 @@ public class LexwareOrderSyncService : ILexwareOrderSyncService
     /// <returns>The sync rows</returns>
     public virtual async Task<IList<LexwareOrderSync>> GetByOrderIdsAsync(int[] orderIds)
     {
-        if (orderIds is null || orderIds.Length == 0)
-            return new List<LexwareOrderSync>();
-
         var ids = orderIds.ToList();
 
         return await _orderSyncRepository.GetAllAsync(query => query
@@ -69,9 +66,6 @@ public class LexwareOrderSyncService : ILexwareOrderSyncService
     /// <returns>The sync rows</returns>
     public virtual async Task<IList<LexwareOrderSync>> GetByInvoiceIdsAsync(string[] invoiceIds)
     {
-        if (invoiceIds is null || invoiceIds.Length == 0)
-            return new List<LexwareOrderSync>();
-
         var ids = invoiceIds.ToList();
 
         return await _orderSyncRepository.GetAllAsync(query => query
@@ -153,13 +147,11 @@ public class LexwareOrderSyncService : ILexwareOrderSyncService
     {
         var pendingId = (int)LexwareSyncStatus.Pending;
 
-        var records = await _orderSyncRepository.GetAllPagedAsync(query => query
+        return await _orderSyncRepository.GetAllPagedAsync(query => query
             .Where(record => record.StoreId == storeId
                 && record.StatusId == pendingId
                 && (record.NextAttemptOnUtc == null || record.NextAttemptOnUtc <= utcNow))
             .OrderBy(record => record.Id), 0, batchSize);
-
-        return records;
     }
 
     /// <summary>
@@ -180,15 +172,13 @@ public class LexwareOrderSyncService : ILexwareOrderSyncService
             (int)LexwareDocumentStatus.Caution
         };
 
-        var records = await _orderSyncRepository.GetAllPagedAsync(query => query
+        return await _orderSyncRepository.GetAllPagedAsync(query => query
             .Where(record => record.StoreId == storeId
                 && record.StatusId == uploadedId
                 && record.InvoiceId != null && record.InvoiceId != string.Empty
                 && dueDocumentStatusIds.Contains(record.DocumentStatusId)
                 && (record.NextAttemptOnUtc == null || record.NextAttemptOnUtc <= utcNow))
             .OrderBy(record => record.Id), 0, batchSize);
-
-        return records;
     }
 
     /// <summary>
@@ -202,15 +192,13 @@ public class LexwareOrderSyncService : ILexwareOrderSyncService
     {
         var paidId = (int)LexwarePaymentStatus.Paid;
 
-        var records = await _orderSyncRepository.GetAllPagedAsync(query => query
+        return await _orderSyncRepository.GetAllPagedAsync(query => query
             .Where(record => record.StoreId == storeId
                 && record.PaymentStatusId == paidId
                 && record.MarkedPaidOnUtc == null
                 && record.PaidOnUtc != null && record.PaidOnUtc >= paidFromUtc)
             .OrderBy(record => record.PaidOnUtc)
             .ThenBy(record => record.Id), 0, batchSize);
-
-        return records;
     }
 
     /// <summary>
@@ -264,9 +252,6 @@ public class LexwareOrderSyncService : ILexwareOrderSyncService
     /// <returns>The refund rows</returns>
     public virtual async Task<IList<LexwareRefundSync>> GetRefundsByOrderIdsAsync(int[] orderIds)
     {
-        if (orderIds is null || orderIds.Length == 0)
-            return new List<LexwareRefundSync>();
-
         var ids = orderIds.ToList();
 
         return await _refundSyncRepository.GetAllAsync(query => query
@@ -281,9 +266,6 @@ public class LexwareOrderSyncService : ILexwareOrderSyncService
     /// <returns>The refund rows</returns>
     public virtual async Task<IList<LexwareRefundSync>> GetRefundsByCreditNoteIdsAsync(string[] creditNoteIds)
     {
-        if (creditNoteIds is null || creditNoteIds.Length == 0)
-            return new List<LexwareRefundSync>();
-
         var ids = creditNoteIds.ToList();
 
         return await _refundSyncRepository.GetAllAsync(query => query
@@ -330,13 +312,11 @@ public class LexwareOrderSyncService : ILexwareOrderSyncService
     {
         var pendingId = (int)LexwareRefundStatus.Pending;
 
-        var refunds = await _refundSyncRepository.GetAllPagedAsync(query => query
+        return await _refundSyncRepository.GetAllPagedAsync(query => query
             .Where(refund => refund.StoreId == storeId
                 && refund.StatusId == pendingId
                 && (refund.NextAttemptOnUtc == null || refund.NextAttemptOnUtc <= utcNow))
             .OrderBy(refund => refund.Id), 0, batchSize);
-
-        return refunds;
     }
 
     #endregion

@@ -8,29 +8,9 @@ namespace Nop.Core;
 public partial interface IPagedList<T> : IList<T>
 {
     /// <summary>
-    /// Page index
-    /// </summary>
-    int PageIndex { get; }
-
-    /// <summary>
-    /// Page size
-    /// </summary>
-    int PageSize { get; }
-
-    /// <summary>
     /// Total count
     /// </summary>
     int TotalCount { get; }
-
-    /// <summary>
-    /// Total pages
-    /// </summary>
-    int TotalPages { get; }
-
-    /// <summary>
-    /// Has previous page
-    /// </summary>
-    bool HasPreviousPage { get; }
 
     /// <summary>
     /// Has next age

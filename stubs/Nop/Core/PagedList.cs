@@ -27,7 +27,6 @@ public partial class PagedList<T> : List<T>, IPagedList<T>
         if (TotalCount % pageSize > 0)
             TotalPages++;
 
-        PageSize = pageSize;
         PageIndex = pageIndex;
 
         if (totalCount != null)
@@ -49,11 +48,6 @@ public partial class PagedList<T> : List<T>, IPagedList<T>
     public int PageIndex { get; }
 
     /// <summary>
-    /// Page size
-    /// </summary>
-    public int PageSize { get; }
-
-    /// <summary>
     /// Total count
     /// </summary>
     public int TotalCount { get; }
@@ -62,11 +56,6 @@ public partial class PagedList<T> : List<T>, IPagedList<T>
     /// Total pages
     /// </summary>
     public int TotalPages { get; }
-
-    /// <summary>
-    /// Has previous page
-    /// </summary>
-    public bool HasPreviousPage => PageIndex > 0;
 
     /// <summary>
     /// Has next page

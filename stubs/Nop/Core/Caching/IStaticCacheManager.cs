@@ -55,10 +55,4 @@ public partial interface IStaticCacheManager
     /// <param name="prefixParameters">Parameters to create cache key prefix</param>
     /// <returns>A task that represents the asynchronous operation</returns>
     Task RemoveByPrefixAsync(string prefix, params object[] prefixParameters);
-
-    /// <summary>
-    /// Clear all cache data
-    /// </summary>
-    /// <returns>A task that represents the asynchronous operation</returns>
-    Task ClearAsync();
 }

@@ -177,17 +177,6 @@ public partial class MemoryStaticCacheManager : IStaticCacheManager
         return Task.CompletedTask;
     }
 
-    /// <summary>
-    /// Clear all cache data
-    /// </summary>
-    /// <returns>A task that represents the asynchronous operation</returns>
-    public virtual Task ClearAsync()
-    {
-        _entries.Clear();
-
-        return Task.CompletedTask;
-    }
-
     #endregion
 
     #region Nested classes

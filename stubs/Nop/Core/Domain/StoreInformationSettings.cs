@@ -8,8 +8,4 @@ namespace Nop.Core.Domain;
 /// </summary>
 public partial class StoreInformationSettings : ISettings
 {
-    /// <summary>
-    /// Gets or sets a value indicating whether store is closed
-    /// </summary>
-    public bool StoreClosed { get; set; }
 }

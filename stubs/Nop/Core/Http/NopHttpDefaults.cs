@@ -6,8 +6,4 @@ namespace Nop.Core.Http;
 /// </summary>
 public static partial class NopHttpDefaults
 {
-    /// <summary>
-    /// Gets the name of the default HTTP client
-    /// </summary>
-    public static string DefaultHttpClient => "default";
 }

@@ -12,11 +12,4 @@ public partial interface IEngine
     /// <typeparam name="T">Type of resolved service</typeparam>
     /// <returns>Resolved service</returns>
     T Resolve<T>();
-
-    /// <summary>
-    /// Resolve dependency
-    /// </summary>
-    /// <param name="type">Type of resolved service</param>
-    /// <returns>Resolved service</returns>
-    object Resolve(Type type);
 }

@@ -1,4 +1,4 @@
-// Stand-in for nopCommerce's Nop.Data.Migrations.IMigrationManager: runs a plug-in's migrations up on install and down on uninstall.
+// Stand-in for nopCommerce's Nop.Data.Migrations.IMigrationManager: runs a plug-in's migrations up on install.
 using System.Reflection;
 
 namespace Nop.Data.Migrations;
@@ -15,10 +15,4 @@ public partial interface IMigrationManager
     /// <param name="migrationProcessType">Type of migration process</param>
     /// <param name="commitVersionOnly">Commit only version information</param>
     void ApplyUpMigrations(Assembly assembly, MigrationProcessType migrationProcessType = MigrationProcessType.Installation, bool commitVersionOnly = false);
-
-    /// <summary>
-    /// Executes all found (and applied) migrations
-    /// </summary>
-    /// <param name="assembly">Assembly to find the migration</param>
-    void ApplyDownMigrations(Assembly assembly);
 }

@@ -96,26 +96,5 @@ public partial class MigrationManager : IMigrationManager
         }
     }
 
-    /// <summary>
-    /// Executes all found (and applied) migrations
-    /// </summary>
-    /// <param name="assembly">Assembly to find the migration</param>
-    public virtual void ApplyDownMigrations(Assembly assembly)
-    {
-        ArgumentNullException.ThrowIfNull(assembly);
-
-        using var services = CreateRunnerServices(assembly);
-        using var scope = services.CreateScope();
-        var runner = (MigrationRunner)scope.ServiceProvider.GetRequiredService<IMigrationRunner>();
-
-        foreach (var migrationInfo in GetMigrations(runner, MigrationProcessType.NoMatter).Reverse())
-        {
-            if (!runner.VersionLoader.VersionInfo.HasAppliedMigration(migrationInfo.Version))
-                continue;
-
-            runner.ApplyMigrationDown(migrationInfo, true);
-        }
-    }
-
     #endregion
 }

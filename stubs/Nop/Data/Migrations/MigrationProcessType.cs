@@ -14,10 +14,5 @@ public enum MigrationProcessType
     /// <summary>
     /// Installation
     /// </summary>
-    Installation,
-
-    /// <summary>
-    /// Update
-    /// </summary>
-    Update
+    Installation
 }

@@ -9,11 +9,6 @@ namespace Nop.Services.Cms;
 public partial interface IWidgetPlugin : IPlugin
 {
     /// <summary>
-    /// Gets a value indicating whether to hide this plugin on the widget list page in the admin area
-    /// </summary>
-    bool HideInWidgetList { get; }
-
-    /// <summary>
     /// Gets widget zones where this widget should be rendered
     /// </summary>
     /// <returns>A task that represents the asynchronous operation; the task result contains the widget zones</returns>

@@ -1,4 +1,4 @@
-// Stand-in for nopCommerce's Nop.Services.Messages.INotificationService: the admin's success, warning and error messages.
+// Stand-in for nopCommerce's Nop.Services.Messages.INotificationService: the admin's success and error messages.
 namespace Nop.Services.Messages;
 
 /// <summary>
@@ -7,26 +7,11 @@ namespace Nop.Services.Messages;
 public partial interface INotificationService
 {
     /// <summary>
-    /// Display notification
-    /// </summary>
-    /// <param name="type">Notification type</param>
-    /// <param name="message">Message</param>
-    /// <param name="encode">A value indicating whether the message should not be HTML encoded</param>
-    void Notification(NotifyType type, string message, bool encode = true);
-
-    /// <summary>
     /// Display success notification
     /// </summary>
     /// <param name="message">Message</param>
     /// <param name="encode">A value indicating whether the message should not be HTML encoded</param>
     void SuccessNotification(string message, bool encode = true);
-
-    /// <summary>
-    /// Display warning notification
-    /// </summary>
-    /// <param name="message">Message</param>
-    /// <param name="encode">A value indicating whether the message should not be HTML encoded</param>
-    void WarningNotification(string message, bool encode = true);
 
     /// <summary>
     /// Display error notification

@@ -98,16 +98,6 @@ public partial class NotificationService : INotificationService
     }
 
     /// <summary>
-    /// Display warning notification
-    /// </summary>
-    /// <param name="message">Message</param>
-    /// <param name="encode">A value indicating whether the message should not be HTML encoded</param>
-    public virtual void WarningNotification(string message, bool encode = true)
-    {
-        Notification(NotifyType.Warning, message, encode);
-    }
-
-    /// <summary>
     /// Display error notification
     /// </summary>
     /// <param name="message">Message</param>
@@ -155,15 +145,6 @@ public partial class NotificationService : INotificationService
 
         return messages;
     }
-
-    #endregion
-
-    #region Properties
-
-    /// <summary>
-    /// Gets the notifications added in this scope (request)
-    /// </summary>
-    public IList<NotifyData> Notifications => _notifications;
 
     #endregion
 }

@@ -14,10 +14,5 @@ public enum NotifyType
     /// <summary>
     /// Error
     /// </summary>
-    Error,
-
-    /// <summary>
-    /// Warning
-    /// </summary>
-    Warning
+    Error
 }

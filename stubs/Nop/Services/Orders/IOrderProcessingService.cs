@@ -20,13 +20,6 @@ public partial interface IOrderProcessingService
     Task<Order> PlaceOrderAsync(Order order, IList<OrderItem> orderItems);
 
     /// <summary>
-    /// Checks order status: pending orders that are paid or shipped go to processing; paid and delivered (or not shipped) orders are complete
-    /// </summary>
-    /// <param name="order">Order</param>
-    /// <returns>A task that represents the asynchronous operation</returns>
-    Task CheckOrderStatusAsync(Order order);
-
-    /// <summary>
     /// Sets the order status, adds an order note and publishes OrderStatusChangedEvent
     /// </summary>
     /// <param name="order">Order</param>
@@ -34,13 +27,6 @@ public partial interface IOrderProcessingService
     /// <param name="notifyCustomer">True to notify customer (the stand-in sends no customer notifications)</param>
     /// <returns>A task that represents the asynchronous operation</returns>
     Task SetOrderStatusAsync(Order order, OrderStatus os, bool notifyCustomer);
-
-    /// <summary>
-    /// Gets a value indicating whether cancel is allowed
-    /// </summary>
-    /// <param name="order">Order</param>
-    /// <returns>A value indicating whether cancel is allowed</returns>
-    bool CanCancelOrder(Order order);
 
     /// <summary>
     /// Cancels order
@@ -65,26 +51,11 @@ public partial interface IOrderProcessingService
     Task MarkOrderAsPaidAsync(Order order);
 
     /// <summary>
-    /// Gets a value indicating whether refund from admin panel is allowed
-    /// </summary>
-    /// <param name="order">Order</param>
-    /// <returns>A value indicating whether refund from admin panel is allowed</returns>
-    bool CanRefundOffline(Order order);
-
-    /// <summary>
     /// Refunds an order (offline) and publishes OrderRefundedEvent with the order total
     /// </summary>
     /// <param name="order">Order</param>
     /// <returns>A task that represents the asynchronous operation</returns>
     Task RefundOfflineAsync(Order order);
-
-    /// <summary>
-    /// Gets a value indicating whether partial refund from admin panel is allowed
-    /// </summary>
-    /// <param name="order">Order</param>
-    /// <param name="amountToRefund">Amount to refund</param>
-    /// <returns>A value indicating whether refund from admin panel is allowed</returns>
-    bool CanPartiallyRefundOffline(Order order, decimal amountToRefund);
 
     /// <summary>
     /// Partially refunds an order (offline) and publishes OrderRefundedEvent with the amount

@@ -36,15 +36,4 @@ public abstract partial class BasePlugin : IPlugin
     {
         return Task.CompletedTask;
     }
-
-    /// <summary>
-    /// Update plugin
-    /// </summary>
-    /// <param name="currentVersion">Current version of plugin</param>
-    /// <param name="targetVersion">New version of plugin</param>
-    /// <returns>A task that represents the asynchronous operation</returns>
-    public virtual Task UpdateAsync(string currentVersion, string targetVersion)
-    {
-        return Task.CompletedTask;
-    }
 }

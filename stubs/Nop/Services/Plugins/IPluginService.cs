@@ -1,4 +1,4 @@
-// Stand-in for nopCommerce's Nop.Services.Plugins.IPluginService: finds plug-ins and installs or uninstalls them.
+// Stand-in for nopCommerce's Nop.Services.Plugins.IPluginService: finds plug-ins and installs them.
 using Nop.Core.Domain.Customers;
 
 namespace Nop.Services.Plugins;
@@ -8,18 +8,6 @@ namespace Nop.Services.Plugins;
 /// </summary>
 public partial interface IPluginService
 {
-    /// <summary>
-    /// Get plugin descriptors
-    /// </summary>
-    /// <typeparam name="TPlugin">The type of plugins to get</typeparam>
-    /// <param name="loadMode">Filter by load plugins mode</param>
-    /// <param name="customer">Filter by customer; pass null to load all records</param>
-    /// <param name="storeId">Filter by store; pass 0 to load all records</param>
-    /// <param name="group">Filter by plugin group; pass null to load all records</param>
-    /// <returns>A task that represents the asynchronous operation; the task result contains the plugin descriptors</returns>
-    Task<IList<PluginDescriptor>> GetPluginDescriptorsAsync<TPlugin>(LoadPluginsMode loadMode = LoadPluginsMode.InstalledOnly,
-        Customer customer = null, int storeId = 0, string group = null) where TPlugin : class, IPlugin;
-
     /// <summary>
     /// Get a plugin descriptor by the system name
     /// </summary>
@@ -52,11 +40,4 @@ public partial interface IPluginService
     /// <param name="systemName">Plugin system name</param>
     /// <returns>A task that represents the asynchronous operation</returns>
     Task InstallPluginAsync(string systemName);
-
-    /// <summary>
-    /// Uninstall a plugin as nopCommerce does: the plugin's UninstallAsync, then its assembly's down migrations; then it is marked as not installed
-    /// </summary>
-    /// <param name="systemName">Plugin system name</param>
-    /// <returns>A task that represents the asynchronous operation</returns>
-    Task UninstallPluginAsync(string systemName);
 }

@@ -7,11 +7,6 @@ namespace Nop.Services.Plugins;
 public enum LoadPluginsMode
 {
     /// <summary>
-    /// All (Installed and Not installed)
-    /// </summary>
-    All = 0,
-
-    /// <summary>
     /// Installed only
     /// </summary>
     InstalledOnly = 10,

@@ -140,23 +140,5 @@ public partial class PluginService : IPluginService
         _pluginsInfo.Save();
     }
 
-    /// <summary>
-    /// Uninstall a plugin as nopCommerce does: the plugin's UninstallAsync, then its assembly's down migrations; then it is marked as not installed
-    /// </summary>
-    /// <param name="systemName">Plugin system name</param>
-    /// <returns>A task that represents the asynchronous operation</returns>
-    public virtual async Task UninstallPluginAsync(string systemName)
-    {
-        var descriptor = GetDescriptor(systemName);
-        if (!descriptor.Installed)
-            return;
-
-        await descriptor.Instance<IPlugin>(_serviceProvider).UninstallAsync();
-        _migrationManager.ApplyDownMigrations(descriptor.ReferencedAssembly);
-
-        descriptor.Installed = false;
-        _pluginsInfo.Save();
-    }
-
     #endregion
 }

@@ -30,9 +30,4 @@ public partial class GenericAttribute : BaseEntity
     /// Gets or sets the store identifier
     /// </summary>
     public int StoreId { get; set; }
-
-    /// <summary>
-    /// Gets or sets the created or updated date
-    /// </summary>
-    public DateTime? CreatedOrUpdatedDateUTC { get; set; }
 }

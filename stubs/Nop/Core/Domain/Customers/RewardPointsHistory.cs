@@ -7,16 +7,6 @@ namespace Nop.Core.Domain.Customers;
 public partial class RewardPointsHistory : BaseEntity
 {
     /// <summary>
-    /// Gets or sets the customer identifier
-    /// </summary>
-    public int CustomerId { get; set; }
-
-    /// <summary>
-    /// Gets or sets the store identifier in which these reward points were awarded or redeemed
-    /// </summary>
-    public int StoreId { get; set; }
-
-    /// <summary>
     /// Gets or sets the points redeemed/added
     /// </summary>
     public int Points { get; set; }
@@ -25,9 +15,4 @@ public partial class RewardPointsHistory : BaseEntity
     /// Gets or sets the used amount
     /// </summary>
     public decimal UsedAmount { get; set; }
-
-    /// <summary>
-    /// Gets or sets the date and time of instance creation
-    /// </summary>
-    public DateTime CreatedOnUtc { get; set; }
 }

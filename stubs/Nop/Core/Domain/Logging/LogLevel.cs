@@ -7,16 +7,6 @@ namespace Nop.Core.Domain.Logging;
 public enum LogLevel
 {
     /// <summary>
-    /// Debug
-    /// </summary>
-    Debug = 10,
-
-    /// <summary>
-    /// Information
-    /// </summary>
-    Information = 20,
-
-    /// <summary>
     /// Warning
     /// </summary>
     Warning = 30,
@@ -24,10 +14,5 @@ public enum LogLevel
     /// <summary>
     /// Error
     /// </summary>
-    Error = 40,
-
-    /// <summary>
-    /// Fatal
-    /// </summary>
-    Fatal = 50
+    Error = 40
 }

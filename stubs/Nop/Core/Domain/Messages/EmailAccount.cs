@@ -25,19 +25,4 @@ public partial class EmailAccount : BaseEntity
     /// Gets or sets an email port
     /// </summary>
     public int Port { get; set; }
-
-    /// <summary>
-    /// Gets or sets an email user name
-    /// </summary>
-    public string Username { get; set; }
-
-    /// <summary>
-    /// Gets or sets an email password
-    /// </summary>
-    public string Password { get; set; }
-
-    /// <summary>
-    /// Gets or sets a value that controls whether the SmtpClient uses Secure Sockets Layer (SSL) to encrypt the connection
-    /// </summary>
-    public bool EnableSsl { get; set; }
 }

@@ -37,14 +37,4 @@ public partial class MessageTemplate : BaseEntity, ILocalizedEntity
     /// Gets or sets the used email account identifier
     /// </summary>
     public int EmailAccountId { get; set; }
-
-    /// <summary>
-    /// Gets or sets a value indicating the attached download identifier
-    /// </summary>
-    public int AttachedDownloadId { get; set; }
-
-    /// <summary>
-    /// Gets or sets a value indicating whether the entity is limited/restricted to certain stores
-    /// </summary>
-    public bool LimitedToStores { get; set; }
 }

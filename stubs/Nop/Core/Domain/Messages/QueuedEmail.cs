@@ -57,11 +57,6 @@ public partial class QueuedEmail : BaseEntity
     public DateTime CreatedOnUtc { get; set; }
 
     /// <summary>
-    /// Gets or sets the sent date and time
-    /// </summary>
-    public DateTime? SentOnUtc { get; set; }
-
-    /// <summary>
     /// Gets or sets the used email account identifier
     /// </summary>
     public int EmailAccountId { get; set; }

@@ -20,9 +20,4 @@ public partial class GiftCardUsageHistory : BaseEntity
     /// Gets or sets the used value (amount)
     /// </summary>
     public decimal UsedValue { get; set; }
-
-    /// <summary>
-    /// Gets or sets the date and time of instance creation
-    /// </summary>
-    public DateTime CreatedOnUtc { get; set; }
 }

@@ -7,11 +7,6 @@ namespace Nop.Core.Domain.Tax;
 public enum TaxBasedOn
 {
     /// <summary>
-    /// Billing address
-    /// </summary>
-    BillingAddress = 1,
-
-    /// <summary>
     /// Shipping address
     /// </summary>
     ShippingAddress = 2,

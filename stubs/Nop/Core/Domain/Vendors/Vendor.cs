@@ -6,13 +6,4 @@ namespace Nop.Core.Domain.Vendors;
 /// </summary>
 public partial class Vendor : BaseEntity
 {
-    /// <summary>
-    /// Gets or sets the name
-    /// </summary>
-    public string Name { get; set; }
-
-    /// <summary>
-    /// Gets or sets the email
-    /// </summary>
-    public string Email { get; set; }
 }

@@ -6,18 +6,4 @@ namespace Nop.Web.Framework.Menu;
 /// </summary>
 public partial class AdminMenuItem
 {
-    /// <summary>
-    /// Gets or sets the system name
-    /// </summary>
-    public string SystemName { get; set; }
-
-    /// <summary>
-    /// Gets or sets the title
-    /// </summary>
-    public string Title { get; set; }
-
-    /// <summary>
-    /// Gets or sets the URL
-    /// </summary>
-    public string Url { get; set; }
 }

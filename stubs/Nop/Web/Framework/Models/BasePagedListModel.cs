@@ -13,16 +13,6 @@ public abstract partial record BasePagedListModel<T> : BaseNopModel where T : Ba
     public IEnumerable<T> Data { get; set; }
 
     /// <summary>
-    /// Gets or sets draw
-    /// </summary>
-    public string Draw { get; set; }
-
-    /// <summary>
-    /// Gets or sets a number of filtered data records
-    /// </summary>
-    public int RecordsFiltered { get; set; }
-
-    /// <summary>
     /// Gets or sets a number of total data records
     /// </summary>
     public int RecordsTotal { get; set; }

@@ -29,16 +29,6 @@ public abstract partial record BaseSearchModel : BaseNopModel
     public int PageSize => Length;
 
     /// <summary>
-    /// Gets or sets a comma-separated list of available page sizes
-    /// </summary>
-    public string AvailablePageSizes { get; set; }
-
-    /// <summary>
-    /// Gets or sets draw, the counter the grid sends back to match the answer to its request
-    /// </summary>
-    public string Draw { get; set; }
-
-    /// <summary>
     /// Gets or sets the index of the first row of the page
     /// </summary>
     public int Start { get; set; }
@@ -56,12 +46,10 @@ public abstract partial record BaseSearchModel : BaseNopModel
     /// Set grid page parameters
     /// </summary>
     /// <param name="pageSize">Page size; 0 for the default</param>
-    /// <param name="availablePageSizes">Available page sizes; null for the default</param>
-    public void SetGridPageSize(int pageSize = 0, string availablePageSizes = null)
+    public void SetGridPageSize(int pageSize = 0)
     {
         Start = 0;
         Length = pageSize > 0 ? pageSize : 15;
-        AvailablePageSizes = availablePageSizes ?? "15,25,50,100";
     }
 
     #endregion

@@ -6,18 +6,4 @@ namespace Nop.Web.Framework.Models;
 /// </summary>
 public partial record DataTablesModel : BaseNopModel
 {
-    /// <summary>
-    /// Gets or sets table name
-    /// </summary>
-    public string Name { get; set; }
-
-    /// <summary>
-    /// Gets or sets URL for data read (ajax)
-    /// </summary>
-    public string UrlRead { get; set; }
-
-    /// <summary>
-    /// Gets or sets search model of the grid
-    /// </summary>
-    public BaseSearchModel SearchModel { get; set; }
 }

@@ -8,18 +8,4 @@ namespace Nop.Web.Models.Common;
 /// </summary>
 public partial record AddressModel : BaseNopEntityModel
 {
-    /// <summary>
-    /// Gets or sets the first name
-    /// </summary>
-    public string FirstName { get; set; }
-
-    /// <summary>
-    /// Gets or sets the last name
-    /// </summary>
-    public string LastName { get; set; }
-
-    /// <summary>
-    /// Gets or sets the email
-    /// </summary>
-    public string Email { get; set; }
 }

@@ -27,9 +27,7 @@ public static partial class PagedListModelExtensions
         ArgumentNullException.ThrowIfNull(listModel);
 
         listModel.Data = await dataFillFunction().ToListAsync();
-        listModel.Draw = searchModel?.Draw;
         listModel.RecordsTotal = objectList?.TotalCount ?? 0;
-        listModel.RecordsFiltered = objectList?.TotalCount ?? 0;
 
         return listModel;
     }

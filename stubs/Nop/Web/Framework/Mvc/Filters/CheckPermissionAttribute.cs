@@ -19,18 +19,8 @@ public sealed partial class CheckPermissionAttribute : TypeFilterAttribute
     /// <param name="permissionSystemName">System name of the permission to check</param>
     public CheckPermissionAttribute(string permissionSystemName) : base(typeof(CheckPermissionFilter))
     {
-        PermissionSystemName = permissionSystemName;
         Arguments = [permissionSystemName];
     }
-
-    #endregion
-
-    #region Properties
-
-    /// <summary>
-    /// Gets the system name of the permission
-    /// </summary>
-    public string PermissionSystemName { get; }
 
     #endregion
 

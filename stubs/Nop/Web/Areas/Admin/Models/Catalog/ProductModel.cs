@@ -8,13 +8,4 @@ namespace Nop.Web.Areas.Admin.Models.Catalog;
 /// </summary>
 public partial record ProductModel : BaseNopEntityModel
 {
-    /// <summary>
-    /// Gets or sets the name
-    /// </summary>
-    public string Name { get; set; }
-
-    /// <summary>
-    /// Gets or sets the SKU
-    /// </summary>
-    public string Sku { get; set; }
 }

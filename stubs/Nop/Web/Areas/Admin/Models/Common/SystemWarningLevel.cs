@@ -7,27 +7,7 @@ namespace Nop.Web.Areas.Admin.Models.Common;
 public enum SystemWarningLevel
 {
     /// <summary>
-    /// Pass
-    /// </summary>
-    Pass,
-
-    /// <summary>
-    /// Recommendation
-    /// </summary>
-    Recommendation,
-
-    /// <summary>
     /// Copyright removal key
     /// </summary>
-    CopyrightRemovalKey,
-
-    /// <summary>
-    /// Warning
-    /// </summary>
-    Warning,
-
-    /// <summary>
-    /// Fail
-    /// </summary>
-    Fail
+    CopyrightRemovalKey
 }

@@ -8,8 +8,4 @@ namespace Nop.Web.Areas.Admin.Models.Stores;
 /// </summary>
 public partial record StoreModel : BaseNopEntityModel
 {
-    /// <summary>
-    /// Gets or sets the name
-    /// </summary>
-    public string Name { get; set; }
 }
