@@ -142,6 +142,8 @@ public partial class LexwareOfficeSettingsController : BaseAdminController
                 LexwareOfficeDefaults.NoCategoryValue));
         }
 
+        AddMissingItem(model.AvailablePrintLayouts, settings.PrintLayoutId);
+        AddMissingItem(model.AvailablePostingCategories, settings.PostingCategoryId);
         MarkSelectedValue(model.AvailablePrintLayouts, settings.PrintLayoutId);
         MarkSelectedValue(model.AvailablePostingCategories, settings.PostingCategoryId);
 

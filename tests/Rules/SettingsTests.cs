@@ -2,6 +2,7 @@ using MelveVo.Plugin.Misc.LexwareOffice.Controllers;
 using MelveVo.Plugin.Misc.LexwareOffice.Domain;
 using MelveVo.Plugin.Misc.LexwareOffice.Models;
 using MelveVo.Plugin.Misc.LexwareOffice.Services;
+using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core;
 using Nop.Core.Domain.Stores;
@@ -72,5 +73,23 @@ public class SettingsTests
         store = await settingService.LoadSettingAsync<LexwareOfficeSettings>(1);
         Assert.Equal((3, "Payments.Manual"), (store.MaxUploadAttempts, store.ExcludedPaymentMethods));
         Assert.Equal(7, (await settingService.LoadSettingAsync<LexwareOfficeSettings>()).MaxUploadAttempts);
+    }
+
+    [Fact]
+    public async Task Configure_page_keeps_the_saved_print_layout_and_posting_category_while_not_connected()
+    {
+        await using var shop = await TestShop.CreateAsync();
+        var settingService = shop.Get<ISettingService>();
+        var settings = await settingService.LoadSettingAsync<LexwareOfficeSettings>();
+        (settings.PrintLayoutId, settings.PostingCategoryId) = ("layout-1", "category-1");
+        await settingService.SaveSettingAsync(settings);
+
+        using var request = shop.NewScope();
+        var controller = ActivatorUtilities.CreateInstance<LexwareOfficeSettingsController>(request.ServiceProvider);
+        var model = Assert.IsType<ConfigurationModel>(Assert.IsType<ViewResult>(await controller.Configure()).Model);
+
+        Assert.False(model.IsConnected);
+        Assert.Equal("layout-1", Assert.Single(model.AvailablePrintLayouts, item => item.Selected).Value);
+        Assert.Equal("category-1", Assert.Single(model.AvailablePostingCategories, item => item.Selected).Value);
     }
 }
