@@ -168,9 +168,6 @@ public static class LexwareEndpoints
             return Json(LexwareStore.ToPage(store.FindContacts(context.Request.Query["email"], exact), page, size));
         });
 
-        app.MapGet("/contacts/{id}", (HttpContext context, LexwareStore store, string id) =>
-            store.GetContact(id) is { } contact ? Json(contact) : NotFound(context, id));
-
         app.MapPost("/articles", async (HttpContext context, LexwareStore store) =>
         {
             var (article, error) = await ReadBodyAsync<Article>(context);

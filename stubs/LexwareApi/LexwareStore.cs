@@ -590,15 +590,7 @@ public class LexwareStore
             contact.Archived = false;
 
             if (contact.Roles.Customer != null)
-            {
                 contact.Roles.Customer.Number = ++_lastCustomerNumber;
-                if (!string.IsNullOrWhiteSpace(Options.ContactTag))
-                {
-                    contact.Roles.Customer.Tags ??= new List<string>();
-                    if (!contact.Roles.Customer.Tags.Contains(Options.ContactTag))
-                        contact.Roles.Customer.Tags.Add(Options.ContactTag);
-                }
-            }
 
             if (contact.Roles.Vendor != null)
                 contact.Roles.Vendor.Number = ++_lastVendorNumber;
@@ -627,15 +619,6 @@ public class LexwareStore
                     : address.Contains(value, StringComparison.InvariantCultureIgnoreCase)))
                 .ToList();
         }
-    }
-
-    /// <summary>
-    /// Gets a contact
-    /// </summary>
-    public Contact GetContact(string id)
-    {
-        lock (_sync)
-            return _contacts.FirstOrDefault(contact => string.Equals(contact.Id, id, StringComparison.InvariantCultureIgnoreCase));
     }
 
     #endregion
@@ -1047,8 +1030,7 @@ public class LexwareStore
                     Options.TaxType,
                     Options.SmallBusiness,
                     Options.DistanceSalesPrinciple,
-                    Options.BusinessFeatures,
-                    Options.ContactTag
+                    Options.BusinessFeatures
                 },
                 Counters = new
                 {

@@ -19,11 +19,6 @@ public class StandInOptions
     /// </summary>
     public const string DefaultOrganizationId = "5f0c3b8e-7a41-4c2e-9d6b-2a9e1c7f4b10";
 
-    /// <summary>
-    /// The tag the plug-in looks for on the customer role of contacts it may reuse (the plug-in's private const LexwareOfficeService.Tag)
-    /// </summary>
-    public const string DefaultContactTag = "shop";
-
     #endregion
 
     #region Properties
@@ -63,11 +58,6 @@ public class StandInOptions
     /// </summary>
     public List<string> BusinessFeatures { get; set; } = new() { "paymentconditions", "finalizeinvoices", BrandTokens.ActivePlanFeature };
 
-    /// <summary>
-    /// Gets or sets the tag added to the customer role of every stored contact (empty: none)
-    /// </summary>
-    public string ContactTag { get; set; } = DefaultContactTag;
-
     #endregion
 
     #region Methods
@@ -86,7 +76,6 @@ public class StandInOptions
         options.OrganizationId = Value(configuration, nameof(OrganizationId)) ?? options.OrganizationId;
         options.TaxType = Value(configuration, nameof(TaxType)) ?? options.TaxType;
         options.DistanceSalesPrinciple = configuration[nameof(DistanceSalesPrinciple)] ?? options.DistanceSalesPrinciple;
-        options.ContactTag = configuration[nameof(ContactTag)] ?? options.ContactTag;
 
         if (bool.TryParse(configuration[nameof(SmallBusiness)], out var smallBusiness))
             options.SmallBusiness = smallBusiness;

@@ -118,8 +118,8 @@ public class ExportJobTests
     }
 
     [Theory]
-    [InlineData(true)]  //finalized; contact found by e-mail, one article matched and one created
-    [InlineData(false)] //draft; contact and articles created
+    [InlineData(true)]  //finalized; contact found by e-mail and tagged: reused, one article matched and one created
+    [InlineData(false)] //draft; the untagged contact found by e-mail is not reused: contact and articles created
     public async Task Invoice_export_per_customer_with_articles_shipping_and_discount(bool existing)
     {
         var (server, shop) = await ConnectAsync(s =>
@@ -130,10 +130,10 @@ public class ExportJobTests
         });
         await using var _ = server;
         await using var __ = shop;
+        (await server.Api.PostAsJsonAsync("contacts", new { roles = new { customer = new { tags = existing ? new[] { "shop" } : [] } },
+            person = new { lastName = "Muster" }, emailAddresses = new { @private = new[] { "erika@example.com" } } })).EnsureSuccessStatusCode();
         if (existing)
         {
-            (await server.Api.PostAsJsonAsync("contacts", new { roles = new { customer = new { } }, person = new { lastName = "Muster" },
-                emailAddresses = new { @private = new[] { "erika@example.com" } } })).EnsureSuccessStatusCode();
             (await server.Api.PostAsJsonAsync("articles", new { title = "A", type = "PHYSICAL", articleNumber = "SKU-A",
                 price = new { netPrice = 10m, taxRate = 19m } })).EnsureSuccessStatusCode();
         }
@@ -147,8 +147,8 @@ public class ExportJobTests
         Assert.Equal((existing ? "open" : "draft", existing ? "RE0001" : null, 32.13m, "net"),
             (record.InvoiceStatus, record.InvoiceNumber, record.InvoiceTotal, record.TaxType));
         Assert.Equal(32.13m, (decimal)invoice["totalPrice"]["totalGrossAmount"]);
-        Assert.Single(state["contacts"].AsArray());
-        Assert.Equal((string)state["contacts"][0]["id"], (string)invoice["address"]["contactId"]);
+        Assert.Equal(existing ? 1 : 2, state["contacts"].AsArray().Count);
+        Assert.Equal((string)state["contacts"][existing ? 0 : 1]["id"], (string)invoice["address"]["contactId"]);
         Assert.Equal(2, state["articles"].AsArray().Count);
         var lines = invoice["lineItems"].AsArray();
         Assert.Equal(new[] { "material", "material", "custom", "custom" }, lines.Select(line => (string)line["type"]));
