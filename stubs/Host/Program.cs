@@ -1,4 +1,4 @@
-// Stand-in for the nopCommerce web application that hosts the plug-in: composition root, first-start installation, routes,
+// Stand-in for the nopCommerce web application that hosts the plug-in: composition root, first-start installation (two stores), routes,
 // the plug-in's Razor views compiled at run time from ~/Plugins/MelveVo.Misc.LexwareOffice/Views/ and the schedule task timer.
 using System.Globalization;
 using MelveVo.Plugin.Misc.LexwareOffice;
@@ -7,6 +7,7 @@ using Microsoft.Extensions.FileProviders;
 using Microsoft.Extensions.Primitives;
 using Nop;
 using Nop.Core.Domain.Catalog;
+using Nop.Core.Domain.Stores;
 using Nop.Data;
 using Nop.Services.Installation;
 using Nop.Services.Plugins;
@@ -32,12 +33,15 @@ app.UseNopStandIn();
 await using (var scope = app.Services.CreateAsyncScope())
 {
     if (await scope.ServiceProvider.GetRequiredService<InstallationService>().InstallRequiredDataAsync((app.Configuration["urls"] ?? "http://127.0.0.1:5080").Split(';')[0].TrimEnd('/') + "/"))
+    {
         await scope.ServiceProvider.GetRequiredService<IRepository<Product>>().InsertAsync(new List<Product>
         {
             new() { Name = "Coffee mug", Sku = "MUG-01", Price = 11.90m, IsShipEnabled = true },
             new() { Name = "Book: Accounting basics", Sku = "BOOK-01", Price = 24.99m, IsShipEnabled = true },
             new() { Name = "Gift wrapping", Sku = "WRAP", Price = 2.50m }
         });
+        await scope.ServiceProvider.GetRequiredService<IRepository<Store>>().InsertAsync(new Store { Name = "Second shop", Url = "http://second-shop.localhost/" });
+    }
     await scope.ServiceProvider.GetRequiredService<IPluginService>().InstallPluginAsync(PluginLog.SystemName);
 }
 

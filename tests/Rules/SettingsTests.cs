@@ -7,6 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Nop.Core;
 using Nop.Core.Domain.Stores;
 using Nop.Data;
+using Nop.Services.Common;
 using Nop.Services.Configuration;
 using Xunit;
 
@@ -17,7 +18,8 @@ public class SettingsTests
     /// <summary>
     /// The admin's store switcher set to one store scope
     /// </summary>
-    private class ScopedStoreContext(IRepository<Store> storeRepository, int scope) : StoreContext(storeRepository)
+    private class ScopedStoreContext(IGenericAttributeService genericAttributeService, IRepository<Store> storeRepository, IWorkContext workContext, int scope)
+        : StoreContext(genericAttributeService, storeRepository, workContext)
     {
         public override Task<int> GetActiveStoreScopeConfigurationAsync() => Task.FromResult(scope);
     }
@@ -25,7 +27,7 @@ public class SettingsTests
     private static async Task SaveAsync(TestShop shop, int scope, ConfigurationModel model)
     {
         using var request = shop.NewScope();
-        var storeContext = new ScopedStoreContext(request.ServiceProvider.GetRequiredService<IRepository<Store>>(), scope);
+        var storeContext = ActivatorUtilities.CreateInstance<ScopedStoreContext>(request.ServiceProvider, scope);
         var controller = ActivatorUtilities.CreateInstance<LexwareOfficeSettingsController>(request.ServiceProvider, storeContext);
         await controller.Configure(model);
     }

@@ -1,8 +1,12 @@
-// Stand-in for nopCommerce's admin pages around the plug-in: the dashboard, downloads, queued e-mails, system warnings and schedule tasks.
+// Stand-in for nopCommerce's admin pages around the plug-in: the dashboard, downloads, queued e-mails, system warnings, schedule tasks
+// and the store scope select.
 using System.Globalization;
 using Microsoft.AspNetCore.Mvc;
+using Nop.Core;
+using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Messages;
 using Nop.Data;
+using Nop.Services.Common;
 using Nop.Services.Events;
 using Nop.Services.Media;
 using Nop.Services.Messages;
@@ -38,6 +42,14 @@ public class HomeController : Controller
         var warnings = new SystemWarningCreatedEvent();
         await S<IEventPublisher>().PublishAsync(warnings);
         return View(warnings.SystemWarnings);
+    }
+
+    [HttpPost]
+    public async Task<IActionResult> ChangeStoreScopeConfiguration(int storeId, string returnUrl)
+    {
+        await S<IGenericAttributeService>().SaveAttributeAsync(await S<IWorkContext>().GetCurrentCustomerAsync(),
+            NopCustomerDefaults.AdminAreaStoreScopeConfigurationAttribute, storeId);
+        return LocalRedirect(Url.IsLocalUrl(returnUrl) ? returnUrl : "/");
     }
 
     public async Task<IActionResult> Tasks() => View(await S<IScheduleTaskService>().GetAllTasksAsync(true));

@@ -1,6 +1,9 @@
-// Stand-in for nopCommerce's Nop.Core.StoreContext: the current store is the first store; the admin edits all stores at once.
+// Stand-in for nopCommerce's Nop.Core.StoreContext: the current store is the first store; the admin's store scope is a generic
+// attribute of the admin customer, read while the shop has more than one store.
+using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Stores;
 using Nop.Data;
+using Nop.Services.Common;
 
 namespace Nop.Core;
 
@@ -11,7 +14,9 @@ public partial class StoreContext : IStoreContext
 {
     #region Fields
 
+    private readonly IGenericAttributeService _genericAttributeService;
     private readonly IRepository<Store> _storeRepository;
+    private readonly IWorkContext _workContext;
 
     private Store _cachedStore;
 
@@ -19,9 +24,13 @@ public partial class StoreContext : IStoreContext
 
     #region Ctor
 
-    public StoreContext(IRepository<Store> storeRepository)
+    public StoreContext(IGenericAttributeService genericAttributeService,
+        IRepository<Store> storeRepository,
+        IWorkContext workContext)
     {
+        _genericAttributeService = genericAttributeService;
         _storeRepository = storeRepository;
+        _workContext = workContext;
     }
 
     #endregion
@@ -46,10 +55,16 @@ public partial class StoreContext : IStoreContext
     /// <summary>
     /// Gets active store scope configuration
     /// </summary>
-    /// <returns>A task that represents the asynchronous operation; the task result contains 0 (all stores): the stand-in has no store switcher</returns>
-    public virtual Task<int> GetActiveStoreScopeConfigurationAsync()
+    /// <returns>A task that represents the asynchronous operation; the task result contains the store the admin chose, or 0 (all stores)</returns>
+    public virtual async Task<int> GetActiveStoreScopeConfigurationAsync()
     {
-        return Task.FromResult(0);
+        if (_storeRepository.Table.Count() < 2)
+            return 0;
+
+        var storeId = await _genericAttributeService.GetAttributeAsync<int>(await _workContext.GetCurrentCustomerAsync(),
+            NopCustomerDefaults.AdminAreaStoreScopeConfigurationAttribute);
+
+        return (await _storeRepository.GetByIdAsync(storeId))?.Id ?? 0;
     }
 
     #endregion

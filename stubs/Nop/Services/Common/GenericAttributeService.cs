@@ -59,5 +59,30 @@ public partial class GenericAttributeService : IGenericAttributeService
         return (TPropType)converter.ConvertFromInvariantString(prop.Value);
     }
 
+    /// <summary>
+    /// Save an attribute of an entity
+    /// </summary>
+    /// <typeparam name="TPropType">Property type</typeparam>
+    /// <param name="entity">Entity</param>
+    /// <param name="key">Key</param>
+    /// <param name="value">Value</param>
+    /// <param name="storeId">Store identifier; pass 0 if this attribute will be available for all stores</param>
+    /// <returns>A task that represents the asynchronous operation</returns>
+    public virtual async Task SaveAttributeAsync<TPropType>(BaseEntity entity, string key, TPropType value, int storeId = 0)
+    {
+        ArgumentNullException.ThrowIfNull(entity);
+
+        var keyGroup = entity.GetType().Name;
+        await _genericAttributeRepository.DeleteAsync(attribute =>
+            attribute.EntityId == entity.Id && attribute.KeyGroup == keyGroup && attribute.StoreId == storeId && attribute.Key == key);
+
+        var valueStr = TypeDescriptor.GetConverter(typeof(TPropType)).ConvertToInvariantString(value);
+        if (!string.IsNullOrWhiteSpace(valueStr))
+            await _genericAttributeRepository.InsertAsync(new GenericAttribute
+            {
+                EntityId = entity.Id, KeyGroup = keyGroup, Key = key, Value = valueStr, StoreId = storeId
+            });
+    }
+
     #endregion
 }
