@@ -58,13 +58,14 @@ public partial class StoreContext : IStoreContext
     /// <returns>A task that represents the asynchronous operation; the task result contains the store the admin chose, or 0 (all stores)</returns>
     public virtual async Task<int> GetActiveStoreScopeConfigurationAsync()
     {
-        if (_storeRepository.Table.Count() < 2)
+        var stores = await _storeRepository.GetAllAsync();
+        if (stores.Count < 2)
             return 0;
 
         var storeId = await _genericAttributeService.GetAttributeAsync<int>(await _workContext.GetCurrentCustomerAsync(),
             NopCustomerDefaults.AdminAreaStoreScopeConfigurationAttribute);
 
-        return (await _storeRepository.GetByIdAsync(storeId))?.Id ?? 0;
+        return stores.FirstOrDefault(store => store.Id == storeId)?.Id ?? 0;
     }
 
     #endregion

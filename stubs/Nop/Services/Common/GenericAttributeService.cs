@@ -74,7 +74,8 @@ public partial class GenericAttributeService : IGenericAttributeService
 
         var keyGroup = entity.GetType().Name;
         await _genericAttributeRepository.DeleteAsync(attribute =>
-            attribute.EntityId == entity.Id && attribute.KeyGroup == keyGroup && attribute.StoreId == storeId && attribute.Key == key);
+            attribute.EntityId == entity.Id && attribute.KeyGroup == keyGroup && attribute.StoreId == storeId
+            && string.Equals(attribute.Key, key, StringComparison.InvariantCultureIgnoreCase));
 
         var valueStr = TypeDescriptor.GetConverter(typeof(TPropType)).ConvertToInvariantString(value);
         if (!string.IsNullOrWhiteSpace(valueStr))
