@@ -169,14 +169,14 @@ public static class LexwareVoucherStatuses
 public static class LexwarePaymentItemTypes
 {
     /// <summary>
+    /// Gets the type of a payment received and booked on the voucher
+    /// </summary>
+    public const string ManualPayment = "manualPayment";
+
+    /// <summary>
     /// Gets the type of a payment difference
     /// </summary>
     public const string PaymentDifference = "paymentDifference";
-
-    /// <summary>
-    /// Gets the type of a cash difference
-    /// </summary>
-    public const string CashDifference = "cashDifference";
 
     /// <summary>
     /// Gets the type of a debit withdrawal

@@ -83,7 +83,7 @@ public static class LexwareDocumentTexts
             ["Adjustment"] = ("Anpassung", "Adjustment"),
             ["FlatRate"] = ("Pauschal", "Flat rate"),
             ["ArticleNumber"] = ("Art.-Nr.", "Art. no."),
-            ["Order"] = ("Auftragsbestätigung {0}", "Order"),
+            ["Order"] = ("Auftragsbestätigung {0}", "Order {0}"),
             ["OrderOf"] = ("Rechnung zur Bestellung {0} vom {1}", "Invoice for order {0} dated {1}"),
             ["CreditNoteTitle"] = ("Gutschrift", "Credit note"),
             ["CreditNoteIntroduction"] = ("Gutschrift zur Bestellung {0}", "Credit note for order {0}"),

@@ -675,7 +675,7 @@ public class LexwareHttpClient
                 }
                 else
                 {
-                    retry = ApplyError(result, response, true);
+                    retry = ApplyError(result, response, false);
                 }
             }
             catch (OperationCanceledException)
@@ -684,14 +684,16 @@ public class LexwareHttpClient
 
                 result.Error = $"The request timed out after {60} seconds.";
                 result.IsTimeout = true;
-                retry = true;
+                result.IsUncertain = true;
             }
             catch (HttpRequestException exception)
             {
                 stopwatch.Stop();
 
                 result.Error = "Lexware Office network failure: " + exception.Message;
-                retry = true;
+                retry = exception.HttpRequestError == HttpRequestError.ConnectionError
+                    || exception.HttpRequestError == HttpRequestError.NameResolutionError;
+                result.IsUncertain = !retry;
             }
 
             result.DurationMs = (int)stopwatch.ElapsedMilliseconds;

@@ -71,9 +71,9 @@ public partial class LexwareInvoiceBuilder
         {
             foreach (var item in invoice.LineItems)
             {
-                if (string.Equals(item.Type, "sales", StringComparison.InvariantCultureIgnoreCase))
+                if (string.Equals(item.Type, "text", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    lines.Add(new LexwareLineItem { Type = "sales", Name = item.Name, Description = item.Description });
+                    lines.Add(new LexwareLineItem { Type = "text", Name = item.Name, Description = item.Description });
                     continue;
                 }
 
@@ -232,7 +232,7 @@ public partial class LexwareInvoiceBuilder
         var document = LexwareHttpClient.FormatDate(LexwareHttpClient.GetGermanToday());
         return new LexwareBookkeepingVoucher
         {
-            Type = "salesvoucher",
+            Type = "salescreditnote",
             VoucherNumber = CommonHelper.EnsureMaximumLength($"{voucher.VoucherNumber}-R{Math.Max(1, sequence)}", 100),
             VoucherDate = document,
             DueDate = document,

@@ -182,7 +182,7 @@ public partial class LexwareInvoiceBuilder
             List<IGrouping<decimal, LexwareInvoiceBuilder.LineDraft>> list =
                 lines.Where(line => line.IsGoods).GroupBy(line => line.Rate).ToList();
             // A single goods rate allows the exact reverse calculation; mixed rates are
-            // split proportionally by gross amount.
+            // split proportionally by gross amount, each share reversed by its rate.
             decimal element = order.OrderDiscount;
             if (list.Count == 1)
             {
@@ -196,26 +196,10 @@ public partial class LexwareInvoiceBuilder
                     : LexwareInvoiceBuilder.Round2(
                         list.Sum(delegate(IGrouping<decimal, LexwareInvoiceBuilder.LineDraft> group)
                         {
-                            decimal tot;
                             decimal prop = group.Sum(line => line.AmountInclTax);
                             decimal mathRounding2 = ((prop <= 0m)
                                 ? 0m
-                                : LexwareInvoiceBuilder.Round2(order.OrderDiscount * prop / totalBase));
-                            decimal? decrement = null;
-                            if (order.OrderSubTotalDiscountInclTax > 0m)
-                            {
-                                prop = group.Sum(line => line.AmountInclTax);
-                                tot =
-                                    LexwareInvoiceBuilder.Round2(order.OrderSubTotalDiscountInclTax *
-                                                          prop / totalBase);
-                                decrement = tot;
-                            }
-
-                            if (decrement.HasValue)
-                            {
-                                tot = mathRounding2;
-                                mathRounding2 = tot - (decrement ?? 0m);
-                            }
+                                : LexwareInvoiceBuilder.Round2(order.OrderDiscount * prop / totalBase * 100m / (100m + group.Key)));
 
                             return mathRounding2;
                         }));

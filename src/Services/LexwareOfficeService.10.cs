@@ -36,8 +36,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
     /// </summary>
     protected static readonly HashSet<string> RealPaymentItemTypes = new(StringComparer.InvariantCultureIgnoreCase)
     {
-        LexwarePaymentItemTypes.PaymentDifference,
-        LexwarePaymentItemTypes.CashDifference,
+        LexwarePaymentItemTypes.ManualPayment,
         LexwarePaymentItemTypes.DebitWithdrawal
     };
 
@@ -127,8 +126,12 @@ public partial class LexwareOfficeService : ILexwareOfficeService
 
         if (!hasRealPayment || writtenOff)
         {
-            record.MarkedPaidOnUtc = DateTime.UtcNow;
-            await _orderSyncService.UpdateAsync(record);
+            if (writtenOff)
+            {
+                record.MarkedPaidOnUtc = DateTime.UtcNow;
+                await _orderSyncService.UpdateAsync(record);
+            }
+
             await _logService.LogAsync(settings, record.StoreId, LexwareLogType.Webhook, LexwareLogLevel.Information,
                 writtenOff
                     ? $"Invoice {record.InvoiceNumber} for order #{order.CustomOrderNumber} was written off in Lexware Office - not marking the order as paid."

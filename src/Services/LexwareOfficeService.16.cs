@@ -61,7 +61,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
                     {
                         query.Add(new KeyValuePair<string, string>("contactId", contactId));
                     }
-                    LexwareResponse<LexwarePage<LexwareVoucherListItem>> response2 = await _lexwareHttpClient.GetVoucherListAsync(connection, "quotation", "created", query, page);
+                    LexwareResponse<LexwarePage<LexwareVoucherListItem>> response2 = await _lexwareHttpClient.GetVoucherListAsync(connection, "invoice", "created", query, page);
                     if (!response2.IsSuccess)
                     {
                         result.Error = response2.Error;

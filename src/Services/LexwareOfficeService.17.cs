@@ -20,7 +20,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
 {
     public partial class LexwareOfficeService : ILexwareOfficeService
     {
-        public async Task<(string? ErrorMessage, bool Success)> SendOrderSyncNotificationAsync(Order order,
+        public async Task<(string? ErrorMessage, bool Retryable)> SendOrderSyncNotificationAsync(Order order,
             LexwareOrderSync record,
             string pdfPath,
             string fileName)

@@ -978,7 +978,7 @@ public class LexwareStore
             var postingDate = Clock.Format(Clock.StartOfDay(date));
             document.PaymentItems.Add(new PaymentItem
             {
-                PaymentItemType = string.IsNullOrWhiteSpace(request?.PaymentItemType) ? LexwarePaymentItemTypes.PaymentDifference : request.PaymentItemType.Trim(),
+                PaymentItemType = string.IsNullOrWhiteSpace(request?.PaymentItemType) ? LexwarePaymentItemTypes.ManualPayment : request.PaymentItemType.Trim(),
                 PostingDate = postingDate,
                 Amount = amount,
                 Currency = document.SalesVoucher?.TotalPrice?.Currency ?? BrandTokens.Currency

@@ -21,13 +21,12 @@ public static class VoucherStatuses
 public static class VoucherListFilters
 {
     /// <summary>
-    /// Voucher types: "invoice" (status sync) and "quotation" (lookup of an uncertain invoice) find invoices, "salesinvoice" (lookup of a
+    /// Voucher types: "invoice" (status sync and lookup of an uncertain invoice) finds invoices, "salesinvoice" (lookup of a
     /// bookkeeping voucher) finds bookkeeping vouchers
     /// </summary>
     public static readonly IReadOnlyDictionary<string, string> Kinds = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase)
     {
         ["invoice"] = StoredDocument.InvoiceKind,
-        ["quotation"] = StoredDocument.InvoiceKind,
         ["creditnote"] = StoredDocument.CreditNoteKind,
         ["salesinvoice"] = StoredDocument.VoucherKind
     };

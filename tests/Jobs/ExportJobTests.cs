@@ -203,6 +203,64 @@ public class ExportJobTests
         await AssertWrittenAsync(shop, order, "Lexware sales voucher", LexwareLogLevel.Information);
     }
 
+    [Fact]
+    public async Task Order_discount_over_goods_at_two_rates_is_reversed_to_net_by_rate()
+    {
+        var (server, shop) = await ConnectAsync(s => s.ItemSyncMode = ItemSyncMode.Disabled);
+        await using var _ = server;
+        await using var __ = shop;
+        var order = await PlaceOrderAsync(shop, "DE", 19, 0, 0, ("SKU-G", 100, 1), ("SKU-F", 0, 1));
+        (order.OrderDiscount, order.OrderTax, order.OrderTotal) = (11.90m, 17.10m, 107.10m);
+        await shop.Get<IOrderService>().UpdateOrderAsync(order);
+
+        await ExportAsync(shop, order);
+
+        var invoice = (await server.StateAsync())["invoices"][0]["salesVoucher"];
+        Assert.Equal(-10m, (decimal)invoice["lineItems"].AsArray().Last()["unitPrice"]["netAmount"]);
+        Assert.Equal(107.10m, (decimal)invoice["totalPrice"]["totalGrossAmount"]);
+    }
+
+    [Fact]
+    public async Task Export_after_an_uncertain_attempt_links_the_invoice_that_was_created()
+    {
+        await using var job = await Exported.CreateAsync(s => s.ItemSyncMode = ItemSyncMode.Disabled);
+        var record = await job.RecordAsync();
+        var invoiceId = record.InvoiceId;
+        (record.Status, record.InvoiceId, record.UncertainSinceUtc) = (LexwareSyncStatus.Pending, null, DateTime.UtcNow);
+        await job.Get<ILexwareOrderSyncService>().UpdateAsync(record);
+
+        var (again, result) = await job.Service.ExportAsync(job.Order);
+
+        Assert.Equal((Outcome.AlreadyUploaded, invoiceId), (result.Outcome, again.InvoiceId));
+        Assert.Single((await job.Server.StateAsync())["invoices"].AsArray());
+    }
+
+    private sealed class ServerErrorHandler : HttpMessageHandler
+    {
+        public int Requests { get; private set; }
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            Requests++;
+            return Task.FromResult(new HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError));
+        }
+    }
+
+    /// <summary>
+    /// A server error may come after the file was stored: the upload is not sent again, and its result is uncertain
+    /// </summary>
+    [Fact]
+    public async Task Voucher_file_upload_is_not_repeated_after_a_server_error()
+    {
+        await using var shop = await TestShop.CreateAsync();
+        var handler = new ServerErrorHandler();
+        var client = ActivatorUtilities.CreateInstance<LexwareHttpClient>(shop.Services, new HttpClient(handler));
+
+        var response = await client.UploadVoucherFileAsync(new LexwareConnection { ApiKey = "key" }, "voucher-id", [1, 2], "1.pdf");
+
+        Assert.Equal((1, false, true), (handler.Requests, response.IsSuccess, response.IsUncertain));
+    }
+
     [Theory]
     [InlineData("key")]        //401: a failed attempt, retried later
     [InlineData("validation")] //400 on an order without lines: a failed attempt, retried later

@@ -1,4 +1,6 @@
+using System.Net.Http.Json;
 using System.Text;
+using System.Text.Json.Nodes;
 using MelveVo.Plugin.Misc.LexwareOffice.Domain;
 using MelveVo.Plugin.Misc.LexwareOffice.Services;
 using Microsoft.Extensions.DependencyInjection;
@@ -74,6 +76,7 @@ public class RefundJobTests
         var (pdf, fileName, _) = await job.Service.GetCreditNotePdfAsync(refunds[0].Id);
         if (type == DocumentType.SalesVoucher)
         {
+            Assert.All(documents, d => Assert.Equal("salescreditnote", (string)d["type"]));
             Assert.Null(pdf);
             return;
         }
@@ -82,6 +85,25 @@ public class RefundJobTests
         Assert.Equal((string)documents.First()["relatedVouchers"][0]["id"], (await job.RecordAsync()).InvoiceId);
         Assert.Contains("GS0001", Encoding.Latin1.GetString(pdf));
         Assert.EndsWith("GS0001.pdf", fileName);
+    }
+
+    [Fact]
+    public async Task Full_credit_note_keeps_the_text_lines_of_the_invoice()
+    {
+        await using var job = await ExportAsync();
+        var invoice = (await job.Server.StateAsync())["invoices"][0]["salesVoucher"];
+        invoice["lineItems"].AsArray().Add(new JsonObject { ["type"] = "text", ["name"] = "Hinweis", ["description"] = "Lieferung in zwei Paketen" });
+        var created = await (await job.Server.Api.PostAsJsonAsync("invoices?finalize=true", invoice)).Content.ReadFromJsonAsync<JsonObject>();
+        var record = await job.RecordAsync();
+        record.InvoiceId = (string)created["id"];
+        await job.Get<ILexwareOrderSyncService>().UpdateAsync(record);
+        await job.Get<IOrderProcessingService>().PartiallyRefundOfflineAsync(job.Order, 23.80m);
+
+        await job.Service.RunAsync();
+
+        Assert.Equal((LexwareRefundType.Full, LexwareRefundStatus.Created), (await job.RefundsAsync()).Select(r => (r.RefundType, r.Status)).Single());
+        var text = (await job.Server.StateAsync())["creditNotes"][0]["salesVoucher"]["lineItems"].AsArray().Last();
+        Assert.Equal(("text", "Hinweis", null), ((string)text["type"], (string)text["name"], text["unitPrice"]));
     }
 
     [Theory]

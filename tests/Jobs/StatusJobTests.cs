@@ -35,10 +35,11 @@ public class StatusJobTests
     /// the row is given that state here, as a run that saw the invoice paid leaves it, and the run marks the order paid from it
     /// </summary>
     [Theory]
-    [InlineData(LexwarePaymentItemTypes.PaymentDifference, true, true)]
-    [InlineData(LexwarePaymentItemTypes.FullChargeOff, true, false)]
-    [InlineData(LexwarePaymentItemTypes.PaymentDifference, false, false)]
-    public async Task Run_marks_the_order_paid_only_for_a_real_payment(string paymentItemType, bool markOrdersPaid, bool marked)
+    [InlineData(LexwarePaymentItemTypes.ManualPayment, true, true, true)]
+    [InlineData(LexwarePaymentItemTypes.FullChargeOff, true, false, true)]
+    [InlineData(LexwarePaymentItemTypes.PaymentDifference, true, false, false)] //no money received yet: checked again in later runs
+    [InlineData(LexwarePaymentItemTypes.ManualPayment, false, false, false)]
+    public async Task Run_marks_the_order_paid_only_for_a_real_payment(string paymentItemType, bool markOrdersPaid, bool marked, bool done)
     {
         await using var job = await Exported.CreateAsync(s => s.MarkOrdersPaid = markOrdersPaid);
         job.Order.PaymentStatus = PaymentStatus.Pending;
@@ -52,6 +53,6 @@ public class StatusJobTests
 
         Assert.Equal(marked ? 1 : 0, run.OrdersMarkedPaid);
         Assert.Equal(marked ? PaymentStatus.Paid : PaymentStatus.Pending, (await job.Get<IOrderService>().GetOrderByIdAsync(job.Order.Id)).PaymentStatus);
-        Assert.Equal(markOrdersPaid, (await job.RecordAsync()).MarkedPaidOnUtc.HasValue);
+        Assert.Equal(done, (await job.RecordAsync()).MarkedPaidOnUtc.HasValue);
     }
 }
