@@ -1,6 +1,5 @@
 using System.Security.Cryptography;
 using MelveVo.Plugin.Misc.LexwareOffice.Api;
-using MelveVo.Plugin.Misc.LexwareOffice.Builders;
 using MelveVo.Plugin.Misc.LexwareOffice.Domain;
 using Nop.Core;
 using Nop.Core.Domain.Localization;

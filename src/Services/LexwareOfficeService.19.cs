@@ -1,6 +1,5 @@
 using System.Security.Cryptography;
 using MelveVo.Plugin.Misc.LexwareOffice.Api;
-using MelveVo.Plugin.Misc.LexwareOffice.Api.Models;
 using MelveVo.Plugin.Misc.LexwareOffice.Domain;
 using MelveVo.Plugin.Misc.LexwareOffice.Infrastructure.Cache;
 using Nop.Core;
