@@ -58,12 +58,12 @@ public static class BrandTokens
     /// <summary>
     /// Gets the shipping type of a sale of services
     /// </summary>
-    public const string ShippingTypeVoucher = "service";
+    public const string ShippingTypeService = "service";
 
     /// <summary>
     /// Gets the shipping type of a sale of goods
     /// </summary>
-    public const string ShippingTypeServices = "delivery";
+    public const string ShippingTypeDelivery = "delivery";
 }
 
 /// <summary>

@@ -330,7 +330,7 @@ public class LexwareHttpClient
     {
         try
         {
-            return TimeZoneInfo.FindSystemTimeZoneById("Europe/Berlin");
+            return TimeZoneInfo.FindSystemTimeZoneById(LexwareOfficeDefaults.TimeZoneId);
         }
         catch
         {
@@ -416,7 +416,7 @@ public class LexwareHttpClient
             if (json != null)
                 request.Content = new StringContent(json, Encoding.UTF8, LexwareOfficeDefaults.JsonMediaType);
 
-            using var requestTimeout = new CancellationTokenSource(TimeSpan.FromSeconds(60));
+            using var requestTimeout = new CancellationTokenSource(TimeSpan.FromSeconds(LexwareOfficeDefaults.RequestTimeoutSeconds));
 
             var retry = false;
             var stopwatch = Stopwatch.StartNew();
@@ -458,7 +458,7 @@ public class LexwareHttpClient
             {
                 stopwatch.Stop();
 
-                result.Error = $"The request timed out after {60} seconds.";
+                result.Error = $"The request timed out after {LexwareOfficeDefaults.RequestTimeoutSeconds} seconds.";
                 result.IsTimeout = true;
                 result.IsUncertain = !isGet;
                 retry = isGet;
@@ -484,7 +484,7 @@ public class LexwareHttpClient
 
             response?.Dispose();
 
-            if (!retry || attempt >= 4 || delay > LexwareOfficeDefaults.MaxRetryDelay)
+            if (!retry || attempt >= LexwareOfficeDefaults.MaxAttemptsPerRequest || delay > LexwareOfficeDefaults.MaxRetryDelay)
             {
                 if (result.StatusCode == 429)
                 {
@@ -508,7 +508,7 @@ public class LexwareHttpClient
     /// <param name="accept">Requested Accept MIME type</param>
     /// <returns>The asynchronous task whose result contains the result object, the content, the content type and the file name</returns>
     public virtual async Task<(LexwareResponse<object> Response, byte[] Content, string ContentType, string FileName)> DownloadAsync(
-        LexwareConnection connection, string path, string accept = "application/pdf")
+        LexwareConnection connection, string path, string accept = LexwareOfficeDefaults.PdfMediaType)
     {
         var url = LexwareOfficeDefaults.ApiUrl + path;
 
@@ -533,7 +533,7 @@ public class LexwareHttpClient
             request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", connection.ApiKey.Trim());
             request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue(accept));
 
-            using var requestTimeout = new CancellationTokenSource(TimeSpan.FromSeconds(60));
+            using var requestTimeout = new CancellationTokenSource(TimeSpan.FromSeconds(LexwareOfficeDefaults.RequestTimeoutSeconds));
 
             var retry = false;
             byte[] content = null;
@@ -567,7 +567,7 @@ public class LexwareHttpClient
             {
                 stopwatch.Stop();
 
-                result.Error = $"The request timed out after {60} seconds.";
+                result.Error = $"The request timed out after {LexwareOfficeDefaults.RequestTimeoutSeconds} seconds.";
                 result.IsTimeout = true;
                 retry = true;
             }
@@ -590,7 +590,7 @@ public class LexwareHttpClient
 
             response?.Dispose();
 
-            if (!retry || attempt >= 4 || delay > LexwareOfficeDefaults.MaxRetryDelay)
+            if (!retry || attempt >= LexwareOfficeDefaults.MaxAttemptsPerRequest || delay > LexwareOfficeDefaults.MaxRetryDelay)
             {
                 if (result.StatusCode == 429)
                 {
@@ -643,12 +643,12 @@ public class LexwareHttpClient
             using var form = new MultipartFormDataContent();
 
             var file = new ByteArrayContent(content ?? Array.Empty<byte>());
-            file.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(LexwareOfficeDefaults.OctetStreamMediaType);
+            file.Headers.ContentType = new MediaTypeHeaderValue(LexwareOfficeDefaults.OctetStreamMediaType);
 
             form.Add(file, "file", fileName);
             request.Content = form;
 
-            using var requestTimeout = new CancellationTokenSource(TimeSpan.FromSeconds(60));
+            using var requestTimeout = new CancellationTokenSource(TimeSpan.FromSeconds(LexwareOfficeDefaults.RequestTimeoutSeconds));
 
             var retry = false;
             var stopwatch = Stopwatch.StartNew();
@@ -682,7 +682,7 @@ public class LexwareHttpClient
             {
                 stopwatch.Stop();
 
-                result.Error = $"The request timed out after {60} seconds.";
+                result.Error = $"The request timed out after {LexwareOfficeDefaults.RequestTimeoutSeconds} seconds.";
                 result.IsTimeout = true;
                 result.IsUncertain = true;
             }
@@ -707,7 +707,7 @@ public class LexwareHttpClient
 
             response?.Dispose();
 
-            if (!retry || attempt >= 4 || delay > LexwareOfficeDefaults.MaxRetryDelay)
+            if (!retry || attempt >= LexwareOfficeDefaults.MaxAttemptsPerRequest || delay > LexwareOfficeDefaults.MaxRetryDelay)
             {
                 if (result.StatusCode == 429)
                 {
@@ -776,7 +776,7 @@ public class LexwareHttpClient
             {
                 new("email", EscapeSearchValue(email)),
                 new("email-matchType", "EXACT"),
-                new("size", "250")
+                new("size", LexwareOfficeDefaults.ListPageSize.ToString(CultureInfo.InvariantCulture))
             });
     }
 
@@ -814,7 +814,7 @@ public class LexwareHttpClient
             new List<KeyValuePair<string, string>>
             {
                 new("articleNumber", articleNumber),
-                new("size", "250")
+                new("size", LexwareOfficeDefaults.ListPageSize.ToString(CultureInfo.InvariantCulture))
             });
     }
 
@@ -967,7 +967,7 @@ public class LexwareHttpClient
         if (filters != null)
             query.AddRange(filters);
 
-        query.Add(new("size", 250.ToString(CultureInfo.InvariantCulture)));
+        query.Add(new("size", LexwareOfficeDefaults.ListPageSize.ToString(CultureInfo.InvariantCulture)));
         query.Add(new("page", page.ToString(CultureInfo.InvariantCulture)));
 
         return SendAsync<LexwarePage<LexwareVoucherListItem>>(connection, HttpMethod.Get, LexwareOfficeDefaults.VoucherListPath, query);

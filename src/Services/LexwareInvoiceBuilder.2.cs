@@ -81,7 +81,7 @@ public partial class LexwareInvoiceBuilder
         }
 
         //a taxed sale to a private customer in an EU-OSS country may be booked as a distance sale
-        if (IsNetOrGross(decision.TaxType) & taxCharged && decision.Classification == "EuOss" && !decision.IsBusiness)
+        if (IsNetOrGross(decision.TaxType) && taxCharged && decision.Classification == "EuOss" && !decision.IsBusiness)
         {
             var subType = mapping?.TaxSubType?.Trim();
             if (string.Equals(subType, "NONE", StringComparison.InvariantCultureIgnoreCase))
@@ -132,9 +132,9 @@ public partial class LexwareInvoiceBuilder
     /// <param name="language">Voucher language</param>
     /// <param name="discountExclTax">Total discount excluding tax</param>
     /// <param name="discountInclTax">Total discount including tax</param>
-    /// <param name="flatRate">Unit</param>
+    /// <param name="unitName">Unit</param>
     protected static void AddSplitDiscount(List<LineDraft> lines, string name, string? language,
-        decimal discountExclTax, decimal discountInclTax, string flatRate)
+        decimal discountExclTax, decimal discountInclTax, string unitName)
     {
         var groups = lines.Where(line => line.IsGoods)
             .GroupBy(line => line.Rate)
@@ -149,7 +149,7 @@ public partial class LexwareInvoiceBuilder
             lines.Add(new LineDraft
             {
                 Name = name,
-                UnitName = flatRate,
+                UnitName = unitName,
                 AmountExclTax = -discountExclTax,
                 AmountInclTax = -discountInclTax,
                 Rate = groups.FirstOrDefault().Rate
@@ -169,7 +169,7 @@ public partial class LexwareInvoiceBuilder
             lines.Add(new LineDraft
             {
                 Name = name + " " + LexwareDocumentTexts.FormatRate(language, groups[i].Rate),
-                UnitName = flatRate,
+                UnitName = unitName,
                 AmountExclTax = -excl,
                 AmountInclTax = -incl,
                 Rate = groups[i].Rate
@@ -232,8 +232,8 @@ public partial class LexwareInvoiceBuilder
         return new LexwareLineItem
         {
             Type = "custom",
-            Name = CommonHelper.EnsureMaximumLength(EscapeFormatting(string.IsNullOrWhiteSpace(line.Name) ? "-" : line.Name.Trim()), 255),
-            Description = Cut(EscapeFormatting(line.Description), 2000),
+            Name = CommonHelper.EnsureMaximumLength(EscapeFormatting(string.IsNullOrWhiteSpace(line.Name) ? "-" : line.Name.Trim()), LexwareOfficeDefaults.MaxLineNameLength),
+            Description = Cut(EscapeFormatting(line.Description), LexwareOfficeDefaults.MaxLineDescriptionLength),
             Quantity = quantity,
             UnitName = line.UnitName,
             UnitPrice = new LexwareUnitPrice

@@ -52,28 +52,28 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                 })];
 
             // Fold the accepted rounding difference into a 0 percent item.
-            decimal voucherTotal = draft.ExpectedTotal -
+            decimal difference = draft.ExpectedTotal -
                 voucherItems.Sum(item => item.Amount);
-            if (Math.Abs(voucherTotal) > 1.00M)
+            if (Math.Abs(difference) > LexwareOfficeDefaults.MaxAdjustment)
             {
-                draft.Error = GetDifferenceError(draft.ExpectedTotal, voucherTotal);
+                draft.Error = GetDifferenceError(draft.ExpectedTotal, difference);
                 draft.FailedStep = LexwareLogType.Tax;
                 draft.Retryable = false;
                 return draft;
             }
-            if (voucherTotal != decimal.Zero)
+            if (difference != decimal.Zero)
             {
-                if (Math.Abs(voucherTotal) > 0.05M)
+                if (Math.Abs(difference) > LexwareOfficeDefaults.RoundingTolerance)
                     draft.Warnings.Add(global::b.a("", 59568) +
                         draft.ExpectedTotal.ToString(global::b.a("", 59112)) + global::b.a("", 63623) +
-                        voucherTotal.ToString(global::b.a("", 59112)) + global::b.a("", 61834) +
+                        difference.ToString(global::b.a("", 59112)) + global::b.a("", 61834) +
                         global::b.a("", 63262));
                 LexwareVoucherItem? zeroItem = voucherItems.FirstOrDefault(item =>
                     item.TaxRatePercent == decimal.Zero);
-                if (zeroItem != null) zeroItem.Amount += voucherTotal;
+                if (zeroItem != null) zeroItem.Amount += difference;
                 else voucherItems.Add(new LexwareVoucherItem
                 {
-                    Amount = voucherTotal,
+                    Amount = difference,
                     TaxRatePercent = decimal.Zero,
                     CategoryId = decision.PostingCategoryId
                 });
@@ -84,7 +84,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                 item.TaxAmount = item.TaxRatePercent == decimal.Zero
                     ? decimal.Zero
                     : Round2(item.Amount * item.TaxRatePercent /
-                        (new decimal(100) + item.TaxRatePercent));
+                        (100 + item.TaxRatePercent));
 
             if (!voucherItems.Any())
             {
@@ -95,7 +95,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
 
             string prefix = settings.VoucherNumberPrefix?.Trim() ?? string.Empty;
             string documentNumber = order.CustomOrderNumber ?? order.Id.ToString();
-            string voucherNumber = CommonHelper.EnsureMaximumLength(prefix + documentNumber, 100);
+            string voucherNumber = CommonHelper.EnsureMaximumLength(prefix + documentNumber, LexwareOfficeDefaults.MaxVoucherNumberLength);
             DateTime dueDate = IsPaid(order)
                 ? documentDate
                 : documentDate.AddDays(Math.Max(0, settings.PaymentTermDays));

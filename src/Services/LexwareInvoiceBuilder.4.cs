@@ -27,7 +27,7 @@ public partial class LexwareInvoiceBuilder
         public string CountryCode { get; set; }
         public string Classification { get; set; }
         public bool IsBusiness { get; set; }
-        public bool IsVatFree => !LexwareInvoiceBuilder.IsNetOrGross(TaxType);
+        public bool IsVatFree => !IsNetOrGross(TaxType);
         public bool IsGross => string.Equals(TaxType, "gross", StringComparison.InvariantCultureIgnoreCase);
     }
 
@@ -57,7 +57,7 @@ public partial class LexwareInvoiceBuilder
         };
     }
 
-    public virtual (LexwareSalesVoucher Invoice, decimal Total) BuildCreditNote(Order order, LexwareOfficeSettings settings,
+    public virtual (LexwareSalesVoucher CreditNote, decimal Total) BuildCreditNote(Order order, LexwareOfficeSettings settings,
         LexwareSalesVoucher invoice, LexwareRefundSync refund, int sequence, decimal? remainingAmount = null)
     {
         var language = string.IsNullOrWhiteSpace(invoice.Language) ? "de" : invoice.Language;
@@ -158,8 +158,8 @@ public partial class LexwareInvoiceBuilder
         var reference = refund.RefundType == LexwareRefundType.Void
             ? "voidLineItem"
             : "refundReference";
-        var document = LexwareDocumentTexts.Format(language, reference, invoice.VoucherNumber, order.CustomOrderNumber);
-        if (sequence > 1) document += " #" + sequence;
+        var introduction = LexwareDocumentTexts.Format(language, reference, invoice.VoucherNumber, order.CustomOrderNumber);
+        if (sequence > 1) introduction += " #" + sequence;
 
         var creditNote = new LexwareSalesVoucher
         {
@@ -184,8 +184,8 @@ public partial class LexwareInvoiceBuilder
                 TaxTypeNote = invoice.TaxConditions?.TaxTypeNote
             },
             PrintLayoutId = string.IsNullOrWhiteSpace(settings.PrintLayoutId) ? null : settings.PrintLayoutId.Trim(),
-            Title = Cut(LexwareDocumentTexts.Get(language, "creditNoteTitle"), 25),
-            Introduction = Cut(document, 2000)
+            Title = Cut(LexwareDocumentTexts.Get(language, "creditNoteTitle"), LexwareOfficeDefaults.MaxTitleLength),
+            Introduction = Cut(introduction, LexwareOfficeDefaults.MaxTextLength)
         };
         return (creditNote, total);
     }
@@ -229,13 +229,13 @@ public partial class LexwareInvoiceBuilder
                 });
             }
         }
-        var document = LexwareHttpClient.FormatDate(LexwareHttpClient.GetGermanToday());
+        var today = LexwareHttpClient.FormatDate(LexwareHttpClient.GetGermanToday());
         return new LexwareBookkeepingVoucher
         {
             Type = "salescreditnote",
-            VoucherNumber = CommonHelper.EnsureMaximumLength($"{voucher.VoucherNumber}-R{Math.Max(1, sequence)}", 100),
-            VoucherDate = document,
-            DueDate = document,
+            VoucherNumber = CommonHelper.EnsureMaximumLength($"{voucher.VoucherNumber}-R{Math.Max(1, sequence)}", LexwareOfficeDefaults.MaxVoucherNumberLength),
+            VoucherDate = today,
+            DueDate = today,
             TotalGrossAmount = items.Sum(item => item.Amount),
             TotalTaxAmount = items.Sum(item => item.TaxAmount),
             TaxType = "gross",

@@ -66,9 +66,7 @@ public partial class LexwareInvoiceBuilder
          return draft;
       }
 
-      var addressResult = await PrepareAddressAsync(order, settings);
-      var address = addressResult.Item1;
-      var recipientName = addressResult.Item2;
+      var (address, recipientName) = await PrepareAddressAsync(order, settings);
       if (address == null)
       {
          draft.Error = "Lexware benötigt zur Rechnungsadresse Vorname, Nachname, Straße, PLZ, Ort und Länderkennzeichen.";
@@ -100,7 +98,7 @@ public partial class LexwareInvoiceBuilder
       }
 
       var difference = draft.ExpectedTotal - SimulateInvoiceTotal(lexwareLines, decision);
-      if (Math.Abs(difference) > 1.00m)
+      if (Math.Abs(difference) > LexwareOfficeDefaults.MaxAdjustment)
       {
          draft.Error = GetDifferenceError(draft.ExpectedTotal, difference);
          draft.FailedStep = LexwareLogType.Tax;
@@ -110,7 +108,7 @@ public partial class LexwareInvoiceBuilder
 
       if (difference != 0)
       {
-         var exceedsWarningLimit = Math.Abs(difference) > 0.05m;
+         var exceedsWarningLimit = Math.Abs(difference) > LexwareOfficeDefaults.RoundingTolerance;
          if (exceedsWarningLimit)
          {
             draft.Warnings.Add($"Shop-Total {draft.ExpectedTotal:0.00} und Lexware-Total weichen um {difference:0.00} ab. " + "Die Differenz wird als eigener Posten mit einem einzelnen Enderegel gebucht.");
@@ -126,9 +124,9 @@ public partial class LexwareInvoiceBuilder
          }, decision));
       }
 
-      if (lexwareLines.Count > 300)
+      if (lexwareLines.Count > LexwareOfficeDefaults.MaxLineItems)
       {
-         draft.Error = $"Die Rechnung hat {lexwareLines.Count} Positionen, Lexware Office erlaubt maximal {300}.";
+         draft.Error = $"Die Rechnung hat {lexwareLines.Count} Positionen, Lexware Office erlaubt maximal {LexwareOfficeDefaults.MaxLineItems}.";
          draft.Retryable = false;
          return draft;
       }
@@ -181,8 +179,6 @@ public partial class LexwareInvoiceBuilder
          draft.Warnings.Add("Englisch für Belege kann eine Lexware-Office-Lizenz mit aktivem Plan verlangen.");
       }
 
-      var shippingDateAtEnd = await GetShippingDateAsync(order, settings, documentDate);
-
       draft.Invoice = new LexwareSalesVoucher
       {
          VoucherDate = LexwareHttpClient.FormatDateTime(documentDate),
@@ -210,13 +206,13 @@ public partial class LexwareInvoiceBuilder
          PaymentConditions = paymentConditions,
          ShippingConditions = new LexwareShippingConditions
          {
-            ShippingType = settings.SalesType == SalesType.Services ? BrandTokens.ShippingTypeVoucher : BrandTokens.ShippingTypeServices,
-            ShippingDate = LexwareHttpClient.FormatDateTime(shippingDateAtEnd)
+            ShippingType = settings.SalesType == SalesType.Services ? BrandTokens.ShippingTypeService : BrandTokens.ShippingTypeDelivery,
+            ShippingDate = LexwareHttpClient.FormatDateTime(await GetShippingDateAsync(order, settings, documentDate))
          },
          Language = language,
-         Title = Cut(await FormatTemplateAsync(settings.InvoiceTitle, order, store, language), 25),
-         Introduction = Cut(EscapeFormatting(introduction), 2000),
-         Remark = Cut(EscapeFormatting(remark), 2000),
+         Title = Cut(await FormatTemplateAsync(settings.InvoiceTitle, order, store, language), LexwareOfficeDefaults.MaxTitleLength),
+         Introduction = Cut(EscapeFormatting(introduction), LexwareOfficeDefaults.MaxTextLength),
+         Remark = Cut(EscapeFormatting(remark), LexwareOfficeDefaults.MaxTextLength),
          PrintLayoutId = string.IsNullOrWhiteSpace(settings.PrintLayoutId) ? null : settings.PrintLayoutId.Trim()
       };
 

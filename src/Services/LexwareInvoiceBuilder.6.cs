@@ -25,15 +25,15 @@ public partial class LexwareInvoiceBuilder
     /// <param name="draft">Invoice draft that receives errors and warnings</param>
     /// <param name="settings">Plugin settings</param>
     /// <returns>Document lines</returns>
-    protected async Task<List<LexwareInvoiceBuilder.LineDraft>> BuildOrderLinesAsync(LexwareInvoiceBuilder.TaxDecision decision, Order order, LexwareInvoiceDraft draft, LexwareOfficeSettings settings)
+    protected async Task<List<LineDraft>> BuildOrderLinesAsync(TaxDecision decision, Order order, LexwareInvoiceDraft draft, LexwareOfficeSettings settings)
     {
-        string langId = draft.Language;
-        string serviceUnitName = LexwareDocumentTexts.Get(langId, "3");
-        string unitName = string.IsNullOrWhiteSpace(settings.UnitName) ? LexwareDocumentTexts.IsGerman(langId) ? "Stück" : "PIECE" : settings.UnitName.Trim();
+        string language = draft.Language;
+        string serviceUnitName = LexwareDocumentTexts.Get(language, "3");
+        string unitName = string.IsNullOrWhiteSpace(settings.UnitName) ? LexwareDocumentTexts.IsGerman(language) ? "Stück" : "PIECE" : settings.UnitName.Trim();
         List<decimal> orderRates = _orderService.ParseTaxRates(order, order.TaxRates)?.Keys.ToList() ?? [];
-        List<LexwareInvoiceBuilder.LineDraft> lines = [];
+        List<LineDraft> lines = [];
 
-        if (decision.IsVatFree && LexwareInvoiceBuilder.Round2(order.OrderTax) != 0m)
+        if (decision.IsVatFree && Round2(order.OrderTax) != 0m)
         {
             draft.Error = $"The order contains tax amounts ({order.OrderTax}) although the {decision.TaxType} tax type was resolved.";
             draft.FailedStep = LexwareLogType.Tax;
@@ -65,11 +65,11 @@ public partial class LexwareInvoiceBuilder
             }
             string localizedName = await _localizationService.GetLocalizedAsync(product, pr => pr.Name, order.CustomerLanguageId);
             string sku = await _productService.FormatSkuAsync(product, orderItem.AttributesXml);
-            string plainText = LexwareInvoiceBuilder.ToPlainText(orderItem.AttributeDescription);
+            string plainText = ToPlainText(orderItem.AttributeDescription);
             string description = string.Join("; ", new List<string?>() {plainText, string.IsNullOrWhiteSpace(sku)
                     ? null
-                    : $"{LexwareDocumentTexts.Get(langId, "25")}: {sku.Trim()}"}.Where(part => !string.IsNullOrWhiteSpace(part)));
-            LexwareInvoiceBuilder.LineDraft lineDraft = new LexwareInvoiceBuilder.LineDraft();
+                    : $"{LexwareDocumentTexts.Get(language, "25")}: {sku.Trim()}"}.Where(part => !string.IsNullOrWhiteSpace(part)));
+            LineDraft lineDraft = new LineDraft();
             lineDraft.Name = string.IsNullOrWhiteSpace(localizedName) ? product.Name : localizedName;
             lineDraft.Description = description;
             lineDraft.Quantity = orderItem.Quantity > 0 ? orderItem.Quantity : 1;
@@ -81,7 +81,7 @@ public partial class LexwareInvoiceBuilder
             lines.Add(lineDraft);
             if (settings.ItemSyncMode != ItemSyncMode.Disabled && settings.DocumentType == DocumentType.Invoice)
             {
-                string? orderArticleNumber = await GetProductPositionTextAsync(settings, product, orderItem.AttributesXml);
+                string? orderArticleNumber = await GetArticleNumberAsync(settings, product, orderItem.AttributesXml);
                 if (string.IsNullOrWhiteSpace(orderArticleNumber))
                 {
                     draft.Warnings.Add(
@@ -93,16 +93,16 @@ public partial class LexwareInvoiceBuilder
                     lineDraft.Candidate = new LexwareArticleCandidate()
                     {
                         ArticleNumber = orderArticleNumber,
-                        Title = CommonHelper.EnsureMaximumLength(lineDraft.Name, 255, null),
-                        Description = LexwareInvoiceBuilder.Cut(LexwareInvoiceBuilder.ToPlainText(product.ShortDescription), 2000),
+                        Title = CommonHelper.EnsureMaximumLength(lineDraft.Name, 255),
+                        Description = Cut(ToPlainText(product.ShortDescription), 2000),
                         Gtin = string.IsNullOrWhiteSpace(gtin)
                             ? null
                             : !gtin.Trim().All(char.IsDigit) || !new[] { 8, 12, 13, 14 }.Contains(gtin.Trim().Length)
                                 ? null
                                 : gtin.Trim(),
                         Type = product.IsShipEnabled ? "PHYSICAL" : "NON_PHYSICAL",
-                        NetPrice = LexwareInvoiceBuilder.Round4(orderItem.UnitPriceExclTax),
-                        GrossPrice = LexwareInvoiceBuilder.Round4(orderItem.UnitPriceInclTax),
+                        NetPrice = Round4(orderItem.UnitPriceExclTax),
+                        GrossPrice = Round4(orderItem.UnitPriceInclTax),
                         TaxRate = LexwareOfficeDefaults.GermanTaxRates.OrderBy(taxRate => Math.Abs(taxRate - rate)).First()
                     };
                 }
@@ -111,27 +111,27 @@ public partial class LexwareInvoiceBuilder
         decimal remainderExclTax = order.OrderSubtotalExclTax - lineTotalExclTax;
         decimal remainderInclTax = order.OrderSubtotalInclTax - lineTotalInclTax;
         // Rounding differences between the line totals and the subtotal below 0.01 must not add a zero line to the document
-        if (LexwareInvoiceBuilder.Round2(remainderExclTax) != 0m || LexwareInvoiceBuilder.Round2(remainderInclTax) != 0m)
+        if (Round2(remainderExclTax) != 0m || Round2(remainderInclTax) != 0m)
         {
             (decimal remainderRate, string remainderError) = GetLineRate(remainderExclTax, remainderInclTax, orderRates, decision);
             if (!string.IsNullOrEmpty(remainderError))
             {
-                draft.Error = $"{LexwareDocumentTexts.Get(langId, "7")}: {remainderError}";
+                draft.Error = $"{LexwareDocumentTexts.Get(language, "7")}: {remainderError}";
                 draft.FailedStep = LexwareLogType.Tax;
                 return lines;
             }
-            string checkoutAttributes = LexwareInvoiceBuilder.ToPlainText(order.CheckoutAttributeDescription);
-            lines.Add(new LexwareInvoiceBuilder.LineDraft()
+            string checkoutAttributes = ToPlainText(order.CheckoutAttributeDescription);
+            lines.Add(new LineDraft()
             {
-                Name = LexwareDocumentTexts.Get(langId, "7"), Description = checkoutAttributes,
+                Name = LexwareDocumentTexts.Get(language, "7"), Description = checkoutAttributes,
                 UnitName = serviceUnitName,
                 AmountExclTax = remainderExclTax, AmountInclTax = remainderInclTax, Rate = remainderRate, IsGoods = true
             });
         }
-        if (LexwareInvoiceBuilder.Round2(order.OrderSubTotalDiscountExclTax) != 0m ||
-            LexwareInvoiceBuilder.Round2(order.OrderSubTotalDiscountInclTax) != 0m)
+        if (Round2(order.OrderSubTotalDiscountExclTax) != 0m ||
+            Round2(order.OrderSubTotalDiscountInclTax) != 0m)
         {
-            LexwareInvoiceBuilder.AddSplitDiscount(lines, LexwareDocumentTexts.Get(langId, "22"), langId,
+            AddSplitDiscount(lines, LexwareDocumentTexts.Get(language, "22"), language,
                 order.OrderSubTotalDiscountExclTax, order.OrderSubTotalDiscountInclTax, serviceUnitName);
         }
         if (order.OrderShippingExclTax != 0m || order.OrderShippingInclTax != 0m)
@@ -140,12 +140,12 @@ public partial class LexwareInvoiceBuilder
                 GetLineRate(order.OrderShippingExclTax, order.OrderShippingInclTax, orderRates, decision);
             if (!string.IsNullOrEmpty(shippingError))
             {
-                draft.Error = $"{LexwareDocumentTexts.Get(langId, "32")}: {shippingError}";
+                draft.Error = $"{LexwareDocumentTexts.Get(language, "32")}: {shippingError}";
                 draft.FailedStep = LexwareLogType.Tax;
                 return lines;
             }
-            string shippingName = LexwareDocumentTexts.Get(langId, "32");
-            lines.Add(new LexwareInvoiceBuilder.LineDraft()
+            string shippingName = LexwareDocumentTexts.Get(language, "32");
+            lines.Add(new LineDraft()
             {
                 Name = string.IsNullOrWhiteSpace(order.ShippingMethod)
                     ? shippingName
@@ -161,13 +161,13 @@ public partial class LexwareInvoiceBuilder
                 order.PaymentMethodAdditionalFeeInclTax, orderRates, decision);
             if (!string.IsNullOrEmpty(paymentFeeError))
             {
-                draft.Error = $"{LexwareDocumentTexts.Get(langId, "27")}: {paymentFeeError}";
+                draft.Error = $"{LexwareDocumentTexts.Get(language, "27")}: {paymentFeeError}";
                 draft.FailedStep = LexwareLogType.Tax;
                 return lines;
             }
             string paymentMethodName = await GetPaymentMethodNameAsync(order);
-            string paymentFeeName = LexwareDocumentTexts.Get(langId, "27");
-            lines.Add(new LexwareInvoiceBuilder.LineDraft()
+            string paymentFeeName = LexwareDocumentTexts.Get(language, "27");
+            lines.Add(new LineDraft()
             {
                 Name = string.IsNullOrWhiteSpace(paymentMethodName)
                     ? paymentFeeName
@@ -177,45 +177,43 @@ public partial class LexwareInvoiceBuilder
                 AmountInclTax = order.PaymentMethodAdditionalFeeInclTax, Rate = paymentFeeRate
             });
         }
-        if (LexwareInvoiceBuilder.Round2(order.OrderDiscount) != 0m)
+        if (Round2(order.OrderDiscount) != 0m)
         {
-            List<IGrouping<decimal, LexwareInvoiceBuilder.LineDraft>> list =
+            List<IGrouping<decimal, LineDraft>> rateGroups =
                 lines.Where(line => line.IsGoods).GroupBy(line => line.Rate).ToList();
             // A single goods rate allows the exact reverse calculation; mixed rates are
             // split proportionally by gross amount, each share reversed by its rate.
-            decimal element = order.OrderDiscount;
-            if (list.Count == 1)
+            decimal discountExclTax = order.OrderDiscount;
+            if (rateGroups.Count == 1)
             {
-                element = LexwareInvoiceBuilder.Round2(order.OrderDiscount * 100m / (100m + list[0].Key));
+                discountExclTax = Round2(order.OrderDiscount * 100m / (100m + rateGroups[0].Key));
             }
-            else if (list.Count > 1)
+            else if (rateGroups.Count > 1)
             {
-                decimal totalBase = list.Sum(group => group.Sum(line => line.AmountInclTax));
-                element = totalBase <= 0m
+                decimal totalBase = rateGroups.Sum(group => group.Sum(line => line.AmountInclTax));
+                discountExclTax = totalBase <= 0m
                     ? order.OrderDiscount
-                    : LexwareInvoiceBuilder.Round2(
-                        list.Sum(delegate(IGrouping<decimal, LexwareInvoiceBuilder.LineDraft> group)
+                    : Round2(
+                        rateGroups.Sum(delegate(IGrouping<decimal, LineDraft> group)
                         {
-                            decimal prop = group.Sum(line => line.AmountInclTax);
-                            decimal mathRounding2 = ((prop <= 0m)
+                            decimal groupTotal = group.Sum(line => line.AmountInclTax);
+                            return groupTotal <= 0m
                                 ? 0m
-                                : LexwareInvoiceBuilder.Round2(order.OrderDiscount * prop / totalBase * 100m / (100m + group.Key)));
-
-                            return mathRounding2;
+                                : Round2(order.OrderDiscount * groupTotal / totalBase * 100m / (100m + group.Key));
                         }));
             }
-            LexwareInvoiceBuilder.AddSplitDiscount(lines, LexwareDocumentTexts.Get(langId, "15"), langId,
-                decision.IsVatFree ? order.OrderDiscount : element, order.OrderDiscount, serviceUnitName);
+            AddSplitDiscount(lines, LexwareDocumentTexts.Get(language, "15"), language,
+                decision.IsVatFree ? order.OrderDiscount : discountExclTax, order.OrderDiscount, serviceUnitName);
         }
         foreach (GiftCardUsageHistory usageHistoryEntry in await _giftCardService.GetGiftCardUsageHistoryAsync(order))
         {
             if (usageHistoryEntry.UsedValue != 0m)
             {
                 GiftCard usedGiftCard = await _giftCardService.GetGiftCardByIdAsync(usageHistoryEntry.GiftCardId);
-                string giftCardName = LexwareDocumentTexts.Get(langId, "12");
+                string giftCardName = LexwareDocumentTexts.Get(language, "12");
                 // Gift card vouchers are not a supply, so the credit is posted on a tax-free rate instead of being
                 // netted against the goods lines.
-                lines.Add(new LexwareInvoiceBuilder.LineDraft()
+                lines.Add(new LineDraft()
                 {
                     Name = string.IsNullOrWhiteSpace(usedGiftCard?.GiftCardCouponCode)
                         ? giftCardName
@@ -232,10 +230,10 @@ public partial class LexwareInvoiceBuilder
                 await _rewardPointService.GetRewardPointsHistoryEntryByIdAsync(order.RedeemedRewardPointsEntryId.Value);
             if (history != null && history.UsedAmount != 0m)
             {
-                lines.Add(new LexwareInvoiceBuilder.LineDraft()
+                lines.Add(new LineDraft()
                 {
                     Name =
-                        $"{LexwareDocumentTexts.Get(langId, "28")} ({Math.Abs(history.Points)})",
+                        $"{LexwareDocumentTexts.Get(language, "28")} ({Math.Abs(history.Points)})",
                     UnitName = serviceUnitName,
                     AmountExclTax = -history.UsedAmount,
                     AmountInclTax = -history.UsedAmount, Rate = 0m

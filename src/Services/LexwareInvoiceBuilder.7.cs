@@ -19,7 +19,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services;
 
 public partial class LexwareInvoiceBuilder
 {
-    private async Task<string> GetProductPositionTextAsync(LexwareOfficeSettings settings, Product product, string attributesXml)
+    private async Task<string> GetArticleNumberAsync(LexwareOfficeSettings settings, Product product, string attributesXml)
     {
         var text = settings.ProductKey switch
         {

@@ -27,19 +27,19 @@ public partial class LexwareInvoiceBuilder
     /// <summary>
     /// Matches line breaks and the tags that end or start a block, which become a new line in plain text
     /// </summary>
-    private static readonly System.Text.RegularExpressions.Regex a = new(@"<\s*br\s*/?\s*>|<\s*/?\s*(p|div|li|ul|ol|tr|table|h[1-6])\b[^>]*>",
+    private static readonly System.Text.RegularExpressions.Regex LineBreakTagsRegex = new(@"<\s*br\s*/?\s*>|<\s*/?\s*(p|div|li|ul|ol|tr|table|h[1-6])\b[^>]*>",
         System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Compiled);
 
     /// <summary>
     /// Matches the remaining tags, which are removed from plain text
     /// </summary>
-    private static readonly System.Text.RegularExpressions.Regex b = new(@"<[^>]*>",
+    private static readonly System.Text.RegularExpressions.Regex TagsRegex = new(@"<[^>]*>",
         System.Text.RegularExpressions.RegexOptions.Compiled);
 
     /// <summary>
     /// EU member states other than Germany (upper-case ISO codes)
     /// </summary>
-    private static readonly HashSet<string> c = new(StringComparer.InvariantCultureIgnoreCase)
+    private static readonly HashSet<string> EuCountryCodes = new(StringComparer.InvariantCultureIgnoreCase)
     {
         "AT", "BE", "BG", "CY", "CZ", "DK", "EE", "ES", "FI", "FR", "GR", "HR", "HU", "IE",
         "IT", "LT", "LU", "LV", "MT", "NL", "PL", "PT", "RO", "SE", "SI", "SK"
@@ -76,8 +76,8 @@ public partial class LexwareInvoiceBuilder
         if (string.IsNullOrWhiteSpace(html))
             return string.Empty;
 
-        var text = a.Replace(html, "\n");
-        text = b.Replace(text, string.Empty);
+        var text = LineBreakTagsRegex.Replace(html, "\n");
+        text = TagsRegex.Replace(text, string.Empty);
         text = System.Net.WebUtility.HtmlDecode(text);
         return string.Join("\n", text.Split('\n', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries));
     }
@@ -135,7 +135,7 @@ public partial class LexwareInvoiceBuilder
         if (string.Equals(countryCode, LexwareCountryCodes.Deutschland, StringComparison.InvariantCultureIgnoreCase))
             return LexwareCountryCodes.Klassifizierungen.Inland;
 
-        return c.Contains(countryCode)
+        return EuCountryCodes.Contains(countryCode)
             ? LexwareCountryCodes.Klassifizierungen.EuInnergemeinschaftlich
             : LexwareCountryCodes.Klassifizierungen.Drittlandgeschaeft;
     }
