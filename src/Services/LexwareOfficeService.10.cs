@@ -163,9 +163,9 @@ public partial class LexwareOfficeService : ILexwareOfficeService
             return 0;
 
         var markedPaid = 0;
-        var stalePaidOn = DateTime.UtcNow.AddDays(-7);
+        var stalePaidOn = DateTime.UtcNow.AddDays(-LexwareOfficeDefaults.MarkPaidRetryDays);
 
-        foreach (var record in await _orderSyncService.GetPaidNotMarkedAsync(storeId, stalePaidOn, 20))
+        foreach (var record in await _orderSyncService.GetPaidNotMarkedAsync(storeId, stalePaidOn, LexwareOfficeDefaults.MarkPaidRetryBatchSize))
         {
             if (await TryMarkOrderPaidAsync(record, settings, connection))
                 markedPaid++;

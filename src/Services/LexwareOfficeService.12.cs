@@ -22,18 +22,18 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         var today = LexwareHttpClient.GetGermanToday();
         var storedSegments = storedState.Split('|');
         var lastRunDate = today;
-        var lastEntryCount = 0;
+        var startPage = 0;
         if (storedSegments.Length == 2
             && TryParseDate(storedSegments[0], out var parsedDate)
-            && int.TryParse(storedSegments[1], out var parsedEntryCount)
-            && parsedEntryCount >= 0)
+            && int.TryParse(storedSegments[1], out var parsedPage)
+            && parsedPage >= 0)
         {
             lastRunDate = parsedDate;
-            lastEntryCount = parsedEntryCount;
+            startPage = parsedPage;
         }
         else
         {
-            lastRunDate = TryParseDate(storedSegments[0], out var fallbackDate) ? fallbackDate.AddDays(-1) : today.AddDays(-30);
+            lastRunDate = TryParseDate(storedSegments[0], out var fallbackDate) ? fallbackDate.AddDays(-LexwareOfficeDefaults.StatusCheckOverlapDays) : today.AddDays(-LexwareOfficeDefaults.StatusCheckInitialDays);
         }
 
         var settingsByStore = new Dictionary<int, LexwareOfficeSettings>();
@@ -50,10 +50,10 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         }
 
         var stopPaging = false;
-        var nextEntryOffset = lastEntryCount;
-        for (var entryOffset = lastEntryCount; !stopPaging && entryOffset < lastEntryCount + 20; entryOffset++)
+        var nextPage = startPage;
+        for (var page = startPage; !stopPaging && page < startPage + 20; page++)
         {
-            nextEntryOffset = entryOffset + 1;
+            nextPage = page + 1;
             var response = await _lexwareHttpClient.GetVoucherListAsync(
                 connection,
                 "invoice",
@@ -63,7 +63,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
                     new("voucherDateFrom", LexwareHttpClient.FormatDate(lastRunDate)),
                     new("embedded", "total")
                 },
-                entryOffset);
+                page);
             if (!response.IsSuccess)
             {
                 if (response.IsConnectionProblem)
@@ -90,13 +90,13 @@ public partial class LexwareOfficeService : ILexwareOfficeService
                         continue;
                     }
 
-                    var paymentStatus = item.VoucherStatus;
+                    var voucherStatus = item.VoucherStatus;
                     var invoiceNumber = item.VoucherNumber;
-                    var paidAmount = item.TotalAmount;
+                    var total = item.TotalAmount;
                     var modifiedOn = LexwareHttpClient.ParseDateTime(item.UpdatedDate);
                     var settings = await GetSettingsAsync(sync.StoreId);
-                    var applied = await ApplyDocumentStatusAsync(sync, paymentStatus, invoiceNumber, paidAmount, modifiedOn, settings, connection);
-                    if (applied.Item2)
+                    var applied = await ApplyDocumentStatusAsync(sync, voucherStatus, invoiceNumber, total, modifiedOn, settings, connection);
+                    if (applied.MarkedPaid)
                     {
                         runResult.OrdersMarkedPaid++;
                     }
@@ -119,7 +119,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
                     sync.CreditNoteStatus = item.VoucherStatus;
                     if (!string.IsNullOrWhiteSpace(item.VoucherNumber))
                     {
-                        sync.CreditNoteNumber = Nop.Core.CommonHelper.EnsureMaximumLength(item.VoucherNumber, 100);
+                        sync.CreditNoteNumber = CommonHelper.EnsureMaximumLength(item.VoucherNumber, 100);
                     }
 
                     await _orderSyncService.UpdateRefundAsync(sync);
@@ -135,7 +135,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
 
         await _settingService.SetSettingAsync(settingKey, stopPaging
             ? LexwareHttpClient.FormatDate(today)
-            : $"{LexwareHttpClient.FormatDate(lastRunDate)}|{Math.Max(0, nextEntryOffset - 1)}");
+            : $"{LexwareHttpClient.FormatDate(lastRunDate)}|{Math.Max(0, nextPage - 1)}");
 
         return null;
     }

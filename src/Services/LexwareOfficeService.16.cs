@@ -29,7 +29,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
             }
             else
             {
-                List<LexwareVoucherListItem> items = response.Data?.Content?.Where(delegate (LexwareVoucherListItem item)
+                List<LexwareVoucherListItem> items = response.Data?.Content?.Where(item =>
                 {
                     if (string.Equals(item.Id, record.InvoiceId, StringComparison.OrdinalIgnoreCase))
                     {
@@ -37,7 +37,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
                     }
                     return string.Equals(item.VoucherNumber, voucherNumber, StringComparison.OrdinalIgnoreCase);
                 }).ToList() ?? new List<LexwareVoucherListItem>();
-                result.MatchId = (await ExcludeOwnedByOtherOrdersAsync(items.Select((LexwareVoucherListItem item) => item.Id), record.OrderId)).FirstOrDefault();
+                result.MatchId = (await ExcludeOwnedByOtherOrdersAsync(items.Select(item => item.Id), record.OrderId)).FirstOrDefault();
             }
         }
         else
@@ -47,7 +47,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
             {
                 DateTime windowFromUtc = uncertainSinceUtc.Value.AddMinutes(-10.0);
                 DateTime windowToUtc = uncertainSinceUtc.Value.AddMinutes(60.0);
-                List<LexwareVoucherListItem> items2 = new List<LexwareVoucherListItem>();
+                List<LexwareVoucherListItem> candidates = new List<LexwareVoucherListItem>();
                 bool exhausted = false;
                 for (int page = 0; page < MaxLookupPages; page++)
                 {
@@ -61,31 +61,29 @@ public partial class LexwareOfficeService : ILexwareOfficeService
                     {
                         query.Add(new KeyValuePair<string, string>("contactId", contactId));
                     }
-                    LexwareResponse<LexwarePage<LexwareVoucherListItem>> response2 = await _lexwareHttpClient.GetVoucherListAsync(connection, "invoice", "created", query, page);
-                    if (!response2.IsSuccess)
+                    LexwareResponse<LexwarePage<LexwareVoucherListItem>> listResponse = await _lexwareHttpClient.GetVoucherListAsync(connection, "invoice", "created", query, page);
+                    if (!listResponse.IsSuccess)
                     {
-                        result.Error = response2.Error;
-                        result.Details = response2.FormatDetails();
-                        result.StopRun = response2.IsConnectionProblem;
-                        result.RetryAtUtc = response2.RetryAtUtc;
+                        result.Error = listResponse.Error;
+                        result.Details = listResponse.FormatDetails();
+                        result.StopRun = listResponse.IsConnectionProblem;
+                        result.RetryAtUtc = listResponse.RetryAtUtc;
                         return result;
                     }
-                    List<LexwareVoucherListItem> list = response2.Data?.Content ?? new List<LexwareVoucherListItem>();
-                    items2.AddRange(list.Where((LexwareVoucherListItem item) => !string.Equals(item.Id, record.InvoiceId, StringComparison.OrdinalIgnoreCase)));
-                    LexwarePage<LexwareVoucherListItem>? data = response2.Data;
-                    bool isLast = data == null || data.Last != false;
-                    if (isLast || !list.Any())
+                    List<LexwareVoucherListItem> list = listResponse.Data?.Content ?? new List<LexwareVoucherListItem>();
+                    candidates.AddRange(list.Where(item => !string.Equals(item.Id, record.InvoiceId, StringComparison.OrdinalIgnoreCase)));
+                    if (listResponse.Data?.Last != false || !list.Any())
                     {
                         exhausted = true;
                         break;
                     }
                 }
-                IList<string> owned = await ExcludeOwnedByOtherOrdersAsync(items2.Select((LexwareVoucherListItem item) => item.Id), record.OrderId);
-                if (exhausted && owned.Count <= MaxLookupCandidates)
+                IList<string> ownCandidates = await ExcludeOwnedByOtherOrdersAsync(candidates.Select(item => item.Id), record.OrderId);
+                if (exhausted && ownCandidates.Count <= MaxLookupCandidates)
                 {
                     string expectedIntroduction = NormalizeText(draft.Invoice?.Introduction);
                     string expectedRemark = NormalizeText(draft.Invoice?.Remark);
-                    foreach (string id in owned)
+                    foreach (string id in ownCandidates)
                     {
                         LexwareResponse<LexwareSalesVoucher> detailResponse = await _lexwareHttpClient.GetInvoiceAsync(connection, id);
                         if (!detailResponse.IsSuccess)

@@ -27,8 +27,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
             {
                 var split = cached.Split('|');
                 articleId = split[0];
-                var cachedType = split.Length > 1 ? split[1] : firstCandidate.Type;
-                articleType = cachedType;
+                articleType = split.Length > 1 ? split[1] : firstCandidate.Type;
             }
             else
             {
@@ -49,8 +48,8 @@ public partial class LexwareOfficeService : ILexwareOfficeService
                 }
                 else if (settings.ItemSyncMode == ItemSyncMode.MatchAndCreate)
                 {
-                    var taxType = string.Equals(settings.ProfileTaxType, TaxTypes.Net, StringComparison.InvariantCultureIgnoreCase);
-                    var article2 = new LexwareArticle
+                    var netPrices = string.Equals(settings.ProfileTaxType, TaxTypes.Net, StringComparison.InvariantCultureIgnoreCase);
+                    var newArticle = new LexwareArticle
                     {
                         Title = firstCandidate.Title,
                         Description = firstCandidate.Description,
@@ -60,13 +59,13 @@ public partial class LexwareOfficeService : ILexwareOfficeService
                         UnitName = firstCandidate.Line.UnitName,
                         Price = new LexwareArticlePrice
                         {
-                            NetPrice = taxType ? firstCandidate.NetPrice : null,
-                            GrossPrice = taxType ? null : firstCandidate.GrossPrice,
-                            LeadingPrice = taxType ? LeadingPrice.Net : LeadingPrice.Gross,
+                            NetPrice = netPrices ? firstCandidate.NetPrice : null,
+                            GrossPrice = netPrices ? null : firstCandidate.GrossPrice,
+                            LeadingPrice = netPrices ? LeadingPrice.Net : LeadingPrice.Gross,
                             TaxRate = firstCandidate.TaxRate
                         }
                     };
-                    var createResponse = await _lexwareHttpClient.CreateArticleAsync(connection, article2);
+                    var createResponse = await _lexwareHttpClient.CreateArticleAsync(connection, newArticle);
                     if (!createResponse.IsSuccess || string.IsNullOrWhiteSpace(createResponse.Data?.Id))
                     {
                         draft.Warnings.Add($"Artikel {group.Key}: Lexware-Artikel konnte nicht angelegt werden: {createResponse.Error}");

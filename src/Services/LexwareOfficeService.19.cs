@@ -23,7 +23,7 @@ using Nop.Web.Framework.Mvc.Routing;
 namespace MelveVo.Plugin.Misc.LexwareOffice.Services;
 
 /// <summary>
-/// Lexware Officeservice implementation
+/// Lexware Office service implementation
 /// </summary>
 public partial class LexwareOfficeService : ILexwareOfficeService
 {
@@ -42,7 +42,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
     {
         var (prepared, email) = await _invoiceBuilder.PrepareContactAsync(order, settings, draft);
         var kind = draft.RequiresCompanyContact
-            ? YellowContact
+            ? VatIdContact
             : draft.RequiresTaxFreeContact
                 ? TaxFreeContact
                 : prepared.Company != null ? CompanyContact : PrivateContact;
@@ -53,7 +53,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
 
         if (!string.IsNullOrWhiteSpace(email))
         {
-            outcome.CacheKey = kind == YellowContact
+            outcome.CacheKey = kind == VatIdContact
                 ? $"vat-{vatId}-{email.ToLowerInvariant()}"
                 : $"{kind}-{email.ToLowerInvariant()}";
             cacheKey = _staticCacheManager.PrepareKeyForDefaultCache(

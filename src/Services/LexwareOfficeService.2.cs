@@ -23,8 +23,8 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         if (string.IsNullOrWhiteSpace(settings.ApiKey))
             return (null, null, Str.a("", 63685));
 
-        var (content, _, fileName, errorMessage, _, _, handledAsRefund) = await GetInvoicePdfAsync(record, CreateConnection(settings, record.StoreId));
-        if (handledAsRefund)
+        var (content, _, fileName, errorMessage, _, _, isConflict) = await GetInvoicePdfAsync(record, CreateConnection(settings, record.StoreId));
+        if (isConflict)
             return (null, null, Str.a("", 58991));
 
         return (content, fileName, errorMessage);
@@ -127,10 +127,10 @@ public partial class LexwareOfficeService : ILexwareOfficeService
 
     protected static bool RegisterFailedAttempt(LexwareOrderSync record, LexwareOfficeSettings settings, string error, bool retryable)
     {
-        var value = Math.Max(1, settings.MaxUploadAttempts);
+        var maxAttempts = Math.Max(1, settings.MaxUploadAttempts);
         record.Attempts++;
         record.LastError = CommonHelper.EnsureMaximumLength(error, 4000);
-        if (!retryable || record.Attempts >= value)
+        if (!retryable || record.Attempts >= maxAttempts)
         {
             record.NextAttemptOnUtc = null;
             return true;

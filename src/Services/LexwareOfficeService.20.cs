@@ -4,7 +4,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services;
 
 public partial class LexwareOfficeService : ILexwareOfficeService
 {
-    public async Task ConnectAsync(int storeScope, Api.LexwareProfile? profile)
+    public async Task ConnectAsync(int storeScope, LexwareProfile? profile)
     {
         var settings = await _settingService.LoadSettingAsync<LexwareOfficeSettings>(storeScope);
 

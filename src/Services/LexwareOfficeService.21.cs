@@ -4,7 +4,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services;
 
 public partial class LexwareOfficeService : ILexwareOfficeService
 {
-    #region methods
+    #region Methods
 
     /// <summary>
     /// Sends the document of a single order's uploaded invoice. Manual runs use the store's shared run

@@ -15,16 +15,16 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
 	{
 		protected virtual async Task<IList<string>> ExcludeOwnedByOtherOrdersAsync(IEnumerable<string> documentIds, int orderId)
 		{
-			List<string> ids = documentIds.Where((string id) => !string.IsNullOrWhiteSpace(id)).Distinct().ToList();
+			List<string> ids = documentIds.Where(id => !string.IsNullOrWhiteSpace(id)).Distinct().ToList();
 			if (!ids.Any())
 			{
 				return ids;
 			}
 			IList<LexwareOrderSync> rows = await _orderSyncService.GetByInvoiceIdsAsync(ids.ToArray());
-			HashSet<string> owned = (from record in (IEnumerable<LexwareOrderSync>)rows
+			HashSet<string> owned = (from record in rows
 				where record.OrderId != orderId
 				select record.InvoiceId).ToHashSet(StringComparer.InvariantCultureIgnoreCase);
-			return (from id in (IEnumerable<string>)ids
+			return (from id in ids
 				where !owned.Contains(id)
 				select id).ToList();
 		}
@@ -37,7 +37,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
 				await using MemoryStream stream = new MemoryStream();
 				await _pdfService.PrintOrderToPdfAsync(stream, order, orderLanguage);
 				byte[] pdf = stream.ToArray();
-				if (pdf.Length > 5242880)
+				if (pdf.Length > LexwareOfficeDefaults.MaxVoucherFileSize)
 				{
 					return "Order PDF is larger than 5 MB and was not attached to Lexware voucher " + voucherNumber + ".";
 				}
@@ -66,13 +66,11 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
 			}
 			record.Status = LexwareSyncStatus.Uploaded;
 			record.DocumentType = settings.DocumentType;
-			record.InvoiceId = CommonHelper.EnsureMaximumLength(documentId, 100);
+			record.InvoiceId = CommonHelper.EnsureMaximumLength(documentId, LexwareOfficeDefaults.MaxIdLength);
 			record.TaxType = draft.TaxType;
 			record.CurrencyCode = "EUR";
 			record.OrganizationId = connection.OrganizationId;
-			LexwareOrderSync lexwareOrderSync = record;
-			DateTime constant = (lexwareOrderSync.UploadedOnUtc ?? DateTime.UtcNow);
-			lexwareOrderSync.UploadedOnUtc = constant;
+			record.UploadedOnUtc ??= DateTime.UtcNow;
 			record.Attempts = 0;
 			record.LastError = null;
 			record.NextAttemptOnUtc = null;
@@ -81,7 +79,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
 			if (settings.DocumentType == DocumentType.SalesVoucher)
 			{
 				record.ContactId = draft.Voucher.ContactId;
-				record.InvoiceNumber = CommonHelper.EnsureMaximumLength(draft.Voucher.VoucherNumber, 100);
+				record.InvoiceNumber = CommonHelper.EnsureMaximumLength(draft.Voucher.VoucherNumber, LexwareOfficeDefaults.MaxVoucherNumberLength);
 				record.InvoiceStatus = "open";
 				record.InvoiceTotal = draft.Voucher.TotalGrossAmount ?? draft.ExpectedTotal;
 				record.PaymentStatus = LexwarePaymentStatus.Open;
@@ -113,10 +111,10 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
 					decimal? totalGrossAmount = invoice.TotalPrice?.TotalGrossAmount;
 					if (totalGrossAmount.HasValue)
 					{
-						decimal num = totalGrossAmount.GetValueOrDefault();
-						if (num != draft.ExpectedTotal)
+						decimal total = totalGrossAmount.GetValueOrDefault();
+						if (total != draft.ExpectedTotal)
 						{
-							warnings.Add("Lexware calculated a manually created invoice total of " + num.ToString("0.00") + " instead of the expected " + draft.ExpectedTotal.ToString("0.00") + ".");
+							warnings.Add("Lexware calculated a manually created invoice total of " + total.ToString("0.00") + " instead of the expected " + draft.ExpectedTotal.ToString("0.00") + ".");
 						}
 					}
 				}

@@ -137,7 +137,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
 
             // === Contact ======================================================
             ContactOutcome? contact = null;
-            if (settings.ContactMode == Domain.ContactMode.PerCustomer || draft.RequiresContact)
+            if (settings.ContactMode == ContactMode.PerCustomer || draft.RequiresContact)
             {
                 contact = await ResolveContactAsync(order, settings, draft, connection);
                 if (contact.StopRun)
@@ -194,7 +194,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
             await _orderSyncService.UpdateAsync(record);
 
             // === Create the document ==========================================
-            LexwareResponse<Api.LexwareCreatedResource> response;
+            LexwareResponse<LexwareCreatedResource> response;
             if (draft.Invoice is not null)
             {
                 response = await _lexwareHttpClient.CreateInvoiceAsync(connection, draft.Invoice, settings.FinalizeInvoices);
@@ -290,7 +290,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                 var orders = await _orderService.SearchOrdersAsync(storeId: store.Id,
                     createdFromUtc: createdFromUtc, createdToUtc: createdToUtc,
                     osIds: orderStatusIds, psIds: paymentStatusIds, ssIds: shippingStatusIds,
-                    pageIndex: pageIndex, pageSize: 200);
+                    pageIndex: pageIndex, pageSize: LexwareOfficeDefaults.ScanPageSize);
 
                 var linkedRecords = await _orderSyncService.GetByOrderIdsAsync(orders.Select(order => order.Id).ToArray());
                 var recordsByOrder = linkedRecords.ToDictionary(record => record.OrderId);

@@ -77,23 +77,22 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                 var nowUtc = DateTime.UtcNow;
 
                 // Upload due invoices one at a time.
-                var dueOrders = await _orderSyncService.GetDueAsync(store.Id, nowUtc, 50);
-                foreach (var queued in dueOrders)
+                var dueOrders = await _orderSyncService.GetDueAsync(store.Id, nowUtc, LexwareOfficeDefaults.QueueBatchSize);
+                foreach (var record in dueOrders)
                 {
-                    var @record = queued;
                     runResult.Processed++;
-                    var source = @record.LastSource is UploadSource.Manual or UploadSource.Bulk
-                        ? @record.LastSource
+                    var source = record.LastSource is UploadSource.Manual or UploadSource.Bulk
+                        ? record.LastSource
                         : UploadSource.Scheduled;
 
                     LexwareUploadResult result;
                     try
                     {
-                        result = await ExportRecordAsync(@record, null, settings, source, store, connection);
+                        result = await ExportRecordAsync(record, null, settings, source, store, connection);
                     }
                     catch (Exception exception)
                     {
-                        result = await FailUploadAsync(@record, null, settings, exception.Message,
+                        result = await FailUploadAsync(record, null, settings, exception.Message,
                             exception.ToString(), LexwareLogType.OrderUpload, retryable: true);
                     }
 
@@ -111,10 +110,10 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                     : settings.OrganizationId.Trim();
                 if (checkedOrganizations.Add(organizationKey))
                 {
-                    var taxError = await SyncDocumentStatusUpdatesAsync(organizationKey, connection, runResult);
-                    if (!string.IsNullOrEmpty(taxError))
+                    var statusError = await SyncDocumentStatusUpdatesAsync(organizationKey, connection, runResult);
+                    if (!string.IsNullOrEmpty(statusError))
                     {
-                        runResult.Errors.Add($"{store.Name}: {taxError}");
+                        runResult.Errors.Add($"{store.Name}: {statusError}");
                         return;
                     }
                 }
@@ -124,13 +123,12 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
 
                 // Bind accounting documents to their uploaded invoice.
                 var dueDocuments = await _orderSyncService.GetDueDocumentsAsync(
-                    store.Id, DateTime.UtcNow, 50);
-                foreach (var queued in dueDocuments)
+                    store.Id, DateTime.UtcNow, LexwareOfficeDefaults.QueueBatchSize);
+                foreach (var record in dueDocuments)
                 {
-                    var @record = queued;
                     try
                     {
-                        var (sent, stopRun, error) = await ProcessSyncRecordAsync(@record, settings, connection, null, false);
+                        var (sent, stopRun, error) = await ProcessSyncRecordAsync(record, settings, connection, null, false);
                         if (sent)
                         {
                             runResult.DocumentsSent++;
@@ -144,14 +142,14 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                     }
                     catch (Exception exception)
                     {
-                        await FailDocumentAsync(@record, null, settings, exception.Message,
+                        await FailDocumentAsync(record, null, settings, exception.Message,
                             exception.ToString(), retryable: true);
                     }
                 }
 
                 // Push due refund credit notes, separate clock from invoices.
                 var dueRefunds = await _orderSyncService.GetDueRefundsAsync(
-                    store.Id, DateTime.UtcNow, 50);
+                    store.Id, DateTime.UtcNow, LexwareOfficeDefaults.QueueBatchSize);
                 foreach (var refund in dueRefunds)
                 {
                     try

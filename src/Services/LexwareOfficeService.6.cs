@@ -92,7 +92,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         return ids.Where(id => !owned.Contains(id)).ToList();
     }
 
-    protected virtual async Task<(bool? success, bool temporary)> CompleteKnownCreditNoteAsync(LexwareRefundSync refund, LexwareOrderSync record, Order order, LexwareOfficeSettings settings, LexwareConnection connection)
+    protected virtual async Task<(bool? Success, bool StopRun)> CompleteKnownCreditNoteAsync(LexwareRefundSync refund, LexwareOrderSync record, Order order, LexwareOfficeSettings settings, LexwareConnection connection)
     {
         if (record.DocumentType != DocumentType.SalesVoucher)
         {

@@ -161,7 +161,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
             creditNoteId = response.Data.Id;
         }
 
-        refund.CreditNoteId = CommonHelper.EnsureMaximumLength(creditNoteId, 100);
+        refund.CreditNoteId = CommonHelper.EnsureMaximumLength(creditNoteId, LexwareOfficeDefaults.MaxIdLength);
         refund.IsLinked = linked;
         refund.OrganizationId = connection.OrganizationId;
         await _orderSyncService.UpdateRefundAsync(refund);

@@ -143,8 +143,8 @@ public partial class LexwareOfficeService : ILexwareOfficeService
             createdVoucherId = creditVoucher.Data.Id;
         }
 
-        refund.CreditNoteId = CommonHelper.EnsureMaximumLength(createdVoucherId, 100);
-        refund.CreditNoteNumber = CommonHelper.EnsureMaximumLength(voucher.VoucherNumber, 100);
+        refund.CreditNoteId = CommonHelper.EnsureMaximumLength(createdVoucherId, LexwareOfficeDefaults.MaxIdLength);
+        refund.CreditNoteNumber = CommonHelper.EnsureMaximumLength(voucher.VoucherNumber, LexwareOfficeDefaults.MaxVoucherNumberLength);
         refund.CreditNoteStatus = "Open";
         refund.IsLinked = false;
         refund.OrganizationId = connection.OrganizationId;

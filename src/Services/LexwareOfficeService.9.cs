@@ -108,7 +108,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services
                 while (true)
                 {
                     var orders = await _orderService.SearchOrdersAsync(store.Id, createdFromUtc: createdFromUtc,
-                        osIds: orderStatusIds, psIds: paymentStatusIds, pageIndex: pageIndex, pageSize: 200);
+                        osIds: orderStatusIds, psIds: paymentStatusIds, pageIndex: pageIndex, pageSize: LexwareOfficeDefaults.ScanPageSize);
 
                     var orderIds = orders.Select(order => order.Id).ToArray();
                     var records = (await _orderSyncService.GetByOrderIdsAsync(orderIds))

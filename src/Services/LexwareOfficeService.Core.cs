@@ -10,7 +10,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services;
 
 public partial class LexwareOfficeService
 {
-  #region Methoden
+  #region Methods
   public async Task<(bool Any, bool Deferred, string? Error)>
     ProcessSyncRecordAsync(
     LexwareOrderSync record,
@@ -73,7 +73,7 @@ public partial class LexwareOfficeService
       return (false, false, invoice.Error);
     }
 
-    var errors = new List<string>();
+    var delivered = new List<string>();
 
     if (noteWanted)
     {
@@ -104,34 +104,34 @@ public partial class LexwareOfficeService
           downloadId: download.Id)
         .ConfigureAwait(false);
       await _orderSyncService.UpdateAsync(record).ConfigureAwait(false);
-      errors.Add("note");
+      delivered.Add("note");
     }
 
     string? emailError = null;
-    bool emailAuth = false;
+    bool emailRetryable = false;
     if (emailWanted)
     {
-      (emailError, emailAuth) = await SendOrderSyncNotificationAsync(
+      (emailError, emailRetryable) = await SendOrderSyncNotificationAsync(
           order,
           record,
-          invoice.Item2!,
+          invoice.FilePath!,
           invoice.FileName!)
         .ConfigureAwait(false);
       if (string.IsNullOrEmpty(emailError))
       {
-        errors.Add("email");
+        delivered.Add("email");
       }
     }
 
-    if (errors.Any())
+    if (delivered.Any())
     {
       record.DocumentSentOnUtc = DateTime.UtcNow;
       await _logService.LogAsync(settings, record.StoreId,
-        MelveVo.Plugin.Misc.LexwareOffice.Domain.LexwareLogType.Info, MelveVo.Plugin.Misc.LexwareOffice.Domain.LexwareLogLevel.Info,
-        $"Invoice {record.InvoiceNumber} fertig für Bestellung {order.CustomOrderNumber} ({string.Join(", ", errors)}).", null,
+        LexwareLogType.Info, LexwareLogLevel.Info,
+        $"Invoice {record.InvoiceNumber} fertig für Bestellung {order.CustomOrderNumber} ({string.Join(", ", delivered)}).", null,
         orderId: order.Id).ConfigureAwait(false);
       await AddOrderNoteAsync(order.Id,
-        $"Invoice {record.InvoiceNumber} ({string.Join(", ", errors)}).")
+        $"Invoice {record.InvoiceNumber} ({string.Join(", ", delivered)}).")
           .ConfigureAwait(false);
     }
 
@@ -143,16 +143,16 @@ public partial class LexwareOfficeService
           settings,
           $"{LexwareOfficeDefaults.SystemName}: {emailError}",
           null,
-          retryable: emailAuth)
+          retryable: emailRetryable)
           .ConfigureAwait(false);
-      return (errors.Any(), false, emailError);
+      return (delivered.Any(), false, emailError);
     }
 
     record.DocumentStatus = LexwareDocumentStatus.Sent;
     record.Attempts = 0;
     record.NextAttemptOnUtc = null;
     await _orderSyncService.UpdateAsync(record).ConfigureAwait(false);
-    return (errors.Any(), false, null);
+    return (delivered.Any(), false, null);
   }
   #endregion
 }

@@ -58,7 +58,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
     protected const int MaxLookupPages = 10;
     protected const int MaxLookupCandidates = 30;
     private static readonly ConcurrentDictionary<int, SemaphoreSlim> _storeLocks = new();
-    private const string YellowContact = "yellow";
+    private const string VatIdContact = "yellow";
     private const string TaxFreeContact = "taxfree";
     private const string CompanyContact = "company";
     private const string PrivateContact = "private";
@@ -355,9 +355,9 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         if (string.IsNullOrWhiteSpace(error))
             error = "Document upload failed.";
         var maxAttempts = Math.Max(1, settings.MaxUploadAttempts);
-        var increment = RegisterFailedAttempt(record, settings, error, retryable);
+        var abandoned = RegisterFailedAttempt(record, settings, error, retryable);
 
-        record.DocumentStatus = increment ? LexwareDocumentStatus.Failed : LexwareDocumentStatus.Caution;
+        record.DocumentStatus = abandoned ? LexwareDocumentStatus.Failed : LexwareDocumentStatus.Caution;
         await _orderSyncService.UpdateAsync(record);
         await _logService.LogAsync(settings, record.StoreId, LexwareLogType.Document, LexwareLogLevel.Error,
             $"Invoice '{record.InvoiceNumber}' for order '{GetOrderNumber(order, record)}' failed after {record.Attempts}/{maxAttempts} attempts: {error}",
