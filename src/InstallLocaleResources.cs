@@ -17,7 +17,7 @@ public static class InstallLocaleResources
     #region Fields
 
     /// <summary>
-    /// The English texts that the code localizes with CommonDefaults.LocalizeAsync
+    /// The English texts that the code localizes with TextLocalization.LocalizeAsync
     /// </summary>
     private static readonly string[] _englishTexts =
     [
@@ -156,7 +156,7 @@ public static class InstallLocaleResources
             [LocalizationKeys.Lists.NoPrintLayouts] = "Lexware Office default layout",
             [LocalizationKeys.Lists.NoPostingCategories] = "No posting categories available",
             [LexwareOfficeDefaults.LocalesKeys.OBJECT_SAVED] = "The settings have been saved.",
-            [LexwareOfficeDefaults.LocalesKeys.ACCESS_TOKEN_REMOVED] = "The API key has been removed.",
+            [LexwareOfficeDefaults.LocalesKeys.API_KEY_REMOVED] = "The API key has been removed.",
             [LexwareOfficeDefaults.LocalesKeys.LISTS_RELOADED] = "The lists have been reloaded from Lexware Office.",
             [LexwareOfficeDefaults.LocalesKeys.MANUAL_RUN_BUSY] = "An export run is already in progress. Please try again later.",
             [LexwareOfficeDefaults.LocalesKeys.MANUAL_RUN_RESULT] = "Processed: {0}, uploaded: {1}, failed: {2}, skipped: {3}, documents sent: {4}, credit notes created: {5}, orders marked as paid: {6}.",
@@ -165,7 +165,7 @@ public static class InstallLocaleResources
 
         //texts the code localizes by their English wording
         foreach (var text in _englishTexts)
-            resources[CommonDefaults.TextResourceKey(text)] = text;
+            resources[TextLocalization.TextResourceKey(text)] = text;
 
         var assembly = typeof(InstallLocaleResources).Assembly;
 

@@ -447,7 +447,7 @@ public static class LexwareOfficeDefaults
     /// <summary>
     /// Specifies the type of the posting categories a tax mapping can book sales documents with
     /// </summary>
-    public const string ExpensePostingCategoryType = "income";
+    public const string IncomePostingCategoryType = "income";
 
     /// <summary>
     /// Specifies the text shown for a tax mapping without a posting category
@@ -501,7 +501,7 @@ public static class LexwareOfficeDefaults
         /// <summary>
         /// Gets the key of the message that the API key was removed
         /// </summary>
-        public const string ACCESS_TOKEN_REMOVED = "Plugins.MelveVo.Misc.LexwareOffice.Configuration.ApiKeyRemoved";
+        public const string API_KEY_REMOVED = "Plugins.MelveVo.Misc.LexwareOffice.Configuration.ApiKeyRemoved";
 
         /// <summary>
         /// Gets the key of the message that the lists were loaded from Lexware Office again

@@ -18,28 +18,28 @@ public class OrderEventConsumer :
     IConsumer<ShipmentSentEvent>,
     IConsumer<ShipmentDeliveredEvent>
 {
-    private readonly ILexwareOfficeService _queue;
+    private readonly ILexwareOfficeService _lexwareOfficeService;
     private readonly IOrderService _orderService;
 
     public OrderEventConsumer(ILexwareOfficeService lexwareOfficeService, IOrderService orderService)
     {
-        _queue = lexwareOfficeService;
+        _lexwareOfficeService = lexwareOfficeService;
         _orderService = orderService;
     }
 
     public async Task HandleEventAsync(OrderPlacedEvent eventMessage)
     {
-        await _queue.HandleOrderPlacedAsync(eventMessage.Order);
+        await _lexwareOfficeService.HandleOrderPlacedAsync(eventMessage.Order);
     }
 
     public async Task HandleEventAsync(OrderPaidEvent eventMessage)
     {
-        await _queue.HandleOrderPaidAsync(eventMessage.Order);
+        await _lexwareOfficeService.HandleOrderPaidAsync(eventMessage.Order);
     }
 
     public async Task HandleEventAsync(OrderRefundedEvent eventMessage)
     {
-        await _queue.HandleOrderRefundedAsync(eventMessage.Order, eventMessage.Amount);
+        await _lexwareOfficeService.HandleOrderRefundedAsync(eventMessage.Order, eventMessage.Amount);
     }
 
     public async Task HandleEventAsync(OrderStatusChangedEvent eventMessage)
@@ -49,9 +49,9 @@ public class OrderEventConsumer :
             return;
 
         if (order.OrderStatus == OrderStatus.Cancelled)
-            await _queue.HandleOrderCancelledAsync(order);
+            await _lexwareOfficeService.HandleOrderCancelledAsync(order);
         else if (order.OrderStatus == OrderStatus.Complete)
-            await _queue.HandleOrderCompletedAsync(order);
+            await _lexwareOfficeService.HandleOrderCompletedAsync(order);
     }
 
     public async Task HandleEventAsync(ShipmentSentEvent eventMessage)
@@ -60,7 +60,7 @@ public class OrderEventConsumer :
             return;
 
         var order = await _orderService.GetOrderByIdAsync(eventMessage.Shipment.OrderId);
-        await _queue.HandleOrderShippedAsync(order);
+        await _lexwareOfficeService.HandleOrderShippedAsync(order);
     }
 
     public async Task HandleEventAsync(ShipmentDeliveredEvent eventMessage)
@@ -69,6 +69,6 @@ public class OrderEventConsumer :
             return;
 
         var order = await _orderService.GetOrderByIdAsync(eventMessage.Shipment.OrderId);
-        await _queue.HandleOrderShippedAsync(order);
+        await _lexwareOfficeService.HandleOrderShippedAsync(order);
     }
 }

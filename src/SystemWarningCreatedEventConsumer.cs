@@ -10,15 +10,15 @@ public class SystemWarningCreatedEventConsumer : IConsumer<SystemWarningCreatedE
 {
     #region Fields
 
-    private readonly TestDataPlugin _paymentVisaPlugin;
+    private readonly LexwareOfficePlugin _plugin;
 
     #endregion
 
     #region Ctor
 
-    public SystemWarningCreatedEventConsumer(TestDataPlugin paymentVisaPlugin)
+    public SystemWarningCreatedEventConsumer(LexwareOfficePlugin plugin)
     {
-        this._paymentVisaPlugin = paymentVisaPlugin;
+        _plugin = plugin;
     }
 
     #endregion
@@ -32,7 +32,7 @@ public class SystemWarningCreatedEventConsumer : IConsumer<SystemWarningCreatedE
     public async Task HandleEventAsync(SystemWarningCreatedEvent eventMessage)
     {
         //get message about the licence
-        var message = await _paymentVisaPlugin.GetMessageAboutLicenceAsync();
+        var message = await _plugin.GetMessageAboutLicenceAsync();
         if (string.IsNullOrEmpty(message))
             return;
 

@@ -29,7 +29,7 @@ public sealed class TestShop : IAsyncDisposable
         _root = new ServiceCollection()
             .AddSingleton<IConfiguration>(config)
             .AddLogging()
-            .AddNopStandIn(config, DataDirectory, typeof(TestDataPlugin).Assembly)
+            .AddNopStandIn(config, DataDirectory, typeof(LexwareOfficePlugin).Assembly)
             .BuildServiceProvider();
         _root.UseNopStandIn();
         Scope = _root.CreateScope();

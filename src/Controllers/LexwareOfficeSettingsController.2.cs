@@ -21,9 +21,8 @@ using System.Threading.Tasks;
 using System.Linq;
 using Nop.Services.Catalog;
 using Nop.Services.Orders;
-using static MelveVo.Plugin.Misc.LexwareOffice.Services.CommonDefaults;
+using static MelveVo.Plugin.Misc.LexwareOffice.Services.TextLocalization;
 using static Nop.Web.Framework.Models.DataTablesModel;
-using DateTime = System.DateTime;
 using MelveVo.Plugin.Misc.LexwareOffice.Domain;
 
 namespace MelveVo.Plugin.Misc.LexwareOffice.Controllers;
@@ -41,7 +40,7 @@ public partial class LexwareOfficeSettingsController : BaseAdminController
 
         var businessFeatures = (settings.BusinessFeatures ?? string.Empty).Split(",", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 
-        if (settings.ConnectionCreatedOnUtc.HasValue && (settings.ConnectionCreatedOnUtc.Value.AddMonths(23) < DateTime.UtcNow))
+        if (settings.ConnectionCreatedOnUtc.HasValue && (settings.ConnectionCreatedOnUtc.Value.AddMonths(LexwareOfficeDefaults.ApiKeyWarningMonths) < DateTime.UtcNow))
         {
             await LocalizeAndInsertAsync("The authorization will expire soon. Please authorize the plugin does not expire ({0}).", settings.ConnectionCreatedOnUtc.Value.AddMonths(24).ToString("d"));
         }
@@ -80,11 +79,11 @@ public partial class LexwareOfficeSettingsController : BaseAdminController
         }
     }
 
-    public async Task CheckPendingMigrationsErrorsAsync()
+    public async Task NotifyLicenseAsync()
     {
-        var messageAboutLicence = await this._testDataPlugin.GetMessageAboutLicenceAsync();
+        var messageAboutLicence = await _testDataPlugin.GetMessageAboutLicenceAsync();
 
         if (!string.IsNullOrEmpty(messageAboutLicence))
-            this._notificationService.ErrorNotification(message: messageAboutLicence);
+            _notificationService.ErrorNotification(message: messageAboutLicence);
     }
 }

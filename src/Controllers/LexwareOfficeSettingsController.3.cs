@@ -41,7 +41,7 @@ public partial class LexwareOfficeSettingsController : BaseAdminController
                 ? await _dateTimeHelper.ConvertToUserTimeAsync(settings.ConnectionCreatedOnUtc.Value, DateTimeKind.Utc)
                 : null,
             ApiKeyExpiresSoon = settings.ConnectionCreatedOnUtc.HasValue
-                && settings.ConnectionCreatedOnUtc.Value.AddMonths(23) < DateTime.UtcNow,
+                && settings.ConnectionCreatedOnUtc.Value.AddMonths(LexwareOfficeDefaults.ApiKeyWarningMonths) < DateTime.UtcNow,
             SetupWarnings = await WarningsAsync(isConnected, settings),
             DocumentTypeId = (int)settings.DocumentType,
             ExportTriggerId = (int)settings.ExportTrigger,

@@ -46,7 +46,7 @@ public partial class LexwareOfficeSettingsController : BaseAdminController
         settings.TaxMode = ToEnum(model.TaxModeId, TaxMode.Auto);
         settings.DocumentLanguage = ToEnum(model.DocumentLanguageId, DocumentLanguage.German);
         settings.PrintLayoutId = model.PrintLayoutId?.Trim() ?? string.Empty;
-        settings.InvoiceTitle = CommonHelper.EnsureMaximumLength(model.InvoiceTitle?.Trim() ?? string.Empty, 25);
+        settings.InvoiceTitle = CommonHelper.EnsureMaximumLength(model.InvoiceTitle?.Trim() ?? string.Empty, LexwareOfficeDefaults.MaxTitleLength);
         settings.InvoiceIntroduction = model.InvoiceIntroduction?.Trim() ?? string.Empty;
         settings.InvoiceRemark = model.InvoiceRemark?.Trim() ?? string.Empty;
         settings.PaidPaymentTermLabel = model.PaidPaymentTermLabel?.Trim() ?? string.Empty;

@@ -43,7 +43,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Controllers
         private readonly ISettingService _settingService;
         private readonly IStaticCacheManager _staticCacheManager;
         private readonly IStoreContext _storeContext;
-        private readonly TestDataPlugin _testDataPlugin;
+        private readonly LexwareOfficePlugin _testDataPlugin;
 
         #endregion // Fields
 
@@ -61,7 +61,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Controllers
             ISettingService settingService,
             IStaticCacheManager staticCacheManager,
             IStoreContext storeContext,
-            TestDataPlugin testDataPlugin)
+            LexwareOfficePlugin testDataPlugin)
         {
             _zendatraLogger = zendatraLogger;
             _dateTimeHelper = dateTimeHelper;
@@ -104,14 +104,13 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Controllers
 
         private static void AddMissingItem(IList<SelectListItem> items, string? value)
         {
-            var selectedValue = value;
-            if (string.IsNullOrWhiteSpace(selectedValue) ||
-                items.Any(item => string.Equals(item.Value, selectedValue, StringComparison.InvariantCultureIgnoreCase)))
+            if (string.IsNullOrWhiteSpace(value) ||
+                items.Any(item => string.Equals(item.Value, value, StringComparison.InvariantCultureIgnoreCase)))
             {
                 return;
             }
 
-            items.Add(new SelectListItem($"{selectedValue} (A)", selectedValue));
+            items.Add(new SelectListItem($"{value} (A)", value));
         }
 
         private static TEnum ToEnum<TEnum>(int value, TEnum fallback)
@@ -130,7 +129,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Controllers
             var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
             var model = await PrepareConfigurationModelAsync(storeScope);
 
-            await CheckPendingMigrationsErrorsAsync();
+            await NotifyLicenseAsync();
 
             return View(GetViewPath("Configure"), model);
         }
@@ -189,7 +188,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Controllers
 
             _notificationService.SuccessNotification(
                 await _localizationService.GetResourceAsync(
-                    LexwareOfficeDefaults.LocalesKeys.ACCESS_TOKEN_REMOVED));
+                    LexwareOfficeDefaults.LocalesKeys.API_KEY_REMOVED));
 
             return BackToConfiguration();
         }

@@ -51,7 +51,7 @@ public class LexwareOfficeTaxMappingController : BaseAdminController
     private readonly ISettingService _settingService;
     private readonly IStoreContext _storeContext;
     private readonly IStoreService _storeService;
-    private readonly TestDataPlugin _plugin;
+    private readonly LexwareOfficePlugin _plugin;
 
     #endregion
 
@@ -65,7 +65,7 @@ public class LexwareOfficeTaxMappingController : BaseAdminController
         ISettingService settingService,
         IStoreContext storeContext,
         IStoreService storeService,
-        TestDataPlugin plugin)
+        LexwareOfficePlugin plugin)
     {
         _countryService = countryService;
         _lexwareOfficeService = lexwareOfficeService;
@@ -142,7 +142,7 @@ public class LexwareOfficeTaxMappingController : BaseAdminController
             _notificationService.ErrorNotification(error);
 
         return categories
-            .Where(category => string.Equals(category.Type, LexwareOfficeDefaults.ExpensePostingCategoryType, StringComparison.InvariantCultureIgnoreCase))
+            .Where(category => string.Equals(category.Type, LexwareOfficeDefaults.IncomePostingCategoryType, StringComparison.InvariantCultureIgnoreCase))
             .OrderBy(category => category.GroupName)
             .ThenBy(category => category.Name)
             .Select(category => new SelectListItem(

@@ -10,9 +10,9 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Data
         {
             table
                 .WithColumn(nameof(LexwareRefundSync.CreditNoteNumber)).AsString(100).Nullable()
-                .WithColumn(nameof(LexwareRefundSync.OrganizationId)).AsString(100).Nullable()
+                .WithColumn(nameof(LexwareRefundSync.OrganizationId)).AsString(LexwareOfficeDefaults.MaxIdLength).Nullable()
                 .WithColumn(nameof(LexwareRefundSync.CreditNoteStatus)).AsString(50).Nullable()
-                .WithColumn(nameof(LexwareRefundSync.CreditNoteId)).AsString(100).Nullable()
+                .WithColumn(nameof(LexwareRefundSync.CreditNoteId)).AsString(LexwareOfficeDefaults.MaxIdLength).Nullable()
                 .WithColumn(nameof(LexwareRefundSync.Amount)).AsDecimal(18, 4);
         }
     }

@@ -124,7 +124,7 @@ public class LexwareModelFactory
             PaidOn = await ToLocalTimeAsync(record.PaidOnUtc),
             MarkedPaidOn = await ToLocalTimeAsync(record.MarkedPaidOnUtc),
             DocumentSentOn = await ToLocalTimeAsync(record.DocumentSentOnUtc),
-            UpdatedOn = (await ToLocalTimeAsync(record.UpdatedOnUtc))!.Value,
+            UpdatedOn = (await ToLocalTimeAsync(record.UpdatedOnUtc)).Value,
             OpenInLexwareUrl = GetDocumentUrl(record),
             ContactUrl = LexwareOfficeDefaults.GetPermalink(LexwareOfficeDefaults.ContactPermalink, record.ContactId),
             HasPdf = hasDocument && record.DocumentType == DocumentType.Invoice
@@ -171,7 +171,7 @@ public class LexwareModelFactory
             Attempts = refund.Attempts,
             LastError = refund.LastError,
             NextAttemptOn = await ToLocalTimeAsync(refund.NextAttemptOnUtc),
-            CreatedOn = (await ToLocalTimeAsync(refund.CreatedOnUtc))!.Value,
+            CreatedOn = (await ToLocalTimeAsync(refund.CreatedOnUtc)).Value,
             CompletedOn = await ToLocalTimeAsync(refund.CompletedOnUtc),
             CanSend = canSend && refund.Status != LexwareRefundStatus.Created && refund.Status != LexwareRefundStatus.Pending
         };

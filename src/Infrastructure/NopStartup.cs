@@ -30,7 +30,7 @@ public class NopStartup : INopStartup
         services.AddScoped<ILexwareOfficeService, LexwareOfficeService>();
         services.AddScoped<LexwareInvoiceBuilder>();
         services.AddScoped<LexwareModelFactory>();
-        services.AddScoped<TestDataPlugin>();
+        services.AddScoped<LexwareOfficePlugin>();
     }
 
     /// <summary>

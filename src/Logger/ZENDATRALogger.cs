@@ -18,12 +18,12 @@ public class ZENDATRALogger
     {
         if (_logFilePath == null)
         {
-            var systemName = PluginLog.SystemName.Replace(PluginData.SystemName, "");
-            if (systemName.Length == 0)
-                systemName = $"{nameof(ZENDATRALogger)}.log";
+            var fileName = PluginLog.SystemName.Replace(PluginData.SystemName, "");
+            if (fileName.Length == 0)
+                fileName = $"{nameof(ZENDATRALogger)}.log";
 
             _logFilePath = EngineContext.Current.Resolve<INopFileProvider>()
-                .MapPath($"~/{PluginLog.UserFolder}/{systemName}");
+                .MapPath($"~/{PluginLog.UserFolder}/{fileName}");
         }
         return _logFilePath;
     }

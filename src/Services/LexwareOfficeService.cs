@@ -53,7 +53,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
     private readonly IWorkflowMessageService _workflowMessageService;
     private readonly LexwareHttpClient _lexwareHttpClient;
     private readonly LexwareInvoiceBuilder _invoiceBuilder;
-    private readonly TestDataPlugin _testDataPlugin;
+    private readonly LexwareOfficePlugin _testDataPlugin;
     private bool? _debugLoggingEnabled;
     protected const int MaxLookupPages = 10;
     protected const int MaxLookupCandidates = 30;
@@ -91,7 +91,7 @@ public partial class LexwareOfficeService : ILexwareOfficeService
         IWorkflowMessageService workflowMessageService,
         LexwareHttpClient lexwareHttpClient,
         LexwareInvoiceBuilder invoiceBuilder,
-        TestDataPlugin vsn)
+        LexwareOfficePlugin vsn)
     {
         _emailAccountSettings = emailAccountSettings;
         _zendatraLogger = zendatraLogger;

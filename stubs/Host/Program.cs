@@ -17,7 +17,7 @@ CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICult
 
 var builder = WebApplication.CreateBuilder(args);
 var contentRoot = builder.Environment.ContentRootPath;
-var pluginAssembly = typeof(TestDataPlugin).Assembly;
+var pluginAssembly = typeof(LexwareOfficePlugin).Assembly;
 
 builder.Services.AddNopStandIn(builder.Configuration, Path.Combine(contentRoot, "App_Data"), pluginAssembly);
 builder.Services.AddControllersWithViews(options => options.Filters.Add(new AutoValidateAntiforgeryTokenAttribute()))

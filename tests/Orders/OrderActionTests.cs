@@ -104,7 +104,7 @@ public class OrderActionTests
         var result = await Controller(shop).ExportOrder(orderId);
 
         Assert.Equal($"Order/Edit/{orderId}", Page(result));
-        Assert.Equal(await shop.Get<TestDataPlugin>().GetMessageAboutLicenceAsync(), Notified(shop));
+        Assert.Equal(await shop.Get<LexwareOfficePlugin>().GetMessageAboutLicenceAsync(), Notified(shop));
         Assert.Null(await shop.Get<ILexwareOrderSyncService>().GetByOrderIdAsync(orderId));
     }
 

@@ -19,7 +19,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice;
 /// <summary>
 /// Represents the Lexware Office plugin
 /// </summary>
-public class TestDataPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
+public class LexwareOfficePlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
 {
     #region Constants
 
@@ -57,7 +57,7 @@ public class TestDataPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
 
     #region Ctor
 
-    public TestDataPlugin(EmailAccountSettings emailAccountSettings,
+    public LexwareOfficePlugin(EmailAccountSettings emailAccountSettings,
         IMessageTemplateService messageTemplateService,
         IPermissionService permissionService,
         IScheduleTaskService scheduleTaskService,

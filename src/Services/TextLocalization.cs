@@ -7,7 +7,7 @@ namespace MelveVo.Plugin.Misc.LexwareOffice.Services;
 /// <summary>
 /// Represents the localization of English texts that the code writes as literals
 /// </summary>
-public static class CommonDefaults
+public static class TextLocalization
 {
     #region Constants
 
